@@ -1,0 +1,107 @@
+using Eldalor.Core.Enums;
+using Eldalor.Orm;
+using Eldalor.Orm.DataContracts;
+using Eldalor.Orm.DataContracts.Dto;
+using Eldalor.Orm.DataContracts.Dto.Generic;
+using Eldalor.Properties;
+using Microsoft.Practices.Unity;
+using Prism.Commands;
+using Prism.Events;
+using Prism.Regions;
+using System;
+using System.Collections.Generic;
+using System.Linq;
+
+
+namespace FontModule.ViewModels
+{
+    public class FontGlyphViewModel : FontViewModel
+    {
+        private string selectiedGlyphCategory;
+        public DelegateCommand<string> SelectionGlyphCategoryChangedCommand { get; private set; }
+        public string SelectiedGlyphCategory
+        {
+            get
+            {
+                return selectiedGlyphCategory;
+            }
+            set
+            {
+                selectiedGlyphCategory = value;
+                OnPropertyChanged(() => SelectiedGlyphCategory);
+            }
+        }
+        public FontGlyphViewModel(IRegionManager regionManager, IEventAggregator eventAggregator, ISettingsService settingsService, IFontService fontService) : base(regionManager, eventAggregator, settingsService, fontService)
+        {
+            SelectionGlyphCategoryChangedCommand = new DelegateCommand<string>(OnSelectionGlyphCategoryChanged, x => { return true; });
+            PaneType = PaneType.Glyph;
+        }
+
+        /// <summary>
+        /// Reacts only when the new selection is non-empty and no longer holds the current font.
+        /// Otherwise the shown font and its category stay as they are.
+        /// </summary>
+        protected override void OnFontSelectionChanged(List<FaFont> fonts)
+        {
+            if (fonts != null && fonts.Any() && !fonts.Contains(Font))
+            {
+                if (SelectiedGlyphCategory != null)
+                {
+                    // Category keys are read as "Name - suffix". The name ends one character
+                    // before the dash, so "Latin - 52" gives 6 - 1 = 5 and the name "Latin". The
+                    // key needs a dash at index 1 or later.
+                    var index = SelectiedGlyphCategory.IndexOf('-') - 1;
+                    var category = SelectiedGlyphCategory.Substring(0, index);
+
+                    Font = fonts.First();
+                    // The first key in dictionary order that starts with the old category name is
+                    // kept, so the same category stays selected across fonts.
+                    var kv = Font.GlyphDictionary.FirstOrDefault(d => d.Key.StartsWith(category));
+                    if (!string.IsNullOrEmpty(kv.Key))
+                    {
+                        SelectiedGlyphCategory = kv.Key;
+                        // Glyphs are projected to anonymous objects, so whatever binds to them
+                        // must use the property names FontPath and Glyph.
+                        Font.Glyphs = kv.Value.Select(g => new { FontPath = g.FontUri, Glyph = g.Index }).ToList<object>();
+
+                    }
+                    else
+                    {
+                        // If the new font has no matching category, this falls back to its first
+                        // category. If the dictionary is empty, Glyphs is left unchanged.
+                        kv = Font.GlyphDictionary.FirstOrDefault();
+                        if (!string.IsNullOrEmpty(kv.Key))
+                        {
+                            SelectiedGlyphCategory = kv.Key;
+                            Font.Glyphs = kv.Value.Select(g => new { FontPath = g.FontUri, Glyph = g.Index }).ToList<object>();
+                        }
+
+                    }
+
+                }
+                else
+                {
+                    Font = fonts.First();
+                    var kv = Font.GlyphDictionary.FirstOrDefault();
+                    if (!string.IsNullOrEmpty(kv.Key))
+                    {
+                        SelectiedGlyphCategory = kv.Key;
+                        Font.Glyphs = kv.Value.Select(g => new { FontPath = g.FontUri, Glyph = g.Index }).ToList<object>();
+                    }
+
+                }
+            }
+        }
+        private void OnSelectionGlyphCategoryChanged(string item)
+        {
+            if (item != null)
+            {
+                // This uses the same "Name - suffix" parsing as the font change path. First throws
+                // if no key of the current font starts with the name.
+                var index = item.IndexOf('-') - 1;
+                var category = item.Substring(0, index);
+                Font.Glyphs = Font.GlyphDictionary.First(d => d.Key.StartsWith(category)).Value.Select(g => new { FontPath = g.FontUri, Glyph = g.Index }).ToList<object>();
+            }
+        }
+    }
+}

@@ -1,0 +1,24 @@
+using Eldalor.Core.Enums;
+using Eldalor.Orm;
+using Eldalor.Orm.DataContracts;
+using Eldalor.Orm.DataContracts.Dto;
+using Eldalor.Orm.DataContracts.Dto.Generic;
+using Eldalor.Properties;
+using Microsoft.Practices.Unity;
+using Prism.Commands;
+using Prism.Events;
+using Prism.Regions;
+
+namespace FontModule.ViewModels
+{
+    public class FontTableViewModel : FontListViewModel
+    {
+        public FontTableViewModel(IRegionManager regionManager, IEventAggregator eventAggregator, ISettingsService service, IFontService fontService) : base(regionManager, eventAggregator, service, fontService)
+        {
+            // The pane type tells this pane apart from the other list panes.
+            PaneType = PaneType.Tables;
+            // This pane starts out selected as soon as it is created.
+            IsPaneSelected = true;
+        }
+    }
+}

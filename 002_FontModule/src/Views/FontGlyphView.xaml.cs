@@ -1,0 +1,27 @@
+using Eldalor.UI;
+using Telerik.Windows.Controls.Docking;
+using System.Windows;
+using System.Windows.Controls;
+using FontModule.ViewModels;
+
+namespace FontModule.Views
+{
+    public partial class FontGlyphView : IPaneModel
+    {
+        /// <summary>
+        /// The glyph view model comes from the container. Like the compare pane, this pane docks at
+        /// the bottom.
+        /// </summary>
+        public FontGlyphView(FontGlyphViewModel viewModel)
+        {
+            InitializeComponent();
+            DataContext = viewModel;
+        }
+
+        public DockState Position
+        {
+            get { return DockState.DockedBottom; }
+        }
+
+    }
+}

@@ -1,0 +1,23 @@
+using System.Windows;
+
+using FontModule.ViewModels;
+using Telerik.Windows;
+using Telerik.Windows.Controls;
+using System.Windows.Controls;
+using Telerik.Windows.Controls.GridView;
+using Telerik.Windows.Data;
+
+namespace FontModule.Views
+{
+    public partial class ManageTagsView : RadWindow
+    {
+        /// <summary>
+        /// A window rather than a pane, so it has no Position and is not docked.
+        /// </summary>
+        public ManageTagsView(ManageTagsViewModel viewModel)
+        {
+            InitializeComponent();
+            DataContext = viewModel;
+        }
+    }
+}
