@@ -6,7 +6,7 @@ using System.IO;
 using System.Linq;
 using Telerik.Windows.Controls;
 using Eldalor.Properties;
-using Microsoft.Practices.ServiceLocation;
+using CommonServiceLocator;
 using System.Reflection;
 using MethodBase = System.Reflection.MethodBase;
 using log4net;

@@ -1,7 +1,7 @@
 using System.Windows;
 using Prism.Modularity;
 using Prism.Regions;
-using Microsoft.Practices.Unity;
+using Unity;
 using FontModule.Views;
 using FontModule.ViewModels;
 

@@ -113,6 +113,17 @@ namespace FontAgent
                     Settings.Default.DatabasePath = Path.Combine(databasePath, "FontAgentPro.s3db");
                     Settings.Default.FontsFolder = Path.Combine(databasePath, "Fonts");
                     Settings.Default.Save();
+
+                    // The user confirms or changes the data folder; the dialog saves the paths and
+                    // creates the database there. Leaving it with Exit ends the program.
+                    var databaseLocationDialog = new Views.DatabaseLocationDialog();
+                    databaseLocationDialog.ShowDialog();
+                    if (databaseLocationDialog.DialogResult != true)
+                    {
+                        Current.Shutdown();
+                        return;
+                    }
+
                     EldalorEntityFactory.DatabasePath = Settings.Default.DatabasePath;
 
                     if (!File.Exists(Settings.Default.DatabasePath))

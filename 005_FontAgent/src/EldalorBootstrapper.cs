@@ -1,10 +1,12 @@
 using System.Windows;
+using Authentication;
 using Eldalor.Core;
 using Eldalor.Orm;
 using Eldalor.Properties;
 using ServerContext;
 using FontAgent.ViewModels;
-using Microsoft.Practices.Unity;
+using Unity;
+using Unity.Lifetime;
 using Prism.Modularity;
 using Prism.Regions;
 using Prism.Unity;
@@ -21,6 +23,7 @@ namespace FontAgent
             Container.RegisterType<ISettingsService, SettingsService>(new ContainerControlledLifetimeManager());
             Container.RegisterType<IFontService, FontService>(new ContainerControlledLifetimeManager());
             Container.RegisterType<IFontUsageService, FontUsageService>(new ContainerControlledLifetimeManager());
+            Container.RegisterType<IOidcService, OidcService>(new ContainerControlledLifetimeManager());
             Container.RegisterType<ShellViewModel>();
 
             // The Shell is registered as IShell, so later requests for IShell get this same window

@@ -395,6 +395,76 @@ namespace FontAgent
             }
         }
 
+        public string AuthorizationServer
+        {
+            get
+            {
+                return Properties.Settings.Default.AuthorizationServer;
+            }
+            set
+            {
+                Properties.Settings.Default.AuthorizationServer = value;
+                Properties.Settings.Default.Save();
+                OnPropertyChanged(() => AuthorizationServer);
+            }
+        }
+
+        public string AuthorizationEmail
+        {
+            get
+            {
+                return Properties.Settings.Default.AuthorizationEmail;
+            }
+            set
+            {
+                Properties.Settings.Default.AuthorizationEmail = value;
+                Properties.Settings.Default.Save();
+                OnPropertyChanged(() => AuthorizationEmail);
+            }
+        }
+
+        public bool IsManagedClient
+        {
+            get
+            {
+                return Properties.Settings.Default.IsManagedClient;
+            }
+            set
+            {
+                Properties.Settings.Default.IsManagedClient = value;
+                Properties.Settings.Default.Save();
+                OnPropertyChanged(() => IsManagedClient);
+            }
+        }
+
+        public bool IsAzureLogin
+        {
+            get
+            {
+                return Properties.Settings.Default.IsAzureLogin;
+            }
+            set
+            {
+                Properties.Settings.Default.IsAzureLogin = value;
+                Properties.Settings.Default.Save();
+                OnPropertyChanged(() => IsAzureLogin);
+            }
+        }
+
+        public string LastLogin
+        {
+            get
+            {
+                return Properties.Settings.Default.LastLogin;
+            }
+            set
+            {
+                Properties.Settings.Default.LastLogin = value;
+                Properties.Settings.Default.Save();
+                OnPropertyChanged(() => LastLogin);
+            }
+        }
+
         public string Version
         {
             get

@@ -1,5 +1,5 @@
 using Eldalor.Core;
-using Microsoft.Practices.Unity;
+using Unity;
 using Prism.Modularity;
 using Prism.Regions;
 using SetModule.Services;
@@ -51,6 +51,7 @@ namespace SetModule
             regionManager.RegisterViewWithRegion("SystemFontsRegion", typeof(SystemFontListView));
             regionManager.RegisterViewWithRegion("ImportedFontsRegion", typeof(ImportedFontsView));
             regionManager.RegisterViewWithRegion("TypekitFontsRegion", typeof(TypeKitSetView));
+            regionManager.RegisterViewWithRegion("SkyFontsRegion", typeof(SkyFontsSetView));
         }
     }
 }

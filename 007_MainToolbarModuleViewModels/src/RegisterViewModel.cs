@@ -4,7 +4,7 @@ using Eldalor.Core.Events;
 using Eldalor.Properties;
 using MainToolbarModule.Properties;
 using MainToolbarModule.Views;
-using Microsoft.Practices.Unity;
+using Unity;
 using Prism.Commands;
 using Prism.Events;
 using Prism.Regions;
@@ -179,17 +179,20 @@ namespace MainToolbarModule.ViewModels
                     // success false and keeps the dialog open.
                     success = (await context.Register(User, Password) == "RETURN_CODE_SOFTWARE_ACTIVATION");
 
-                    // These run whenever Register did not throw, success or not. The server, user
-                    // and password come back from the context, so server-side values replace what
-                    // was typed.
-                    settingsService.Server = context.ServerNameOrIP;
-                    settingsService.User = context.SoftwareRegistration.EmailAddress;
-                    settingsService.Password = context.SoftwareRegistration.Password;
-                    settingsService.SoftwareRegistration = context.SoftwareRegistration;
+                    // These run only on success: after a refusal the context still holds the
+                    // previous registration, whose user and password would replace what was typed.
+                    // The server, user and password come back from the context.
+                    if (success)
+                    {
+                        settingsService.Server = context.ServerNameOrIP;
+                        settingsService.User = context.SoftwareRegistration.EmailAddress;
+                        settingsService.Password = context.SoftwareRegistration.Password;
+                        settingsService.SoftwareRegistration = context.SoftwareRegistration;
 
-                    // Settings are written before publishing, so a handler that reads
-                    // settingsService at that point sees the values just saved.
-                    eventAggregator.GetEvent<ServerChangedEvent>().Publish(context.ServerNameOrIP);
+                        // Settings are written before publishing, so a handler that reads
+                        // settingsService at that point sees the values just saved.
+                        eventAggregator.GetEvent<ServerChangedEvent>().Publish(context.ServerNameOrIP);
+                    }
                 }
             }
             catch (Exception ex)

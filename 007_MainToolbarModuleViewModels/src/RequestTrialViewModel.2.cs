@@ -1,6 +1,6 @@
 using System;
 using System.ComponentModel; 
-using Microsoft.Practices.Unity;
+using Unity;
 using Prism.Commands;
 using Prism.Events;
 using Prism.Regions;

@@ -1,7 +1,7 @@
 using Eldalor.Core.Events;
 using Eldalor.Properties;
 using MainToolbarModule.Properties;
-using Microsoft.Practices.Unity;
+using Unity;
 using Prism.Commands;
 using Prism.Events;
 using Prism.Regions;
@@ -97,7 +97,7 @@ namespace MainToolbarModule.ViewModels
         /// and "O'Neil" pass; "A" and "al" fail.
         /// </summary>
         [Required(AllowEmptyStrings = false)]
-        [RegularExpression(@"\b^[A-Z][a-zA-Z '&-]*[A-Za-z]$\b", ErrorMessage = "First Name is required!")]
+        [RegularExpression(@"\b^[A-Z][a-zA-Z '&-]*[A-Za-z]$\b", ErrorMessage = "Invalid First Name!")]
         public string FirstName
         {
             get { return firstName; }
@@ -129,7 +129,7 @@ namespace MainToolbarModule.ViewModels
         bool lastNameChanged = false;
 
         [Required(AllowEmptyStrings = false)]
-        [RegularExpression(@"\b^[A-Z][a-zA-Z '&-]*[A-Za-z]$\b", ErrorMessage = "Last Name is required!")]
+        [RegularExpression(@"\b^[A-Z][a-zA-Z '&-]*[A-Za-z]$\b", ErrorMessage = "Invalid Last Name!")]
         public string LastName
         {
             get { return lastName; }
@@ -291,10 +291,19 @@ namespace MainToolbarModule.ViewModels
             {
                 IsBusy = true;
 
-                var context = ServerDataContext.GetInstance(service.Server);
-                var result = await context.RequestTrial(Company, FirstName, MiddleName, LastName, Email);
+                // The server's refusal is thrown by the web service (RequestTrial only returns one
+                // it did not throw), so both reach the alert below.
+                object result;
+                try
+                {
+                    var context = ServerDataContext.GetInstance(service.Server);
+                    result = await context.RequestTrial(Company, FirstName, MiddleName, LastName, Email);
+                }
+                catch (Exception ex)
+                {
+                    result = ex;
+                }
 
-                // RequestTrial reports failure by returning an Exception rather than throwing it.
                 if (result is Exception)
                 {
                     RadWindow.Alert(new Telerik.Windows.Controls.DialogParameters

@@ -1,6 +1,6 @@
 using Eldalor.Properties;
 using MainToolbarModule.Properties;
-using Microsoft.Practices.Unity;
+using Unity;
 using Prism.Commands;
 using Prism.Events;
 using Prism.Regions;

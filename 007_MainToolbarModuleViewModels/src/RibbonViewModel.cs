@@ -3,15 +3,15 @@ using System.Collections.Generic;
 using System.Diagnostics;
 using System.Windows;
 using Eldalor.Core;
-using Eldalor.Core.Enums;
+using static Eldalor.Core.Enums;
 using Eldalor.Core.Events;
 using Eldalor.Properties;
 using Eldalor.Orm;
-using Eldalor.Orm.EntityEnums;
+using static Eldalor.Orm.EntityEnums;
 using ServerContext;
 using System.Threading.Tasks;
 using System.Windows.Controls;
-using Microsoft.Practices.Unity;
+using Unity;
 using Prism.Commands;
 using Prism.Events;
 using Prism.Regions;
@@ -239,6 +239,10 @@ namespace MainToolbarModule.ViewModels
                 OnPropertiesPaneSelected,
                 ThreadOption.UIThread, false,
                 e => e == PaneType.FontProperties || e == PaneType.SetProperties);
+            // The schedule in the shared fonts set asks for the same sync as the Sync button, and
+            // a new sign-in hands usage logging the new server and registration.
+            eventAggregator.GetEvent<SyncWithServerEvent>().Subscribe(OnSync);
+            eventAggregator.GetEvent<ServerChangedEvent>().Subscribe(OnServerChanged);
 
             PropertiesVisibility = true;
         }
@@ -305,7 +309,7 @@ namespace MainToolbarModule.ViewModels
 
         private void OnExportFonts()
         {
-            if (settingsService.SoftwareRegistration.CanImportFonts)
+            if (settingsService.SoftwareRegistration.CanExportFonts)
                 eventAggregator.GetEvent<ExportFontsEvent>().Publish();
             else
             {
@@ -531,7 +535,7 @@ namespace MainToolbarModule.ViewModels
                 return;
             }
 
-            if (settingsService.SoftwareRegistration == null)
+            if (!settingsService.SoftwareRegistration.IsValid)
             {
                 OnRegister();
                 return;
@@ -723,6 +727,13 @@ namespace MainToolbarModule.ViewModels
         private void OnPropertiesPaneSelected(PaneType type)
         {
             PropertiesVisibility = type == PaneType.FontProperties;
+        }
+
+        private void OnServerChanged(string server)
+        {
+            usageService.User = settingsService.User;
+            usageService.Registration = settingsService.SoftwareRegistration;
+            usageService.Server = server;
         }
     }
 }

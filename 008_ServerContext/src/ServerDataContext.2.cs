@@ -1,7 +1,7 @@
 using Eldalor.Core;
 using Eldalor.Orm;
 using Eldalor.Properties;
-using Microsoft.Practices.ServiceLocation;
+using CommonServiceLocator;
 using Newtonsoft.Json;
 using Newtonsoft.Json.Linq;
 using ServerContext.ServerObjects;

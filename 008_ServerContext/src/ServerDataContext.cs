@@ -1,5 +1,5 @@
 using Eldalor.Properties;
-using Microsoft.Practices.ServiceLocation;
+using CommonServiceLocator;
 using Newtonsoft.Json;
 using Newtonsoft.Json.Linq;
 using System;

@@ -121,6 +121,13 @@ namespace ServerContext
             return await PostRequest(url, payload);
         }
 
+        public async Task<string> ResetPassword(Dictionary<string, string> context)
+        {
+            var url = ServerHost + "/FAServer/json/resetPassword";
+            var payload = JsonConvert.SerializeObject(context);
+            return await PostRequest(url, payload);
+        }
+
         public async Task<string> FetchObjects(Dictionary<string, object> context)
         {
             var url = ServerHost + "/FAServer/json/fetchObjects";

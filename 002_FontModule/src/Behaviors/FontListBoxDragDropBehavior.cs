@@ -1,12 +1,11 @@
 using Eldalor.Core;
 using Eldalor.Core.Events;
-using Eldalor.Core.Services.ContentManagementService;
 using Eldalor.Orm;
 using Eldalor.Properties;
 using Eldalor.UI.Behaviors;
 using FontModule.ViewModels;
 using log4net;
-using Microsoft.Practices.ServiceLocation;
+using CommonServiceLocator;
 using Prism.Events;
 using System;
 using System.Collections;
@@ -211,10 +210,10 @@ namespace FontModule.Behaviors
                         // contains the drop point, not necessarily this behaviour's list box.
                         var target = ((e.OriginalSource as FrameworkElement).ParentOfType<RadListBox>().DataContext as FontListViewModel).Set;
 
-                        // SetType 1 is kept. Any other value is overwritten with 2 before the set
-                        // is published.
+                        // A My Set (SetType 1) is kept. A drop on any other set goes to a new import
+                        // set (SetType 2); the set shown keeps its own type.
                         if (target.SetType != 1)
-                            target.SetType = 2;
+                            target = new FaFontSet { SetType = 2 };
 
                         var notificationEvent = ServiceLocator.Current.GetInstance<IEventAggregator>().GetEvent<DragDropEvent>();
 

@@ -1,5 +1,3 @@
-using Eldalor.Core.Infrastructure.Models;
-using Eldalor.Core.Services.ContentManagementService;
 using FontModule.ViewModels;
 using System.Windows;
 using Telerik.Windows.Controls;

@@ -1,4 +1,4 @@
-using Eldalor.Core.Enums;
+using static Eldalor.Core.Enums;
 using Eldalor.Core.Events;
 using Eldalor.Orm;
 using Eldalor.Properties;
@@ -7,10 +7,7 @@ using Prism.Regions;
 using System;
 using System.Collections.Generic;
 using System.Windows.Media;
-using Eldalor.Orm.Models;
-using ServerContext.Events;
 using System.Windows;
-using FontModule.Models;
 
 
 namespace FontModule.ViewModels

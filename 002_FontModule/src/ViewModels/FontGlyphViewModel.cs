@@ -1,10 +1,7 @@
-using Eldalor.Core.Enums;
+using static Eldalor.Core.Enums;
 using Eldalor.Orm;
-using Eldalor.Orm.DataContracts;
-using Eldalor.Orm.DataContracts.Dto;
-using Eldalor.Orm.DataContracts.Dto.Generic;
 using Eldalor.Properties;
-using Microsoft.Practices.Unity;
+using Unity;
 using Prism.Commands;
 using Prism.Events;
 using Prism.Regions;
@@ -47,16 +44,15 @@ namespace FontModule.ViewModels
             {
                 if (SelectiedGlyphCategory != null)
                 {
-                    // Category keys are read as "Name - suffix". The name ends one character
-                    // before the dash, so "Latin - 52" gives 6 - 1 = 5 and the name "Latin". The
-                    // key needs a dash at index 1 or later.
-                    var index = SelectiedGlyphCategory.IndexOf('-') - 1;
+                    // Category keys are read as "Name - count". The name ends at the last " - ",
+                    // so "Latin Extended-B - 52" gives the name "Latin Extended-B".
+                    var index = SelectiedGlyphCategory.LastIndexOf(" - ");
                     var category = SelectiedGlyphCategory.Substring(0, index);
 
                     Font = fonts.First();
-                    // The first key in dictionary order that starts with the old category name is
-                    // kept, so the same category stays selected across fonts.
-                    var kv = Font.GlyphDictionary.FirstOrDefault(d => d.Key.StartsWith(category));
+                    // The key with the same category name is kept, so the same category stays
+                    // selected across fonts.
+                    var kv = Font.GlyphDictionary.FirstOrDefault(d => d.Key.StartsWith(category + " - "));
                     if (!string.IsNullOrEmpty(kv.Key))
                     {
                         SelectiedGlyphCategory = kv.Key;
@@ -96,11 +92,11 @@ namespace FontModule.ViewModels
         {
             if (item != null)
             {
-                // This uses the same "Name - suffix" parsing as the font change path. First throws
-                // if no key of the current font starts with the name.
-                var index = item.IndexOf('-') - 1;
+                // This uses the same "Name - count" parsing as the font change path. First throws
+                // if no key of the current font has the name.
+                var index = item.LastIndexOf(" - ");
                 var category = item.Substring(0, index);
-                Font.Glyphs = Font.GlyphDictionary.First(d => d.Key.StartsWith(category)).Value.Select(g => new { FontPath = g.FontUri, Glyph = g.Index }).ToList<object>();
+                Font.Glyphs = Font.GlyphDictionary.First(d => d.Key.StartsWith(category + " - ")).Value.Select(g => new { FontPath = g.FontUri, Glyph = g.Index }).ToList<object>();
             }
         }
     }

@@ -1,11 +1,9 @@
 using Eldalor.Core;
-using Eldalor.Core.Commands;
-using Eldalor.Core.Enums;
+using static Eldalor.Core.Enums;
 using Eldalor.Core.Events;
 using Eldalor.Orm;
 using Eldalor.Properties;
 using log4net;
-using Microsoft.Practices.ObjectBuilder2;
 using Microsoft.Win32;
 using Prism.Commands;
 using Prism.Events;

@@ -1,5 +1,5 @@
 using Eldalor.Core;
-using Eldalor.Core.Enums;
+using static Eldalor.Core.Enums;
 using Eldalor.Core.Events;
 using Eldalor.Orm;
 using Eldalor.Properties;

@@ -6,7 +6,7 @@ using System.Linq;
 using System.Windows;
 using System.Windows.Media;
 using System.Windows.Threading;
-using Eldalor.Core.Enums;
+using static Eldalor.Core.Enums;
 using Eldalor.Core.Events;
 using Eldalor.Orm;
 using Eldalor.Properties;
@@ -14,7 +14,6 @@ using Eldalor.UI.Properties;
 using log4net;
 using Prism.Commands;
 using Prism.Events;
-using Prism.Mvvm;
 using Prism.Regions;
 using Telerik.Windows.Controls;
 using Telerik.Windows.Documents.UI;
@@ -158,8 +157,8 @@ namespace FontModule.ViewModels
                 "              </t:RadDocument>";
 
         /// <summary>
-        /// {0} receives the saved custom text through String.Format and is inserted into the Text
-        /// attribute as is.
+        /// {0} receives the saved custom text through String.Format, escaped for the Text
+        /// attribute.
         /// </summary>
         private string customText =
                 "<t:RadDocument xmlns=\"http://schemas.microsoft.com/winfx/2006/xaml/presentation\" \r\n" +
@@ -237,7 +236,7 @@ namespace FontModule.ViewModels
                         // returned as is, so a cleared panel stays empty.
                         if (previewIndex == 3)
                         {
-                            displayText = String.Format(customText, settingService.CustomText);
+                            displayText = String.Format(customText, System.Security.SecurityElement.Escape(settingService.CustomText));
                         }
                         else if (previewIndex == 4)
                         {
@@ -264,11 +263,12 @@ namespace FontModule.ViewModels
                             // XAML. The + 1 skips the opening quote, and the text runs up to the
                             // next quote. For Text="Hello" this stores Hello. If the value has no
                             // "Text=", IndexOf gives -1 and parsing starts at index 5; a missing
-                            // closing quote makes Substring throw, which the catch below logs.
+                            // closing quote makes Substring throw, which the catch below logs. The
+                            // text is stored unescaped.
                             var textStart = displayText.IndexOf("Text=") + "Text=".Length + 1;
                             var text = displayText.Substring(textStart);
                             var textEnd = text.IndexOf('"');
-                            settingService.CustomText = text.Substring(0, textEnd);
+                            settingService.CustomText = System.Net.WebUtility.HtmlDecode(text.Substring(0, textEnd));
                         }
                     }
                     else
@@ -471,14 +471,21 @@ namespace FontModule.ViewModels
 
         private void OnLeft()
         {
+            if (Fonts == null || Fonts.Count == 0)
+            {
+                return;
+            }
             // Stepping left wraps around: with 5 fonts, index 0 moves to index 4.
             currentIndex = currentIndex == 0 ? Fonts.Count - 1 : --currentIndex;
             CurrentFont = Fonts[currentIndex];
-            IsEnabled = false;
         }
 
         private void OnRight()
         {
+            if (Fonts == null || Fonts.Count == 0)
+            {
+                return;
+            }
             // Stepping right wraps from the last index back to 0. This is also the auto-play step.
             currentIndex = currentIndex >= Fonts.Count - 1 ? 0 : ++currentIndex;
             CurrentFont = Fonts[currentIndex];
@@ -519,6 +526,7 @@ namespace FontModule.ViewModels
             // CurrentFont.FontName. An empty list leaves CurrentFont null, and that is why the
             // preview is skipped in that case.
             Fonts = new ObservableCollection<FaFont>(fonts);
+            currentIndex = 0;
             CurrentFont = fonts.FirstOrDefault();
             if (fonts.Any())
             {
@@ -595,7 +603,7 @@ namespace FontModule.ViewModels
                     {
                         // The saved custom text is read each time, so edits made in another
                         // preview are kept.
-                        DisplayText = string.Format(customText, settingService.CustomText);
+                        DisplayText = string.Format(customText, System.Security.SecurityElement.Escape(settingService.CustomText));
                         break;
                     }
                 case 4:

@@ -1,10 +1,7 @@
-using Eldalor.Core.Enums;
+using static Eldalor.Core.Enums;
 using Eldalor.Orm;
-using Eldalor.Orm.DataContracts;
-using Eldalor.Orm.DataContracts.Dto;
-using Eldalor.Orm.DataContracts.Dto.Generic;
 using Eldalor.Properties;
-using Microsoft.Practices.Unity;
+using Unity;
 using Prism.Commands;
 using Prism.Events;
 using Prism.Regions;

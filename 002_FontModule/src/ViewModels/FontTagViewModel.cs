@@ -1,9 +1,9 @@
 using Eldalor.Core;
-using Eldalor.Core.Enums;
+using static Eldalor.Core.Enums;
 using Eldalor.Core.Events;
 using Eldalor.Orm;
 using FontModule.Views;
-using Microsoft.Practices.Unity;
+using Unity;
 using Prism.Commands;
 using Prism.Events;
 using Prism.Regions;
@@ -13,7 +13,6 @@ using System.Collections.ObjectModel;
 using System.Data.Entity;
 using System.Linq;
 using System.Text;
-using Telerik.Windows.Controls.MultiColumnComboBox;
 
 namespace FontModule.ViewModels {
   /// <summary>
@@ -214,7 +213,7 @@ namespace FontModule.ViewModels {
     }
 
     private void OnTagSelectionChanged(ObservableCollection<FaTag> tags) {
-      if (tags != null) {
+      if (tags != null && Fonts.Any()) {
         // The tags shared by all fonts are recomputed, and the difference from the incoming
         // selection gives the tags to add and the tags to remove.
         var commonTags = Fonts.First().FaTags;

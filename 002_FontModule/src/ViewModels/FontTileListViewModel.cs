@@ -1,4 +1,4 @@
-using Eldalor.Core.Enums;
+using static Eldalor.Core.Enums;
 using Eldalor.Orm;
 using Prism.Events;
 using Prism.Regions;

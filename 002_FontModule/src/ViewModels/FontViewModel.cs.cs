@@ -1,5 +1,5 @@
 using Eldalor.Core;
-using Eldalor.Core.Enums;
+using static Eldalor.Core.Enums;
 using Eldalor.Core.Events;
 using Eldalor.Orm;
 using Eldalor.Properties;
@@ -51,8 +51,9 @@ namespace FontModule.ViewModels {
         if (isPaneSelected != value) {
           isPaneSelected = value;
           // Deselecting the font pane publishes PaneType.Set, so the two panes switch between each
-          // other through this event.
-          eventAggregator.GetEvent<PropertiesPaneSelectedEvent>().Publish(isPaneSelected ? PaneType.Font : PaneType.Set);
+          // other through this event. Only the properties pane publishes it.
+          if (PaneType == PaneType.Properties)
+            eventAggregator.GetEvent<PropertiesPaneSelectedEvent>().Publish(isPaneSelected ? PaneType.Font : PaneType.Set);
           OnPropertyChanged(() => IsPaneSelected);
         }
       }

@@ -18,6 +18,11 @@ namespace FontModule.Views
             DataContext = viewModel;
         }
 
+        private void cbxGlyphCategory_SelectionChanged(object sender, System.EventArgs e)
+        {
+            ((FontGlyphViewModel)DataContext).SelectionGlyphCategoryChangedCommand.Execute(cbxGlyphCategory.SelectedItem as string);
+        }
+
         public DockState Position
         {
             get { return DockState.DockedBottom; }

@@ -4,8 +4,7 @@ using System.Linq;
 using System.Windows;
 using System.Windows.Controls;
 using Telerik.Windows.Controls.Docking;
-using Telerik.Windows.Controls.Navigation;
-using Telerik.Windows.Documents.Model;
+using Eldalor.Orm;
 using Eldalor.UI;
 using FontModule.ViewModels;
 using System.Collections.Specialized;
@@ -13,8 +12,6 @@ using Telerik.Windows.Data;
 using Telerik.Windows.Controls;
 using Telerik.Windows.Controls.GridView;
 using System.Windows.Media;
-using Prism.Services;
-using Prism;
 
 namespace FontModule.Views
 {
@@ -33,6 +30,14 @@ namespace FontModule.Views
         }
 
 
+
+        /// <summary>
+        /// Hands the grid's selection to the view model, which publishes it to the other panes.
+        /// </summary>
+        private void Fonts_SelectionChanged(object sender, EventArgs e)
+        {
+            ((FontListViewModel)DataContext).SelectFonts(Fonts.SelectedItems.OfType<FaFont>().ToList());
+        }
 
         /// <summary>
         /// Mirrors only Add and Remove onto the grid's filters. Reset, Replace and Move change

@@ -3,11 +3,7 @@ using Telerik.Windows.Controls.Docking;
 using System.Windows;
 using System.Windows.Controls;
 using FontModule.ViewModels;
-using Telerik.Windows.Documents.Model;
 using Telerik.Windows.Documents.UI;
-using Telerik.Windows.Shapes;
-using Prism.Services;
-using Prism;
 
 namespace FontModule.Views
 {
@@ -27,6 +23,11 @@ namespace FontModule.Views
         public DockState Position
         {
             get { return DockState.DockedBottom; }
+        }
+
+        private void cbxPreviewType_SelectionChanged(object sender, System.EventArgs e)
+        {
+            ((FontPlayerViewModel)DataContext).PreviewSelectionChangedCommand.Execute(cbxPreviewType.SelectedItem as string);
         }
 
         private void RadButton_Click(object sender, RoutedEventArgs e)

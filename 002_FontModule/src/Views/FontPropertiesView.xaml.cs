@@ -4,10 +4,8 @@ using System.Windows;
 using System.Windows.Controls;
 using Telerik.Windows.Data;
 using FontModule.ViewModels;
-using Eldalor.Core.Enums;
+using static Eldalor.Core.Enums;
 using Eldalor.Orm;
-using Prism.Services;
-using Prism;
 
 namespace FontModule.Views
 {

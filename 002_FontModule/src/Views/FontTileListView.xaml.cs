@@ -1,3 +1,6 @@
+using System;
+using System.Linq;
+using Eldalor.Orm;
 using Eldalor.UI;
 using Telerik.Windows.Controls.Docking;
 using System.Windows;
@@ -5,8 +8,6 @@ using System.Windows.Controls;
 using FontModule.ViewModels;
 using Telerik.Windows.Data;
 using Telerik.Windows.Controls.GridView;
-using Prism.Services;
-using Prism;
 
 namespace FontModule.Views
 {
@@ -15,7 +16,13 @@ namespace FontModule.Views
         public FontTileListView(FontTileListViewModel viewModel)
         {
             InitializeComponent();
+            viewModel.View = this;
             DataContext = viewModel;
+        }
+
+        private void TileListFonts_SelectionChanged(object sender, EventArgs e)
+        {
+            ((FontListViewModel)DataContext).SelectFonts(TileListFonts.SelectedItems.OfType<FaFont>().ToList());
         }
 
         /// <summary>

@@ -5,8 +5,6 @@ using System.Windows.Controls;
 using FontModule.ViewModels;
 using Eldalor.Orm;
 using Telerik.Windows.Controls.GridView;
-using Prism.Services;
-using Prism;
 
 namespace FontModule.Views
 {

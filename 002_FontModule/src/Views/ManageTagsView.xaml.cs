@@ -18,6 +18,14 @@ namespace FontModule.Views
         {
             InitializeComponent();
             DataContext = viewModel;
+            // OK sets the view model's DialogResult; handing it to the window closes the dialog.
+            viewModel.PropertyChanged += (s, e) =>
+            {
+                if (e.PropertyName == nameof(ManageTagsViewModel.DialogResult))
+                {
+                    DialogResult = viewModel.DialogResult;
+                }
+            };
         }
     }
 }

@@ -1,5 +1,5 @@
 using Eldalor.Core.Events;
-using Microsoft.Practices.ServiceLocation;
+using CommonServiceLocator;
 using Prism.Events;
 using System;
 using System.Collections.Concurrent;

@@ -11,12 +11,13 @@ using Authentication;
 using Eldalor.Core;
 using Eldalor.Core.Events;
 using Eldalor.Orm;
+using FontAgent.Helpers;
 using FontAgent.Views;
 using log4net;
 using MainToolbarModule.Logic;
 using MainToolbarModule.ViewModels;
 using MainToolbarModule.Views;
-using Microsoft.Practices.Unity;
+using Unity;
 using Newtonsoft.Json;
 using Prism.Events;
 using Prism.Regions;
@@ -30,6 +31,7 @@ namespace FontAgent.ViewModels
         protected virtual ILog Logger => LogManager.GetLogger(GetType());
         private readonly List<FolderWatcher> ThirdPartyFolderWatcher = new List<FolderWatcher>();
         private readonly string typekitFontPath = Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.ApplicationData), "Adobe\\CoreSync\\plugins\\livetype\\r");
+        private readonly List<string> skyFontPaths = new List<string> { Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.ApplicationData), @"Monotype\skyfonts-google"), Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.ApplicationData), @"Monotype\skyfonts-fonts"), Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.ApplicationData), @"Monotype\skyfonts-myfonts") };
         /// <summary>
         /// FromCurrentSynchronizationContext throws when there is no synchronization context, so
         /// this class must be constructed on the UI thread.
@@ -202,6 +204,13 @@ namespace FontAgent.ViewModels
         private void HandleThirdPartyFonts()
         {
             var filesToActivateTypeKit = new List<string>();
+            foreach (string skyFontPath in skyFontPaths.Where(Directory.Exists))
+            {
+                filesToActivateTypeKit.AddRange(Directory.GetFiles(skyFontPath));
+                ThirdPartyFolderWatcher.Add(new FolderWatcher());
+                ThirdPartyFolderWatcher.Last().Start(skyFontPath);
+            }
+
             if (Directory.Exists(typekitFontPath))
             {
                 // Only top-level files are picked up; subfolders are not searched.
@@ -237,6 +246,9 @@ namespace FontAgent.ViewModels
                         Created = DateTime.Now,
                         LastModified = DateTime.Now
                     };
+
+                    db.FaFontSets.Add(set);
+                    db.SaveChanges();
 
                     db.FaFontSets.Add(set);
                     db.SaveChanges();
@@ -310,6 +322,27 @@ namespace FontAgent.ViewModels
                     // The type-11 set is renamed on every start, so any user rename does not
                     // survive a restart.
                     set.SetName = "Adobe Fonts";
+                    db.SaveChanges();
+                }
+
+                set = db.FaFontSets.SingleOrDefault(s => s.SetType == 12);
+                if (set == null)
+                {
+                    set = new FaFontSet
+                    {
+                        SetName = "SkyFonts",
+                        SetType = 12,
+                        Gid = Guid.NewGuid().ToString().ToUpper(),
+                        Created = DateTime.Now,
+                        LastModified = DateTime.Now
+                    };
+
+                    db.FaFontSets.Add(set);
+                    db.SaveChanges();
+                }
+                else if (set.SetName == "Sky Fonts")
+                {
+                    set.SetName = "SkyFonts";
                     db.SaveChanges();
                 }
 

@@ -3,7 +3,7 @@ using Eldalor.Core.Events;
 using Eldalor.Orm;
 using Eldalor.Properties;
 using Eldalor.UI.Behaviors;
-using Microsoft.Practices.ServiceLocation;
+using CommonServiceLocator;
 using Prism.Events;
 using System.Collections;
 using System.Collections.Generic;
@@ -13,7 +13,6 @@ using System.Windows;
 using System.Windows.Input;
 using Telerik.Windows.Controls;
 using Telerik.Windows.DragDrop;
-using Telerik.Windows.DragDrop.Behaviors;
 using DragEventArgs = Telerik.Windows.DragDrop.DragEventArgs;
 using DragEventHandler = Telerik.Windows.DragDrop.DragEventHandler;
 using GiveFeedbackEventArgs = Telerik.Windows.DragDrop.GiveFeedbackEventArgs;
@@ -291,11 +290,12 @@ namespace SetModule.Behaviors
                     }
                     else
                     {
-                        // If more than 1 item is selected
-                        var fonts = (dropIndicationDetails.CurrentDraggedItem as ObservableCollection<object>).ToList().Cast<FaFont>().ToList();
+                        // If more than 1 item is selected. Sets dragged from the other set lists are
+                        // not fonts and cannot be dropped here.
+                        var fonts = (dropIndicationDetails.CurrentDraggedItem as ObservableCollection<object>).ToList().OfType<FaFont>().ToList();
 
                         destinationItems = radTreeViewItem.ItemsSource as IList;
-                        if (destinationItems == null || fonts.Any(f => f.IsSkyFont || f.IsSystemFont || f.IsTypekitFont))
+                        if (destinationItems == null || !fonts.Any() || fonts.Any(f => f.IsSkyFont || f.IsSystemFont || f.IsTypekitFont))
                         {
                             // Cannot have a system, sky or typekit font in a set.
                             e.Effects = DragDropEffects.None;

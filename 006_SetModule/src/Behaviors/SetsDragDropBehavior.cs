@@ -12,11 +12,10 @@ using Eldalor.Orm;
 using Eldalor.Properties;
 using Eldalor.UI.Behaviors;
 using log4net;
-using Microsoft.Practices.ServiceLocation;
+using CommonServiceLocator;
 using Prism.Events;
 using Telerik.Windows.Controls;
 using Telerik.Windows.DragDrop;
-using Telerik.Windows.DragDrop.Behaviors;
 using DragEventArgs = Telerik.Windows.DragDrop.DragEventArgs;
 using GiveFeedbackEventArgs = Telerik.Windows.DragDrop.GiveFeedbackEventArgs;
 

@@ -3,7 +3,7 @@ using Eldalor.Core.Events;
 using Eldalor.Orm;
 using Eldalor.Properties;
 using log4net;
-using Microsoft.Practices.ServiceLocation;
+using CommonServiceLocator;
 using Prism.Events;
 using System;
 using System.Collections.Generic;
@@ -118,7 +118,7 @@ namespace SetModule.Services
             int offset = 0;
             for (int i = 0; i < nbrOfAttributes; i++)
             {
-                Eldalor.Core.Attribute attribute = (Eldalor.Core.Attribute)System.Runtime.InteropServices.Marshal.PtrToStructure(new IntPtr(ptrAttributes.ToInt32() + offset), typeof(Eldalor.Core.Attribute));
+                Eldalor.Core.Attribute attribute = (Eldalor.Core.Attribute)System.Runtime.InteropServices.Marshal.PtrToStructure(IntPtr.Add(ptrAttributes, offset), typeof(Eldalor.Core.Attribute));
                 // A duplicate key from the parser makes Add throw ArgumentException.
                 attributes.Add(attribute.key, attribute.value);
                 offset += System.Runtime.InteropServices.Marshal.SizeOf(typeof(Eldalor.Core.Attribute));
@@ -143,7 +143,7 @@ namespace SetModule.Services
                 offset = 0;
                 for (int i = 0; i < nbrOfAttributes; i++)
                 {
-                    Eldalor.Core.Diagnostic diagnostic = (Eldalor.Core.Diagnostic)System.Runtime.InteropServices.Marshal.PtrToStructure(new IntPtr(ptrAttributes.ToInt32() + offset), typeof(Eldalor.Core.Diagnostic));
+                    Eldalor.Core.Diagnostic diagnostic = (Eldalor.Core.Diagnostic)System.Runtime.InteropServices.Marshal.PtrToStructure(IntPtr.Add(ptrAttributes, offset), typeof(Eldalor.Core.Diagnostic));
                     diagnostics.Add(diagnostic);
                     offset += System.Runtime.InteropServices.Marshal.SizeOf(typeof(Eldalor.Core.Diagnostic));
                 }

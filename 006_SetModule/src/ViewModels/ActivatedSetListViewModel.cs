@@ -3,9 +3,9 @@ using System.Collections.ObjectModel;
 using System.Linq;
 using Eldalor.Core;
 using Eldalor.Orm;
-using Eldalor.Orm.EntityEnums;
+using static Eldalor.Orm.EntityEnums;
 using Eldalor.Properties;
-using Microsoft.Practices.Unity;
+using Unity;
 using Prism.Events;
 using Prism.Regions;
 

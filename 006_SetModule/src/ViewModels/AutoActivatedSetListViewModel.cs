@@ -4,11 +4,11 @@ namespace SetModule.ViewModels
     using Eldalor.Core.Events;
     using Eldalor.Orm;
     using Eldalor.Properties;
-    using Microsoft.Practices.Unity;
+    using Unity;
     using Microsoft.Win32;
     using Prism.Events;
     using Prism.Regions;
-    using SetModule.Views;
+    using global::SetModule.Views;
     using System;
     using System.Collections.Generic;
     using System.Collections.ObjectModel;
@@ -105,6 +105,18 @@ namespace SetModule.ViewModels
                                     {
                                         fonts.Add(fontToDeactivate);
                                     }
+                                }
+
+                                // The user picks which of the requested fonts are deactivated.
+                                if (fonts.Any())
+                                {
+                                    var deactivateDialog = container.Resolve<PluginDeactivateDialog>();
+                                    var deactivateModel = deactivateDialog.DataContext as PluginDeactivateViewModel;
+                                    deactivateModel.Set = this.Sets.First();
+                                    deactivateModel.Server = server;
+                                    fonts.ForEach(deactivateModel.Fonts.Add);
+                                    deactivateDialog.Owner = container.Resolve<IShell>() as ContentControl;
+                                    deactivateDialog.ShowDialog();
                                 }
                             }
                             else

@@ -2,10 +2,12 @@ using Eldalor.Core;
 using Eldalor.Core.Events;
 using Eldalor.Orm;
 using log4net;
-using Microsoft.Practices.Unity;
+using Unity;
+using Microsoft.Win32;
 using Prism.Commands;
 using Prism.Events;
 using SetModule.Properties;
+using SetModule.Views;
 using System;
 using System.Collections.Generic;
 using System.Data.Entity;
@@ -291,32 +293,36 @@ namespace SetModule.ViewModels
                     "Microsoft Office, Adobe applications and FontAgent." + Environment.NewLine +
                     Environment.NewLine + "Continue with the import?";
                     // A dialog closed without an answer has a null result, which counts as "no".
-                    p.Closed = (se, eo) => { @continue = eo.DialogResult.GetValueOrDefault(); };
+                    // Confirm does not wait for the answer, so the import goes on from here.
+                    p.Closed = (se, eo) =>
+                    {
+                        @continue = eo.DialogResult.GetValueOrDefault();
+
+                        if (@continue)
+                        {
+                            // Saving runs off the UI thread. AddImportedFonts marshals its own progress
+                            // updates through the dispatcher.
+                            Task.Run(() =>
+                            {
+                                AddImportedFonts(fonts);
+                            }).ContinueWith(t =>
+                            {
+                                Importing = false;
+                                // Set only after the save task ends, so the result properties are filled
+                                // before the dialog reports success.
+                                DialogResult = true;
+                            }, syncContext);
+                        }
+                        else
+                        {
+                            Importing = false;
+                            DialogResult = false;
+                        }
+                    };
                     p.Owner = (System.Windows.Controls.ContentControl)Application.Current.MainWindow;
                     p.DialogStartupLocation = WindowStartupLocation.CenterOwner;
                     RadWindow.Confirm(p);
                 });
-
-                if (@continue)
-                {
-                    // Saving runs off the UI thread. AddImportedFonts marshals its own progress
-                    // updates through the dispatcher.
-                    Task.Run(() =>
-                    {
-                        AddImportedFonts(fonts);
-                    }).ContinueWith(t =>
-                    {
-                        Importing = false;
-                        // Set only after the save task ends, so the result properties are filled
-                        // before the dialog reports success.
-                        DialogResult = true;
-                    }, syncContext);
-                }
-                else
-                {
-                    Importing = false;
-                    DialogResult = false;
-                }
             }
             else
             {
@@ -347,6 +353,120 @@ namespace SetModule.ViewModels
             if (DialogResult.GetValueOrDefault() == false)
             {
                 tokenSource.Cancel();
+            }
+            else
+            {
+                ShowResults(ImportedSet, ExistingFonts, CorruptFonts);
+            }
+        }
+
+        /// <summary>
+        /// Builds the report text, shows it, optionally saves it, and then publishes the new fonts.
+        /// Each list shows at most 1000 entries.
+        /// </summary>
+        protected void ShowResults(FaFontSet importedSet, List<FaFont> existingFonts, List<FaFont> badFonts)
+        {
+            var resultsText = new StringBuilder();
+            resultsText.Append("Created:  ")
+                .Append(Environment.NewLine)
+                .Append("\t").Append("Font Agent 10")
+                .Append(Environment.NewLine)
+                .Append("\t").Append(DateTime.Now.ToShortDateString())
+                .Append(Environment.NewLine)
+                .Append(Environment.NewLine).Append("Summary:  ")
+                .Append(Environment.NewLine)
+                .Append("\t").Append("Imported " + importedSet.FaFonts.Count + " fonts")
+                .Append(Environment.NewLine)
+                .Append(Environment.NewLine).Append("Errors:")
+                .Append(Environment.NewLine);
+            // Corrupt fonts take priority: if there are any, the path errors from the scan are
+            // left out of this report.
+            if (badFonts.Any())
+            {
+                resultsText.Append("\t").Append("Found " + badFonts.Count + " corrupt fonts")
+                    .Append(Environment.NewLine);
+
+                foreach (var f in badFonts.OrderBy(f => f.FontName).Take(1000))
+                {
+                    resultsText.Append("\t");
+                    // Empty fields are skipped so that missing names do not leave stray ", "
+                    // separators.
+                    if (!string.IsNullOrEmpty(f.FontName)) resultsText.Append(f.FontName).Append(", ");
+                    if (!string.IsNullOrEmpty(f.FamilyName)) resultsText.Append(f.FamilyName).Append(", ");
+                    if (!string.IsNullOrEmpty(f.FoundryName)) resultsText.Append(f.FoundryName).Append(", ");
+                    if (!string.IsNullOrEmpty(f.FontFile)) resultsText.Append(f.FontFile);
+                    resultsText.Append(Environment.NewLine);
+                }
+            }
+            else if (ErrorReport.ToString().Length > 0)
+            {
+                resultsText.Append(ErrorReport.ToString());
+            }
+            else
+            {
+                resultsText.Append("\t").Append("No errors");
+                resultsText.Append(Environment.NewLine);
+            }
+
+            resultsText.Append(Environment.NewLine).Append("Duplicates:")
+                .Append(Environment.NewLine);
+            if (existingFonts.Any())
+            {
+                resultsText.Append("\t").Append("Found " + existingFonts.Count + " duplicate fonts")
+                    .Append(Environment.NewLine);
+                foreach (var f in existingFonts.OrderBy(f => f.FontName).Take(1000))
+                {
+                    resultsText.Append("\t").Append(f.FontName).Append(", ").Append(f.FamilyName).Append(", ")
+                        .Append(f.FoundryName).Append(", ").Append(f.FontFile);
+                    resultsText.Append(Environment.NewLine);
+                }
+            }
+            else
+            {
+                resultsText.Append("\t").Append("No duplicates");
+                resultsText.Append(Environment.NewLine);
+            }
+
+            resultsText.Append(Environment.NewLine).Append("Details:")
+                .Append(Environment.NewLine);
+            resultsText.Append("\t").Append("Imported fonts in CSV format")
+                .Append(Environment.NewLine);
+            resultsText.Append("\t").Append("\t").Append("FontName, FamilyName, FoundryName, File")
+                .Append(Environment.NewLine)
+                .Append(Environment.NewLine);
+            foreach (var f in importedSet.FaFonts.OrderBy(f => f.FontName).Take(1000))
+            {
+                resultsText.Append("\t").Append(f.FontName).Append(", ").Append(f.FamilyName).Append(", ")
+                    .Append(f.FoundryName).Append(", ").Append(f.FontFile);
+                resultsText.Append(Environment.NewLine);
+            }
+
+            ImportResultsView dialog = container.Resolve<ImportResultsView>();
+            // The owner is set only if the shell resolves to a ContentControl; otherwise it stays
+            // null.
+            dialog.Owner = container.Resolve<IShell>() as System.Windows.Controls.ContentControl;
+            (dialog.DataContext as ImportResultsViewModel).ImportResultsText = resultsText.ToString();
+            dialog.ShowDialog();
+
+            if (dialog.DialogResult ?? false)
+            {
+                var fd = new SaveFileDialog();
+                fd.FileName = "ImportResults.txt";
+                fd.Filter = "Text files (*.txt)|*.txt|All files (*.*)|*.*";
+
+                var result = fd.ShowDialog();
+                if (result ?? false)
+                {
+                    PrintResults(fd.FileName, importedSet, existingFonts, badFonts);
+                }
+            }
+
+            // The events are published only after the user closes the report, and only when the
+            // set is not empty.
+            if (importedSet.FaFonts.Any())
+            {
+                eventAggregator.GetEvent<FontsAddedEvent>().Publish(importedSet.FaFonts.ToList());
+                eventAggregator.GetEvent<ImportSetAddedEvent>().Publish(importedSet);
             }
         }
 
@@ -455,7 +575,7 @@ namespace SetModule.ViewModels
 
             var set = new FaFontSet
             {
-                SetType = (int)SetType.Imported,
+                SetType = (int)EntityEnums.SetType.ImportFontsSet,
                 Gid = Guid.NewGuid().ToString().ToUpper(),
                 SetName = DateTime.Now.ToString(),
                 Created = DateTime.Now,
@@ -520,13 +640,12 @@ namespace SetModule.ViewModels
                             {
                                 fontsImported = true;
                                 fontsToAdd.Add(f);
+                                fileSize += f.FileSize;
                             }
                             else
                             {
                                 existingFonts.Add(f);
                             }
-
-                            fileSize += f.FileSize;
                         }
                         else
                         {
@@ -540,8 +659,7 @@ namespace SetModule.ViewModels
                     // The set row is only added when at least one new font exists.
                     if (fontsImported)
                     {
-                        // This total sums every valid font counted in the loop, duplicates
-                        // included.
+                        // The total of the new fonts, the ones the set holds.
                         set.FileSize = fileSize;
                         db.FaFontSets.Add(set);
                         db.SaveChanges();

@@ -1,8 +1,8 @@
 using Eldalor.Core.Events;
 using Eldalor.Orm;
 using log4net;
-using Microsoft.Practices.ServiceLocation;
-using Microsoft.Practices.Unity;
+using CommonServiceLocator;
+using Unity;
 using Prism.Commands;
 using Prism.Events;
 using Prism.Regions;

@@ -2,9 +2,9 @@ namespace SetModule.ViewModels
 {
     using Eldalor.Core;
     using Eldalor.Orm;
-    using Eldalor.Orm.EntityEnums;
+    using static Eldalor.Orm.EntityEnums;
     using Eldalor.Properties;
-    using Microsoft.Practices.Unity;
+    using Unity;
     using Prism.Events;
     using Prism.Regions;
     using System;

@@ -9,9 +9,9 @@ using Eldalor.Core;
 using Eldalor.Core.Events;
 using Utilities;
 using Eldalor.Orm;
-using Eldalor.Orm.EntityEnums;
+using static Eldalor.Orm.EntityEnums;
 using Eldalor.Properties;
-using Microsoft.Practices.Unity;
+using Unity;
 using Prism.Commands;
 using Prism.Events;
 using Prism.Regions;
@@ -136,9 +136,8 @@ namespace SetModule.ViewModels
                 {
                     if (eo.DialogResult == true)
                     {
-                        // Only top-level sets are searched, so Single throws when the selected set
-                        // is a subset.
-                        var item = Sets.Single(s => s.SetId == SelectedSet.SetId);
+                        // Subsets are searched too, so a subset can be renamed.
+                        var item = Sets.Flatten(s => s.Sets).Single(s => s.SetId == SelectedSet.SetId);
                         item.Name = eo.PromptResult;
                     }
                 },
@@ -154,9 +153,9 @@ namespace SetModule.ViewModels
             if (SelectedSet == null)
                 return;
             List<FaFontSet> flattenedList = SelectedSet.Sets.Flatten(s => s.Sets).ToList();
-            // The parent is searched for only among top-level Sets, so for a deeper nested set it
-            // is null and the set is removed from the top level instead.
-            FaFontSet parent = String.IsNullOrEmpty(SelectedSet.ParentGuid) ? null : Sets.FirstOrDefault(s => s.Gid == SelectedSet.ParentGuid);
+            // The parent is searched for at every depth; a top-level set has none and is removed
+            // from Sets.
+            FaFontSet parent = String.IsNullOrEmpty(SelectedSet.ParentGuid) ? null : Sets.Flatten(s => s.Sets).FirstOrDefault(s => s.Gid == SelectedSet.ParentGuid);
 
             // Add last because the others in the list are actually nested within this one, need to make sure we
             // process the actual nested sets first.
@@ -429,18 +428,19 @@ namespace SetModule.ViewModels
                     sourceSet.ParentGuid = destSet.ParentGuid;
 
                 context.SaveChanges();
-                // The moved set is added at its new place, but it is not removed from its old
-                // position in Sets.
+                // The listed set moves with its subsets: it leaves its old place and is added at
+                // its new one, whose parent may be at any depth.
+                var movedSet = (FaFontSet)model.Source;
+                movedSet.ParentGuid = sourceSet.ParentGuid;
+                Remove(movedSet.SetId);
                 if (String.IsNullOrEmpty(sourceSet.ParentGuid))
                 {
-                    Sets.Add(sourceSet);
+                    Sets.Add(movedSet);
                 }
                 else
                 {
-                    // The parent is looked up only among top-level sets, so a drop beside a nested
-                    // set makes Single throw.
-                    var parent = Sets.Single(s => s.Gid == sourceSet.ParentGuid);
-                    parent.Sets.Add(sourceSet);
+                    var parent = Sets.Flatten(s => s.Sets).Single(s => s.Gid == sourceSet.ParentGuid);
+                    parent.Sets.Add(movedSet);
                 }
             }
         }
@@ -506,9 +506,8 @@ namespace SetModule.ViewModels
                             destinationSet.FileSize += entity.FileSize;
                         }
                     });
-                    // This overwrites the stored FileSize with the size of the newly added fonts
-                    // only; the sizes of fonts already in the set are not counted here.
-                    set.FileSize = fileSize;
+                    // The newly added fonts' size is added to the stored total.
+                    set.FileSize += fileSize;
                     context.SaveChanges();
                 }
 

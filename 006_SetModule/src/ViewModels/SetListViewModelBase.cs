@@ -3,7 +3,7 @@ using Eldalor.Core.Events;
 using Eldalor.Orm;
 using Eldalor.Properties;
 using log4net;
-using Microsoft.Practices.Unity;
+using Unity;
 using Prism.Commands;
 using Prism.Events;
 using Prism.Regions;
@@ -14,12 +14,12 @@ using System.Collections.Generic;
 using System.Collections.ObjectModel;
 using System.Data.Entity;
 using System.Linq;
-using System.Linq.Dynamic;
 using System.Security.Policy;
 using System.Text;
 using System.Threading.Tasks;
 using System.Windows;
 using System.Windows.Controls;
+using System.Windows.Data;
 using System.Windows.Media;
 using Telerik.Windows.Controls;
 using Telerik.Windows.Data;
@@ -109,7 +109,7 @@ namespace SetModule.ViewModels
 
             // Subscribe to user control events
             eventAggregator.GetEvent<SelectSetEvent>().Subscribe(OnSelectSet, ThreadOption.UIThread, false,
-                e => Sets != null && e != null && Sets.Any(s => s.SetId == e.SetId));
+                e => Sets != null && e != null && Sets.Flatten(s => s.Sets).Any(s => s.SetId == e.SetId));
 
             // Only the instance whose SetType equals the published type reacts. See
             // OnSelectSetType for how an empty list passes the request on.
@@ -129,6 +129,7 @@ namespace SetModule.ViewModels
             eventAggregator.GetEvent<SharingCompletedEvent>().Subscribe(OnSharingCompleted);
             eventAggregator.GetEvent<FontCollectionChangedEvent>().Subscribe(OnFontCollectionChanged);
             eventAggregator.GetEvent<ActivateSetEvent>().Subscribe(OnActivateSet);
+            eventAggregator.GetEvent<SearchSetsEvent>().Subscribe(OnSearchSets);
 
             AddCommand = new DelegateCommand(OnAdd);
             EditCommand = new DelegateCommand(OnEdit);
@@ -225,7 +226,7 @@ namespace SetModule.ViewModels
                 if (fonts.Count > 10)
                 {
                     d.Clear();
-                    d.Append(active ? fonts.Count.ToString() + " fonts activated" : fonts.Count.ToString() + " deactivated");
+                    d.Append(active ? fonts.Count.ToString() + " fonts activated" : fonts.Count.ToString() + " fonts deactivated");
                 }
                 return d.ToString();
             });
@@ -374,8 +375,8 @@ namespace SetModule.ViewModels
 
         protected virtual void OnSelectSet(FaFontSet set)
         {
-            // SingleOrDefault throws if two sets share the same SetId.
-            FaFontSet foundSet = Sets.SingleOrDefault(s => s.SetId == set.SetId);
+            // SingleOrDefault throws if two sets share the same SetId. Subsets are searched too.
+            FaFontSet foundSet = Sets.Flatten(s => s.Sets).SingleOrDefault(s => s.SetId == set.SetId);
             if (foundSet != null)
             {
                 SelectedSet = foundSet;
@@ -521,10 +522,21 @@ namespace SetModule.ViewModels
         protected void OnClearSetSelection(FaFontSet set)
         {
             // The selection is cleared only when the newly selected set, matched by Gid, does not
-            // belong to this list.
-            if (Sets != null && !Sets.Any(s => s.Gid == set.Gid))
+            // belong to this list, subsets included.
+            if (Sets != null && !Sets.Flatten(s => s.Sets).Any(s => s.Gid == set.Gid))
             {
                 SelectedSet = null;
+            }
+        }
+
+        /// <summary>
+        /// Shows only the sets whose name contains the search text; empty text shows them all.
+        /// </summary>
+        private void OnSearchSets(string text)
+        {
+            if (Sets != null)
+            {
+                CollectionViewSource.GetDefaultView(Sets).Filter = s => string.IsNullOrEmpty(text) || ((FaFontSet)s).SetName.IndexOf(text, StringComparison.OrdinalIgnoreCase) >= 0;
             }
         }
 

@@ -6,7 +6,7 @@ using System;
 using System.Collections.Generic;
 using System.Reflection;
 using Telerik.Windows.Controls;
-using Eldalor.Core.Enums;
+using static Eldalor.Core.Enums;
 using Eldalor.Orm;
 
 namespace SetModule.ViewModels

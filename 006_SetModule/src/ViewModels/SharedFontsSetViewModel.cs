@@ -1,8 +1,8 @@
 using Eldalor.Core;
 using Eldalor.Core.Events;
 using Eldalor.Orm;
-using Eldalor.Orm.EntityEnums;
-using Microsoft.Practices.Unity;
+using static Eldalor.Orm.EntityEnums;
+using Unity;
 using Prism.Events;
 using Prism.Regions;
 using System;

@@ -15,6 +15,8 @@ namespace SetModule.Views
         {
             this.InitializeComponent();
             this.DataContext = viewModel;
+            // The first set view to load starts the Shell's font loading.
+            this.Loaded += (s, e) => viewModel.ViewLoadedCommand.Execute(null);
         }
     }
 }

@@ -18,6 +18,8 @@ namespace SetModule.Views
             this.InitializeComponent();
 
             this.DataContext = viewModel;
+            // OK and Cancel answer through the model; the window closes with that answer.
+            viewModel.PropertyChanged += (s, e) => { if (e.PropertyName == "DialogResult") DialogResult = viewModel.DialogResult; };
         }
     }
 }

@@ -1,6 +1,7 @@
 using Eldalor.Orm;
 using SourceModule.ViewModels;
 using System.Collections.Generic;
+using System.Collections.ObjectModel;
 using System.ComponentModel;
 using System.Linq;
 using System.Windows;
@@ -9,7 +10,6 @@ using Telerik.Windows.Controls;
 using Telerik.Windows.Controls.Data.DataFilter;
 using Telerik.Windows.Controls.GridView;
 using Telerik.Windows.Data;
-using Telerik.Windows.DragDrop.Behaviors;
 namespace SetModule.Views
 {
     /// <summary>
@@ -43,16 +43,27 @@ namespace SetModule.Views
             // passes through FilterDescriptorsPropertyChanged.
             this.FontDataFilter.FilterDescriptors.PropertyChanged += this.FilterDescriptorsPropertyChanged;
             this.FontDataFilter.FilterDescriptors.LogicalOperator = model.LogicalOperator;
+            // The filter rows are the model's criteria: the saved ones are shown here, and the
+            // rows the user edits are the ones the model searches with and saves.
+            this.FontDataFilter.FilterDescriptors.CollectionChanged += (s, e) => model.FilterDescriptors = new ObservableCollection<FilterDescriptor>(this.FontDataFilter.FilterDescriptors.OfType<FilterDescriptor>());
+            foreach (var descriptor in model.FilterDescriptors.ToList())
+            {
+                this.FontDataFilter.FilterDescriptors.Add(descriptor);
+            }
         }
 
         private void FilterDescriptorsPropertyChanged(object sender, PropertyChangedEventArgs e)
         {
-            // The grid's first descriptor is taken as the composite root. Its operator is toggled,
-            // not copied, so each notification inverts it exactly once.
+            // The model and the grid's first descriptor, taken as the composite root, follow the data
+            // filter's operator.
+            if (e.PropertyName == "LogicalOperator")
+            {
+                ((FontSearchViewModel)this.DataContext).LogicalOperator = this.FontDataFilter.FilterDescriptors.LogicalOperator;
+            }
             if (e.PropertyName == "LogicalOperator" && ((GridViewDataControl)this.FontGridView).FilterDescriptors.Any())
             {
                 var rootOperator = ((GridViewDataControl)this.FontGridView).FilterDescriptors.First() as CompositeFilterDescriptor;
-                rootOperator.LogicalOperator = rootOperator.LogicalOperator == FilterCompositionLogicalOperator.And ? FilterCompositionLogicalOperator.Or : FilterCompositionLogicalOperator.And;
+                rootOperator.LogicalOperator = this.FontDataFilter.FilterDescriptors.LogicalOperator;
             }
         }
         /// <summary>

@@ -18,6 +18,11 @@ namespace SetModule.Views
 
             // Set after InitializeComponent so the XAML progress bar binds to this model.
             DataContext = model;
+            // The model starts the scan when the dialog shows, closes it by setting DialogResult,
+            // and is told when it has closed.
+            Loaded += (s, e) => model.ViewLoadedCommand.Execute(null);
+            model.PropertyChanged += (s, e) => { if (e.PropertyName == "DialogResult") Close(); };
+            Closed += (s, e) => model.ClosedCommand.Execute(null);
         }
     }
 }

@@ -20,6 +20,8 @@ namespace SetModule.Views
             InitializeComponent();
 
             DataContext = context;
+            // OK and Cancel answer through the model; the window closes with that answer.
+            context.PropertyChanged += (s, e) => { if (e.PropertyName == "DialogResult") DialogResult = context.DialogResult; };
         }
 
         #endregion

@@ -1,7 +1,6 @@
 using System.Windows.Controls;
 using System.Windows;
 using Telerik.Windows.DragDrop;
-using Telerik.Windows.DragDrop.Behaviors;
 using SetModule.ViewModels;
 
 namespace SetModule.Views

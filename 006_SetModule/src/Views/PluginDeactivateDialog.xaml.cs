@@ -1,4 +1,7 @@
+using Eldalor.Orm;
 using SetModule.ViewModels;
+using System.Collections.ObjectModel;
+using System.Linq;
 using Telerik.Windows.Controls;
 
 namespace SetModule.Views
@@ -14,6 +17,10 @@ namespace SetModule.Views
 
             // Set after InitializeComponent so the font grid binds to this model.
             DataContext = viewModel;
+            // The fonts picked in the grid are the ones Deactivate acts on; either command closes
+            // the window.
+            Fonts.SelectionChanged += (s, e) => viewModel.SelectedFonts = new ObservableCollection<FaFont>(Fonts.SelectedItems.Cast<FaFont>());
+            viewModel.PropertyChanged += (s, e) => { if (e.PropertyName == "DialogResult") DialogResult = viewModel.DialogResult; };
         }
     }
 }

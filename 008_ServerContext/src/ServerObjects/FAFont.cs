@@ -2,7 +2,6 @@ using System;
 using System.Collections.Generic;
 using System.Data.Common;
 using Eldalor.Core;
-using Eldalor.Core.DataModel;
 using Eldalor.Orm;
 
 namespace ServerContext.ServerObjects

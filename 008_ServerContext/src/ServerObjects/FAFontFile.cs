@@ -1,6 +1,5 @@
 using System;
 using System.Data.Common;
-using Eldalor.Core.DataModel;
 using System.IO;
 using Eldalor.Orm;
 

@@ -1,4 +1,3 @@
-using Eldalor.Core.DataModel;
 using Eldalor.Orm;
 
 namespace ServerContext.ServerObjects

@@ -1,5 +1,4 @@
 using System.Data.Common;
-using Eldalor.Core.DataModel;
 using Eldalor.Orm;
 
 namespace ServerContext.ServerObjects

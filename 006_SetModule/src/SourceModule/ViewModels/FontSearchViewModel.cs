@@ -1,5 +1,5 @@
 using Eldalor.Orm;
-using Microsoft.Practices.ServiceLocation;
+using CommonServiceLocator;
 using Prism.Commands;
 using Prism.Events;
 using Prism.Regions;

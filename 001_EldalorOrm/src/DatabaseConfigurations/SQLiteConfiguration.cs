@@ -1,0 +1,25 @@
+using System.Data.Entity;
+using System.Data.Entity.Core.Common;
+using System.Data.SQLite;
+using System.Data.SQLite.EF6;
+
+namespace Eldalor.Orm.DatabaseConfigurations
+{
+    #region SQLiteConfiguration
+
+    /// <summary>
+    /// Registers the SQLite provider with Entity Framework in code, so the application's config
+    /// file needs no provider entries.
+    /// </summary>
+    public class SQLiteConfiguration : DbConfiguration
+    {
+        public SQLiteConfiguration()
+        {
+            SetProviderFactory("System.Data.SQLite", SQLiteFactory.Instance);
+            SetProviderFactory("System.Data.SQLite.EF6", SQLiteProviderFactory.Instance);
+            SetProviderServices("System.Data.SQLite", (DbProviderServices)SQLiteProviderFactory.Instance.GetService(typeof(DbProviderServices)));
+        }
+    }
+
+    #endregion
+}

@@ -1,0 +1,8 @@
+namespace FontModule.ViewModels {
+  /// <summary>
+  /// The text typed into the tag suggestion box, which AddTagCommand2 adds as a tag.
+  /// </summary>
+  public class SuggestProvider {
+    public string SearchText { get; set; }
+  }
+}

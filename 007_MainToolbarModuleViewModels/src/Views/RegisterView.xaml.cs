@@ -1,0 +1,43 @@
+using System.ComponentModel;
+using System.Windows;
+using MainToolbarModule.ViewModels;
+using Telerik.Windows.Controls;
+
+namespace MainToolbarModule.Views
+{
+    /// <summary>
+    /// The sign-in dialog. Callers set Owner and call ShowDialog, then read the view model's
+    /// DialogResult; the dialog closes itself once the view model sets it.
+    /// </summary>
+    public partial class RegisterView : RadWindow
+    {
+        private readonly RegisterViewModel viewModel;
+
+        public RegisterView(RegisterViewModel viewModel)
+        {
+            InitializeComponent();
+
+            this.viewModel = viewModel;
+            DataContext = viewModel;
+
+            // The password box has no bindable password, so it is filled from the saved password
+            // here and every change is handed back in OnPasswordChanged.
+            PasswordBox.Password = viewModel.Password;
+            viewModel.PropertyChanged += OnViewModelPropertyChanged;
+        }
+
+        private void OnPasswordChanged(object sender, RoutedEventArgs e)
+        {
+            viewModel.Password = PasswordBox.Password;
+        }
+
+        private void OnViewModelPropertyChanged(object sender, PropertyChangedEventArgs e)
+        {
+            if (e.PropertyName == nameof(RegisterViewModel.DialogResult) && viewModel.DialogResult.HasValue)
+            {
+                DialogResult = viewModel.DialogResult;
+                Close();
+            }
+        }
+    }
+}

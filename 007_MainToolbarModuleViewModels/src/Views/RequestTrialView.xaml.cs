@@ -1,0 +1,33 @@
+using System.ComponentModel;
+using MainToolbarModule.ViewModels;
+using Telerik.Windows.Controls;
+
+namespace MainToolbarModule.Views
+{
+    /// <summary>
+    /// The trial request form, opened from the sign-in dialog. It closes itself once the view
+    /// model sets DialogResult.
+    /// </summary>
+    public partial class RequestTrialView : RadWindow
+    {
+        private readonly RequestTrialViewModel viewModel;
+
+        public RequestTrialView(RequestTrialViewModel viewModel)
+        {
+            InitializeComponent();
+
+            this.viewModel = viewModel;
+            DataContext = viewModel;
+            viewModel.PropertyChanged += OnViewModelPropertyChanged;
+        }
+
+        private void OnViewModelPropertyChanged(object sender, PropertyChangedEventArgs e)
+        {
+            if (e.PropertyName == nameof(RequestTrialViewModel.DialogResult) && viewModel.DialogResult.HasValue)
+            {
+                DialogResult = viewModel.DialogResult;
+                Close();
+            }
+        }
+    }
+}

@@ -1,0 +1,29 @@
+// Stand-in for Prism: a region and its view collections, written from their callers in this tree.
+using System.Collections.Generic;
+using System.Collections.Specialized;
+
+namespace Prism.Regions
+{
+    public interface IRegion
+    {
+        string Name { get; set; }
+
+        IViewsCollection Views { get; }
+
+        IViewsCollection ActiveViews { get; }
+
+        RegionBehaviorCollection Behaviors { get; }
+
+        void Add(object view);
+
+        void Remove(object view);
+
+        void Activate(object view);
+
+        void Deactivate(object view);
+    }
+
+    public interface IViewsCollection : IEnumerable<object>, INotifyCollectionChanged
+    {
+    }
+}

@@ -1,0 +1,107 @@
+namespace FontAgent.Tests.Server
+{
+    using System;
+    using System.Collections.Generic;
+    using System.Threading.Tasks;
+    using CommonServiceLocator;
+    using Eldalor.Orm;
+    using Eldalor.Properties;
+    using Newtonsoft.Json.Linq;
+    using ServerContext;
+    using ServerContext.ServerObjects;
+    using Xunit;
+
+    /// <summary>
+    /// Sign-in, trial, password reset, client settings and usage reports through ServerDataContext,
+    /// against the server stand-in on a free loopback port, with the program's own settings
+    /// service.
+    /// </summary>
+    [Collection("ServerDataContext")]
+    public class ServerDataContextTests : IDisposable
+    {
+        private static readonly Dictionary<string, object> clientSettings = new Dictionary<string, object>
+        {
+            ["authenticationServerUrl"] = "http://localhost:1/auth",
+            ["isManagedClient"] = true,
+            ["syncIntervalInHours"] = 6,
+            ["hideSystemFonts"] = "true"
+        };
+
+        private readonly FAServer.Server server = new FAServer.Server(clientSettings);
+        private readonly ISettingsService settings = new FontAgent.SettingsService();
+        private readonly ServerDataContext context;
+
+        public ServerDataContextTests()
+        {
+            // ServerDataContext takes the settings service from the service locator.
+            ServiceLocator.SetLocatorProvider(() => new SettingsLocator(settings));
+            server.Start();
+            settings.SoftwareRegistration = new SoftwareRegistration();
+            context = ServerDataContext.GetInstance(server.BaseAddress);
+        }
+
+        public void Dispose()
+        {
+            server.Stop();
+        }
+
+        [Fact]
+        public async Task ARefusedSignInReachesTheCaller()
+        {
+            var error = await Assert.ThrowsAnyAsync<Exception>(() => context.Register("anne@example.com", "secret"));
+
+            Assert.Equal("Software registration is not available on this server.", error.Message);
+            Assert.False(context.SoftwareRegistration.IsValid);
+        }
+
+        [Fact]
+        public async Task TrialAndPasswordResetAreRefused()
+        {
+            var trial = await Assert.ThrowsAnyAsync<Exception>(() => context.RequestTrial("Example", "Anne", "", "Smith", "anne@example.com"));
+            var reset = await Assert.ThrowsAnyAsync<Exception>(() => context.ResetPassword("anne@example.com"));
+
+            Assert.Equal("Trial requests are not available on this server.", trial.Message);
+            Assert.Equal("Password reset is not available on this server.", reset.Message);
+        }
+
+        [Fact]
+        public async Task ClientSettingsComeBackAsTheServerHoldsThem()
+        {
+            var json = await context.GetClientSettings(server.BaseAddress, "anne@example.com");
+
+            Assert.True(JToken.DeepEquals(JObject.FromObject(clientSettings), JObject.Parse(json)));
+        }
+
+        [Fact]
+        public async Task UsageRowsSentAreAccepted()
+        {
+            context.SoftwareRegistration = new SoftwareRegistration
+            {
+                Activation = new Dictionary<string, string> { ["CustomerId"] = "3", ["MachineId"] = "5", ["UserId"] = "7" }
+            };
+            var usage = new FaFontUsage { ServerFontId = 11, CreatedOn = DateTime.Now, UsageType = 1 };
+
+            Assert.True(await context.UpdateFontUsage("anne@example.com", new List<FAFontUsage> { new FAFontUsage(usage) }));
+        }
+
+        private class SettingsLocator : ServiceLocatorImplBase
+        {
+            private readonly ISettingsService settings;
+
+            public SettingsLocator(ISettingsService settings)
+            {
+                this.settings = settings;
+            }
+
+            protected override object DoGetInstance(Type serviceType, string key)
+            {
+                return settings;
+            }
+
+            protected override IEnumerable<object> DoGetAllInstances(Type serviceType)
+            {
+                yield return settings;
+            }
+        }
+    }
+}
