@@ -124,6 +124,10 @@ namespace FAServer
             {
                 return clientSettings;
             }
+            if (path == "/json/signIn")
+            {
+                return Refusal("Sign-in is not available on this server.");
+            }
             if (!path.StartsWith("/FAServer/json/"))
             {
                 return null;

@@ -483,14 +483,16 @@ namespace FontAgent.ViewModels
                         success = await context.Register(settingsService.User, new Cipher().DecryptString(settingsService.Password)) == "RETURN_CODE_SOFTWARE_ACTIVATION";
                     }
 
-                    settingsService.Server = context.ServerNameOrIP;
-                    settingsService.User = context.SoftwareRegistration.EmailAddress;
-                    settingsService.Password = context.SoftwareRegistration.Password;
-                    settingsService.SoftwareRegistration = context.SoftwareRegistration;
-                    // LastLogin is refreshed on every non-Azure attempt that does not throw,
-                    // including a failed or skipped Register, so the caller's one-month test
-                    // mostly turns on an empty LastLogin or an invalid registration.
-                    settingsService.LastLogin = DateTime.Now.ToString();
+                    // Only a registration the server accepted replaces the stored one and
+                    // refreshes LastLogin.
+                    if (success)
+                    {
+                        settingsService.Server = context.ServerNameOrIP;
+                        settingsService.User = context.SoftwareRegistration.EmailAddress;
+                        settingsService.Password = context.SoftwareRegistration.Password;
+                        settingsService.SoftwareRegistration = context.SoftwareRegistration;
+                        settingsService.LastLogin = DateTime.Now.ToString();
+                    }
                 }
                 catch (OperationCanceledException)
                 {

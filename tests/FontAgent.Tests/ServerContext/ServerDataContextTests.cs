@@ -16,7 +16,7 @@ namespace FontAgent.Tests.Server
     /// against the server stand-in on a free loopback port, with the program's own settings
     /// service.
     /// </summary>
-    [Collection("ServerDataContext")]
+    [Collection("SharedState")]
     public class ServerDataContextTests : IDisposable
     {
         private static readonly Dictionary<string, object> clientSettings = new Dictionary<string, object>
@@ -34,7 +34,7 @@ namespace FontAgent.Tests.Server
         public ServerDataContextTests()
         {
             // ServerDataContext takes the settings service from the service locator.
-            ServiceLocator.SetLocatorProvider(() => new SettingsLocator(settings));
+            ServiceLocator.SetLocatorProvider(() => new InstanceLocator(settings));
             server.Start();
             settings.SoftwareRegistration = new SoftwareRegistration();
             context = ServerDataContext.GetInstance(server.BaseAddress);
@@ -82,26 +82,6 @@ namespace FontAgent.Tests.Server
             var usage = new FaFontUsage { ServerFontId = 11, CreatedOn = DateTime.Now, UsageType = 1 };
 
             Assert.True(await context.UpdateFontUsage("anne@example.com", new List<FAFontUsage> { new FAFontUsage(usage) }));
-        }
-
-        private class SettingsLocator : ServiceLocatorImplBase
-        {
-            private readonly ISettingsService settings;
-
-            public SettingsLocator(ISettingsService settings)
-            {
-                this.settings = settings;
-            }
-
-            protected override object DoGetInstance(Type serviceType, string key)
-            {
-                return settings;
-            }
-
-            protected override IEnumerable<object> DoGetAllInstances(Type serviceType)
-            {
-                yield return settings;
-            }
         }
     }
 }

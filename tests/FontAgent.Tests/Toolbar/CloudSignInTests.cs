@@ -16,7 +16,7 @@ namespace FontAgent.Tests.Toolbar
     /// The cloud sign-in and what a sign-in hands on, against the server stand-in on a free
     /// loopback port, with the program's own settings service.
     /// </summary>
-    [Collection("ServerDataContext")]
+    [Collection("SharedState")]
     public class CloudSignInTests : IDisposable
     {
         private readonly FAServer.Server server = new FAServer.Server();
@@ -25,7 +25,7 @@ namespace FontAgent.Tests.Toolbar
         public CloudSignInTests()
         {
             // ServerDataContext takes the settings service from the service locator.
-            ServiceLocator.SetLocatorProvider(() => new SettingsLocator(settings));
+            ServiceLocator.SetLocatorProvider(() => new InstanceLocator(settings));
             server.Start();
 
             settings.Server = server.BaseAddress;
@@ -45,7 +45,9 @@ namespace FontAgent.Tests.Toolbar
             settings.AuthorizationServer = server.BaseAddress;
             settings.AuthorizationEmail = "anne@example.com";
 
-            await Assert.ThrowsAnyAsync<Exception>(() => new OidcService(settings).SignIn());
+            var refusal = await Assert.ThrowsAnyAsync<Exception>(() => new OidcService(settings).SignIn());
+
+            Assert.Contains("Sign-in is not available", refusal.Message);
 
             Assert.False(settings.SoftwareRegistration.IsValid);
             Assert.Equal(string.Empty, settings.User);
@@ -66,26 +68,6 @@ namespace FontAgent.Tests.Toolbar
             Assert.Equal("anne@example.com", usage.User);
             Assert.True(usage.Registration.IsValid);
             GC.KeepAlive(ribbon);
-        }
-
-        private class SettingsLocator : ServiceLocatorImplBase
-        {
-            private readonly ISettingsService settings;
-
-            public SettingsLocator(ISettingsService settings)
-            {
-                this.settings = settings;
-            }
-
-            protected override object DoGetInstance(Type serviceType, string key)
-            {
-                return settings;
-            }
-
-            protected override IEnumerable<object> DoGetAllInstances(Type serviceType)
-            {
-                return new object[] { settings };
-            }
         }
     }
 }
