@@ -96,6 +96,7 @@ namespace FontModule.ViewModels
 			eventAggregator.GetEvent<ShareFontsEvent>().Subscribe(share => { if (IsPaneSelected) OnShareFonts(share); });
 			eventAggregator.GetEvent<SelectAllFontsEvent>().Subscribe(OnSelectAllFonts);
 			eventAggregator.GetEvent<OpenContainingFolderEvent>().Subscribe(OnOpenContainingFolder);
+			eventAggregator.GetEvent<AllFontsLoadedEvent>().Subscribe(fonts => { if (Set != null) OnSetSelectionChanged(Set); });
 		}
 
 		protected override void OnSetSelectionChanged(FaFontSet set)

@@ -128,6 +128,7 @@ namespace SetModule.ViewModels
             eventAggregator.GetEvent<FontsAddedEvent>().Subscribe(OnFontsAdded);
             eventAggregator.GetEvent<SharingCompletedEvent>().Subscribe(OnSharingCompleted);
             eventAggregator.GetEvent<FontCollectionChangedEvent>().Subscribe(OnFontCollectionChanged);
+            eventAggregator.GetEvent<AllFontsLoadedEvent>().Subscribe(fonts => OnFontCollectionChanged());
             eventAggregator.GetEvent<ActivateSetEvent>().Subscribe(OnActivateSet);
             eventAggregator.GetEvent<SearchSetsEvent>().Subscribe(OnSearchSets);
 
