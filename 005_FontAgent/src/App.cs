@@ -102,7 +102,7 @@ namespace FontAgent
                 }
                 else
                 {
-                    Current.ShutdownMode = ShutdownMode.OnMainWindowClose;
+                    Current.ShutdownMode = ShutdownMode.OnExplicitShutdown;
                     // A fresh install always uses the default folder, replacing any configured
                     // database and fonts paths, and saves them at once.
                     string databasePath = System.IO.Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.ApplicationData), "Example Vendor", "FontAgent 9");
