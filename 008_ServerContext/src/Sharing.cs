@@ -53,6 +53,20 @@ namespace ServerContext
         }
 
         /// <summary>
+        /// Uploads the fonts with their files and tags and pushes the fonts' tags as joins, and
+        /// marks the fonts shared.
+        /// </summary>
+        public async Task ShareObjects(string user, string password, List<FaFont> fonts)
+        {
+            using (var db = new EldalorEntityFactory().GetEntities())
+            {
+                var ids = fonts.Select(f => f.FontId).ToList();
+                await PushFonts(db.FaFonts.Include("FaFontFiles").Include("FaTags").Where(f => ids.Contains(f.FontId)).ToList());
+                db.SaveChanges();
+            }
+        }
+
+        /// <summary>
         /// Brings the sets shared on the server into the library: new ones are added, changed ones
         /// (every one on a full sync) are read again, and those gone from the server are removed
         /// with the fonts no other set holds. Only fonts whose files are on the server come in.
@@ -132,7 +146,24 @@ namespace ServerContext
         /// </summary>
         private async Task Push(FaFontSet set)
         {
-            var fonts = set.FaFonts.ToList();
+            var serverFonts = await PushFonts(set.FaFonts.ToList());
+
+            var serverSet = JsonConvert.DeserializeObject<FAFontSet>(await context.InsertObject(new FAFontSet(set)));
+            set.ServerId = long.Parse(serverSet.id);
+            set.RowVersion = long.Parse(serverSet.rowVersion);
+            set.Shared = true;
+            set.Owner = true;
+            if (serverFonts.Any())
+            {
+                await context.PushJoins(new IDDUrl(serverFonts, "id"), "fonts", serverSet);
+            }
+        }
+
+        /// <summary>
+        /// Puts the fonts, with their files and tags, on the server and answers the server's copies.
+        /// </summary>
+        private async Task<List<FAServerBase>> PushFonts(List<FaFont> fonts)
+        {
             var serverFonts = new List<FAServerBase>();
             if (fonts.Any())
             {
@@ -172,16 +203,7 @@ namespace ServerContext
                     }
                 }
             }
-
-            var serverSet = JsonConvert.DeserializeObject<FAFontSet>(await context.InsertObject(new FAFontSet(set)));
-            set.ServerId = long.Parse(serverSet.id);
-            set.RowVersion = long.Parse(serverSet.rowVersion);
-            set.Shared = true;
-            set.Owner = true;
-            if (serverFonts.Any())
-            {
-                await context.PushJoins(new IDDUrl(serverFonts, "id"), "fonts", serverSet);
-            }
+            return serverFonts;
         }
 
         /// <summary>

@@ -7,6 +7,7 @@ using FontModule.Views;
 using Prism.Commands;
 using Prism.Events;
 using Prism.Regions;
+using ServerContext;
 using System;
 using System.Collections.Generic;
 using System.Collections.ObjectModel;
@@ -286,6 +287,7 @@ namespace FontModule.ViewModels
 					EldalorProgressBar.Instance.BusyContent = Properties.Resources.SharingStarted;
 					EldalorProgressBar.Instance.IsBusy = true;
 					EldalorProgressBar.Instance.IsIndeterminate = true;
+					await new Sharing(settingService.Server, settingService, fontService).ShareObjects(settingService.User, settingService.Password, fonts);
 				}
 				await Task.Run(() =>
 				{

@@ -56,7 +56,6 @@ namespace FontModule.ViewModels {
         // strip every shared tag from the fonts.
         CanExecute = false;
         SelectedTags.Clear();
-        CanExecute = true;
         foreach (var font in Fonts) {
           // This collects the tags of any selected font, not only the ones they share, unlike
           // OnFontSelectionChanged.
@@ -68,6 +67,7 @@ namespace FontModule.ViewModels {
             }
           }
         }
+        CanExecute = true;
         OnPropertyChanged(() => SelectedTags);
       }
     }
