@@ -39,6 +39,9 @@ namespace SetModule
         public void Initialize()
         {
             regionManager.RegisterViewWithRegion("DocumentsRegion", typeof(SetListView));
+            // Before the set lists, so the properties pane already follows the selection when the
+            // All Fonts list selects its set on creation.
+            regionManager.RegisterViewWithRegion("DocumentsRegion", typeof(SetPropertiesView));
             regionManager.RegisterViewWithRegion("ImportSetsRegion", typeof(ImportSetsListView));
             regionManager.RegisterViewWithRegion("MySetsRegion", typeof(MySetsListView));
             regionManager.RegisterViewWithRegion("AllFontsSetRegion", typeof(AllFontsSetView));
@@ -47,7 +50,6 @@ namespace SetModule
             regionManager.RegisterViewWithRegion("PlayerSetRegion", typeof(PlayerSetView));
             regionManager.RegisterViewWithRegion("SmartSetsRegion", typeof(SmartSetsView));
             regionManager.RegisterViewWithRegion("SharedFontsRegion", typeof(SharedFontsSetView));
-            regionManager.RegisterViewWithRegion("DocumentsRegion", typeof(SetPropertiesView));
             regionManager.RegisterViewWithRegion("SystemFontsRegion", typeof(SystemFontListView));
             regionManager.RegisterViewWithRegion("ImportedFontsRegion", typeof(ImportedFontsView));
             regionManager.RegisterViewWithRegion("TypekitFontsRegion", typeof(TypeKitSetView));

@@ -49,12 +49,16 @@ namespace Eldalor.Core
             return faces;
         }
 
+        /// <summary>
+        /// The digest written as an upper-case GUID, the form the program gives every Gid and the
+        /// form in which auto-activation compares a requested font's MD5 with FaFont.Gid.
+        /// </summary>
         public static string Md5(byte[] data, int faceIndex)
         {
             using (var md5 = MD5.Create())
             {
                 var bytes = faceIndex < 0 ? data : data.Concat(BitConverter.GetBytes(faceIndex).Reverse()).ToArray();
-                return BitConverter.ToString(md5.ComputeHash(bytes)).Replace("-", string.Empty);
+                return new Guid(BitConverter.ToString(md5.ComputeHash(bytes)).Replace("-", string.Empty)).ToString().ToUpper();
             }
         }
 

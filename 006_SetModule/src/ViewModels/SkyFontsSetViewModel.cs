@@ -64,7 +64,9 @@ namespace SetModule.ViewModels
             {
                 try
                 {
-                    if (File.Exists(path) && paths.Any(p => p == path))
+                    // Only files from the SkyFonts folders, as on removal: the same event also
+                    // carries the Adobe Fonts (Typekit) folder's files.
+                    if (File.Exists(path) && paths.Any(p => p == path) && Path.GetDirectoryName(path).ToLower().Contains("skyfonts"))
                     {
                         string gid = Guid.NewGuid().ToString().ToUpper();
                         string newPath = settingsService.FontsFolder;
