@@ -1,4 +1,3 @@
-using Unity;
 using Prism.Modularity;
 using Prism.Regions;
 using MainToolbarModule.Views;
@@ -13,13 +12,10 @@ namespace MainToolbarModule
     public class MainToolbarModule : IModule
     {
         private readonly IRegionManager regionManager;
-        private readonly IUnityContainer container;
 
-        public MainToolbarModule(IRegionManager regionManager,
-                                 IUnityContainer container)
+        public MainToolbarModule(IRegionManager regionManager)
         {
             this.regionManager = regionManager;
-            this.container = container;
         }
 
         public void Initialize()

@@ -19,7 +19,6 @@ namespace MainToolbarModule.Views
         private void OnOk(object sender, RoutedEventArgs e)
         {
             this.DialogResult = true;
-            this.Close();
         }
     }
 }

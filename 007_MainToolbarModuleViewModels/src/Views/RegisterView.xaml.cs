@@ -36,7 +36,6 @@ namespace MainToolbarModule.Views
             if (e.PropertyName == nameof(RegisterViewModel.DialogResult) && viewModel.DialogResult.HasValue)
             {
                 DialogResult = viewModel.DialogResult;
-                Close();
             }
         }
     }

@@ -25,8 +25,10 @@ namespace MainToolbarModule.Views
         {
             if (e.PropertyName == nameof(RequestTrialViewModel.DialogResult) && viewModel.DialogResult.HasValue)
             {
+                // A successful request sets DialogResult a second time, after this window has
+                // closed, where Window.DialogResult can no longer be set.
+                viewModel.PropertyChanged -= OnViewModelPropertyChanged;
                 DialogResult = viewModel.DialogResult;
-                Close();
             }
         }
     }

@@ -26,7 +26,6 @@ namespace MainToolbarModule.Views
             if (e.PropertyName == nameof(ResetPasswordViewModel.DialogResult) && viewModel.DialogResult.HasValue)
             {
                 DialogResult = viewModel.DialogResult;
-                Close();
             }
         }
     }
