@@ -1,3 +1,4 @@
+using Eldalor.UI;
 using System.Windows;
 
 using FontModule.ViewModels;
@@ -19,13 +20,7 @@ namespace FontModule.Views
             InitializeComponent();
             DataContext = viewModel;
             // OK sets the view model's DialogResult; handing it to the window closes the dialog.
-            viewModel.PropertyChanged += (s, e) =>
-            {
-                if (e.PropertyName == nameof(ManageTagsViewModel.DialogResult))
-                {
-                    DialogResult = viewModel.DialogResult;
-                }
-            };
+            DialogResultBinding.CloseWith(this, viewModel, () => viewModel.DialogResult);
         }
     }
 }

@@ -1,3 +1,4 @@
+using Eldalor.UI;
 using System.Windows.Controls;
 using SetModule.ViewModels;
 using Telerik.Windows.Controls;
@@ -19,7 +20,7 @@ namespace SetModule.Views
 
             this.DataContext = viewModel;
             // OK and Cancel answer through the model; the window closes with that answer.
-            viewModel.PropertyChanged += (s, e) => { if (e.PropertyName == "DialogResult") DialogResult = viewModel.DialogResult; };
+            DialogResultBinding.CloseWith(this, viewModel, () => viewModel.DialogResult);
         }
     }
 }

@@ -1,3 +1,4 @@
+using Eldalor.UI;
 using System.Windows;
 using SetModule.ViewModels;
 using Telerik.Windows.Controls;
@@ -21,7 +22,7 @@ namespace SetModule.Views
 
             DataContext = context;
             // OK and Cancel answer through the model; the window closes with that answer.
-            context.PropertyChanged += (s, e) => { if (e.PropertyName == "DialogResult") DialogResult = context.DialogResult; };
+            DialogResultBinding.CloseWith(this, context, () => context.DialogResult);
         }
 
         #endregion

@@ -1,3 +1,4 @@
+using Eldalor.UI;
 using Eldalor.Orm;
 using SetModule.ViewModels;
 using System.Collections.ObjectModel;
@@ -20,7 +21,7 @@ namespace SetModule.Views
             // The fonts picked in the grid are the ones Deactivate acts on; either command closes
             // the window.
             Fonts.SelectionChanged += (s, e) => viewModel.SelectedFonts = new ObservableCollection<FaFont>(Fonts.SelectedItems.Cast<FaFont>());
-            viewModel.PropertyChanged += (s, e) => { if (e.PropertyName == "DialogResult") DialogResult = viewModel.DialogResult; };
+            DialogResultBinding.CloseWith(this, viewModel, () => viewModel.DialogResult);
         }
     }
 }

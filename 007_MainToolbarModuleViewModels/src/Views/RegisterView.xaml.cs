@@ -1,4 +1,4 @@
-using System.ComponentModel;
+using Eldalor.UI;
 using System.Windows;
 using MainToolbarModule.ViewModels;
 using Telerik.Windows.Controls;
@@ -23,20 +23,12 @@ namespace MainToolbarModule.Views
             // The password box has no bindable password, so it is filled from the saved password
             // here and every change is handed back in OnPasswordChanged.
             PasswordBox.Password = viewModel.Password;
-            viewModel.PropertyChanged += OnViewModelPropertyChanged;
+            DialogResultBinding.CloseWith(this, viewModel, () => viewModel.DialogResult);
         }
 
         private void OnPasswordChanged(object sender, RoutedEventArgs e)
         {
             viewModel.Password = PasswordBox.Password;
-        }
-
-        private void OnViewModelPropertyChanged(object sender, PropertyChangedEventArgs e)
-        {
-            if (e.PropertyName == nameof(RegisterViewModel.DialogResult) && viewModel.DialogResult.HasValue)
-            {
-                DialogResult = viewModel.DialogResult;
-            }
         }
     }
 }

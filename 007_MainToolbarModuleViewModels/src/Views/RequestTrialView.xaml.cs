@@ -1,4 +1,4 @@
-using System.ComponentModel;
+using Eldalor.UI;
 using MainToolbarModule.ViewModels;
 using Telerik.Windows.Controls;
 
@@ -10,26 +10,12 @@ namespace MainToolbarModule.Views
     /// </summary>
     public partial class RequestTrialView : RadWindow
     {
-        private readonly RequestTrialViewModel viewModel;
-
         public RequestTrialView(RequestTrialViewModel viewModel)
         {
             InitializeComponent();
 
-            this.viewModel = viewModel;
             DataContext = viewModel;
-            viewModel.PropertyChanged += OnViewModelPropertyChanged;
-        }
-
-        private void OnViewModelPropertyChanged(object sender, PropertyChangedEventArgs e)
-        {
-            if (e.PropertyName == nameof(RequestTrialViewModel.DialogResult) && viewModel.DialogResult.HasValue)
-            {
-                // A successful request sets DialogResult a second time, after this window has
-                // closed, where Window.DialogResult can no longer be set.
-                viewModel.PropertyChanged -= OnViewModelPropertyChanged;
-                DialogResult = viewModel.DialogResult;
-            }
+            DialogResultBinding.CloseWith(this, viewModel, () => viewModel.DialogResult);
         }
     }
 }

@@ -1,4 +1,4 @@
-using System.ComponentModel;
+using Eldalor.UI;
 using MainToolbarModule.ViewModels;
 using Telerik.Windows.Controls;
 
@@ -10,23 +10,12 @@ namespace MainToolbarModule.Views
     /// </summary>
     public partial class ResetPasswordView : RadWindow
     {
-        private readonly ResetPasswordViewModel viewModel;
-
         public ResetPasswordView(ResetPasswordViewModel viewModel)
         {
             InitializeComponent();
 
-            this.viewModel = viewModel;
             DataContext = viewModel;
-            viewModel.PropertyChanged += OnViewModelPropertyChanged;
-        }
-
-        private void OnViewModelPropertyChanged(object sender, PropertyChangedEventArgs e)
-        {
-            if (e.PropertyName == nameof(ResetPasswordViewModel.DialogResult) && viewModel.DialogResult.HasValue)
-            {
-                DialogResult = viewModel.DialogResult;
-            }
+            DialogResultBinding.CloseWith(this, viewModel, () => viewModel.DialogResult);
         }
     }
 }
