@@ -1,4 +1,5 @@
 using System.Data.Entity;
+using System.Reflection;
 using System.Data.Entity.Core.Common;
 using System.Data.SQLite;
 using System.Data.SQLite.EF6;
@@ -17,7 +18,10 @@ namespace Eldalor.Orm.DatabaseConfigurations
         {
             SetProviderFactory("System.Data.SQLite", SQLiteFactory.Instance);
             SetProviderFactory("System.Data.SQLite.EF6", SQLiteProviderFactory.Instance);
-            SetProviderServices("System.Data.SQLite", (DbProviderServices)SQLiteProviderFactory.Instance.GetService(typeof(DbProviderServices)));
+            // The provider's own services instance, which EF takes from a config-file provider entry.
+            SetProviderServices("System.Data.SQLite", (DbProviderServices)typeof(SQLiteProviderFactory).Assembly
+                .GetType("System.Data.SQLite.EF6.SQLiteProviderServices")
+                .GetField("Instance", BindingFlags.NonPublic | BindingFlags.Static).GetValue(null));
         }
     }
 
