@@ -10,6 +10,7 @@ namespace FontAgent
     /// <summary>
     /// Docks each pane added to a RadDocking region into the pane group of the split container
     /// whose InitialPosition is the pane's IPaneModel.Position, and activates it in the region.
+    /// Document panes are left to the docking's document host.
     /// </summary>
     public class DockActivationRegionBehavior : RegionBehavior, IHostAwareRegionBehavior
     {
@@ -31,7 +32,7 @@ namespace FontAgent
             {
                 var model = pane as IPaneModel;
                 var group = (HostControl as RadDocking)?.Items.OfType<RadSplitContainer>()
-                    .Where(c => model != null && c.InitialPosition == model.Position)
+                    .Where(c => model != null && !(pane is RadDocumentPane) && c.InitialPosition == model.Position)
                     .SelectMany(c => c.Items.OfType<RadPaneGroup>())
                     .FirstOrDefault();
                 if (group != null && pane.Parent == null)

@@ -78,8 +78,15 @@ namespace FontAgent
             Properties.Settings.Default.PlayerVisible = this.BottomGroup.IsVisible;
         }
 
+        /// <summary>
+        /// Hides the pane groups that were hidden when the program last closed, so they match the
+        /// ribbon's toggles.
+        /// </summary>
         private void HandleContentRendered(object sender, System.EventArgs e)
         {
+            if (!Properties.Settings.Default.SetsVisible) this.LeftGroup.HideAllPanes();
+            if (!Properties.Settings.Default.PropertiesVisible) this.RightGroup.HideAllPanes();
+            if (!Properties.Settings.Default.PlayerVisible) this.BottomGroup.HideAllPanes();
         }
 
         private string SaveLayoutAsString()

@@ -191,7 +191,7 @@ namespace FontAgent.ViewModels
                 var startupSetFonts = fonts.ToList().Where(f => f.FaFontSets.Any(s => s.IsStartupSet)).Distinct();
                 foreach (var font in startupSetFonts)
                 {
-                    font.Active = true;
+                    font.IsActive = true;
                 }
 
                 await db.SaveChangesAsync();
@@ -246,9 +246,6 @@ namespace FontAgent.ViewModels
                         Created = DateTime.Now,
                         LastModified = DateTime.Now
                     };
-
-                    db.FaFontSets.Add(set);
-                    db.SaveChanges();
 
                     db.FaFontSets.Add(set);
                     db.SaveChanges();
