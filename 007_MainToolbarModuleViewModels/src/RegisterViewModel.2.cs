@@ -1,7 +1,7 @@
 using Eldalor.Core.Events;
 using Eldalor.Properties;
 using MainToolbarModule.Views;
-using Unity;
+using Microsoft.Practices.Unity;
 using Prism.Commands;
 using Prism.Events;
 using Prism.Regions;

@@ -1,6 +1,6 @@
 using System;
 using System.ComponentModel; 
-using Unity;
+using Microsoft.Practices.Unity;
 using Prism.Commands;
 using Prism.Events;
 using Prism.Regions;

@@ -97,7 +97,7 @@ namespace MainToolbarModule.ViewModels
         /// and "O'Neil" pass; "A" and "al" fail.
         /// </summary>
         [Required(AllowEmptyStrings = false)]
-        [RegularExpression(@"\b^[A-Z][a-zA-Z '&-]*[A-Za-z]$\b", ErrorMessage = "Invalid First Name!")]
+        [RegularExpression(@"\b^[A-Z][a-zA-Z '&-]*[A-Za-z]$\b", ErrorMessage = "First Name is required!")]
         public string FirstName
         {
             get { return firstName; }
@@ -129,7 +129,7 @@ namespace MainToolbarModule.ViewModels
         bool lastNameChanged = false;
 
         [Required(AllowEmptyStrings = false)]
-        [RegularExpression(@"\b^[A-Z][a-zA-Z '&-]*[A-Za-z]$\b", ErrorMessage = "Invalid Last Name!")]
+        [RegularExpression(@"\b^[A-Z][a-zA-Z '&-]*[A-Za-z]$\b", ErrorMessage = "Last Name is required!")]
         public string LastName
         {
             get { return lastName; }

@@ -1,7 +1,7 @@
 using Eldalor.Core;
 using Eldalor.Orm;
 using Eldalor.Properties;
-using CommonServiceLocator;
+using Microsoft.Practices.ServiceLocation;
 using Newtonsoft.Json;
 using Newtonsoft.Json.Linq;
 using ServerContext.ServerObjects;

@@ -71,18 +71,11 @@ namespace Telerik.Windows.Data
     {
         FilterCompositionLogicalOperator logicalOperator;
 
-        public CompositeFilterDescriptor()
-        {
-            FilterDescriptors.Changed += (s, e) => OnPropertyChanged(() => FilterDescriptors);
-        }
-
         public FilterCompositionLogicalOperator LogicalOperator
         {
             get { return logicalOperator; }
             set { logicalOperator = value; OnPropertyChanged(() => LogicalOperator); }
         }
-
-        public FilterDescriptorCollection FilterDescriptors { get; } = new FilterDescriptorCollection();
     }
 
     /// <summary>
@@ -161,9 +154,6 @@ namespace Telerik.Windows.Data
         /// </summary>
         public static bool Matches(this IFilterDescriptor descriptor, object item)
         {
-            if (descriptor is CompositeFilterDescriptor composite)
-                return composite.FilterDescriptors.Matches(composite.LogicalOperator, item);
-
             var filter = descriptor as FilterDescriptor;
             if (filter == null || string.IsNullOrEmpty(filter.Member) || item == null)
                 return true;

@@ -1,8 +1,8 @@
 using System.Data.Entity;
-using System.Reflection;
 using System.Data.Entity.Core.Common;
 using System.Data.SQLite;
 using System.Data.SQLite.EF6;
+using System.Reflection;
 
 namespace Eldalor.Orm.DatabaseConfigurations
 {
@@ -17,7 +17,6 @@ namespace Eldalor.Orm.DatabaseConfigurations
         public SQLiteConfiguration()
         {
             SetProviderFactory("System.Data.SQLite", SQLiteFactory.Instance);
-            SetProviderFactory("System.Data.SQLite.EF6", SQLiteProviderFactory.Instance);
             // The provider's own services instance, which EF takes from a config-file provider entry.
             SetProviderServices("System.Data.SQLite", (DbProviderServices)typeof(SQLiteProviderFactory).Assembly
                 .GetType("System.Data.SQLite.EF6.SQLiteProviderServices")

@@ -10,7 +10,7 @@ using Eldalor.Core.Events;
 using log4net;
 using Prism.Events;
 using Prism.Regions;
-using Unity;
+using Microsoft.Practices.Unity;
 using Eldalor.Properties;
 using MainToolbarModule.ViewModels;
 using Eldalor.Orm;

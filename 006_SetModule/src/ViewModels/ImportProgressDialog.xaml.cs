@@ -12,7 +12,7 @@ using Eldalor.Core;
 using Eldalor.Core.Events;
 using Eldalor.Orm;
 using log4net;
-using Unity;
+using Microsoft.Practices.Unity;
 using Microsoft.Win32;
 using Prism.Commands;
 using Prism.Events;

@@ -1,7 +1,7 @@
 using Eldalor.Core;
 using Eldalor.Core.Events;
 using Eldalor.Orm;
-using Unity;
+using Microsoft.Practices.Unity;
 using Prism.Events;
 using Prism.Regions;
 using System.Collections.Generic;

@@ -4,7 +4,7 @@ using Prism.Commands;
 using Prism.Events;
 using Eldalor.Core.Events;
 using Eldalor.Orm;
-using Unity;
+using Microsoft.Practices.Unity;
 using Prism.Regions;
 using Telerik.Windows.Controls;
 using System.Windows;

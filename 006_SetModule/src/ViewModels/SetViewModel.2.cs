@@ -8,7 +8,7 @@ using System.Reflection;
 using Telerik.Windows.Controls;
 using Eldalor.Core.Extensions;
 using log4net;
-using static Eldalor.Core.Enums;
+using Eldalor.Core.Enums;
 
 namespace SetModule.ViewModels
 {

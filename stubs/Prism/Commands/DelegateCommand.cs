@@ -24,10 +24,5 @@ namespace Prism.Commands
         {
             executeMethod();
         }
-
-        public void RaiseCanExecuteChanged()
-        {
-            CanExecuteChanged?.Invoke(this, EventArgs.Empty);
-        }
     }
 }

@@ -31,10 +31,5 @@ namespace Prism.Commands
         {
             executeMethod((T)parameter);
         }
-
-        public void RaiseCanExecuteChanged()
-        {
-            CanExecuteChanged?.Invoke(this, EventArgs.Empty);
-        }
     }
 }

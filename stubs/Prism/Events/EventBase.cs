@@ -1,11 +1,10 @@
 // Stand-in for Prism: the subscription list shared by PubSubEvent and PubSubEvent<T>, written from
-// the callers in this tree. A subscription made with keepSubscriberReferenceAlive false holds its
-// action and filter weakly and is dropped once the subscriber has been collected.
+// the callers in this tree. A subscription holds its action and filter weakly (every caller passes
+// keepSubscriberReferenceAlive false) and is dropped once the subscriber has been collected.
 using System;
 using System.Collections.Generic;
 using System.Reflection;
 using System.Threading;
-using System.Threading.Tasks;
 
 namespace Prism.Events
 {
@@ -15,12 +14,12 @@ namespace Prism.Events
 
         internal SynchronizationContext SynchronizationContext { get; set; }
 
-        internal void InternalSubscribe(Delegate action, ThreadOption threadOption, bool keepSubscriberReferenceAlive, Delegate filter)
+        internal void InternalSubscribe(Delegate action, ThreadOption threadOption, Delegate filter)
         {
             var subscription = new Subscription
             {
-                Action = new DelegateReference(action, keepSubscriberReferenceAlive),
-                Filter = filter == null ? null : new DelegateReference(filter, keepSubscriberReferenceAlive),
+                Action = new DelegateReference(action),
+                Filter = filter == null ? null : new DelegateReference(filter),
                 ThreadOption = threadOption
             };
             lock (subscriptions)
@@ -72,9 +71,6 @@ namespace Prism.Events
                     case ThreadOption.UIThread when SynchronizationContext != null:
                         SynchronizationContext.Post(_ => call(), null);
                         break;
-                    case ThreadOption.BackgroundThread:
-                        Task.Run(call);
-                        break;
                     default:
                         call();
                         break;
@@ -96,9 +92,10 @@ namespace Prism.Events
             private readonly MethodInfo method;
             private readonly Type delegateType;
 
-            public DelegateReference(Delegate @delegate, bool keepReferenceAlive)
+            public DelegateReference(Delegate @delegate)
             {
-                if (keepReferenceAlive || @delegate.Target == null)
+                // A static method has no subscriber to hold weakly.
+                if (@delegate.Target == null)
                 {
                     strong = @delegate;
                 }

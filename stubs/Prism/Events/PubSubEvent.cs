@@ -7,7 +7,7 @@ namespace Prism.Events
     {
         public void Subscribe(Action action)
         {
-            InternalSubscribe(action, ThreadOption.PublisherThread, false, null);
+            InternalSubscribe(action, ThreadOption.PublisherThread, null);
         }
 
         public void Publish()

@@ -13,7 +13,7 @@ namespace Prism.Events
 
         public void Subscribe(Action<TPayload> action, ThreadOption threadOption, bool keepSubscriberReferenceAlive, Predicate<TPayload> filter)
         {
-            InternalSubscribe(action, threadOption, keepSubscriberReferenceAlive, filter);
+            InternalSubscribe(action, threadOption, filter);
         }
 
         public void Unsubscribe(Action<TPayload> subscriber)

@@ -6,8 +6,6 @@ namespace Prism.Regions
 {
     public interface IRegion
     {
-        string Name { get; set; }
-
         IViewsCollection Views { get; }
 
         IViewsCollection ActiveViews { get; }
@@ -16,11 +14,7 @@ namespace Prism.Regions
 
         void Add(object view);
 
-        void Remove(object view);
-
         void Activate(object view);
-
-        void Deactivate(object view);
     }
 
     public interface IViewsCollection : IEnumerable<object>, INotifyCollectionChanged

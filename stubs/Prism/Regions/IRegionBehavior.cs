@@ -52,11 +52,6 @@ namespace Prism.Regions
             behavior.Attach();
         }
 
-        public bool ContainsKey(string key)
-        {
-            return behaviors.ContainsKey(key);
-        }
-
         public IEnumerator<IRegionBehavior> GetEnumerator()
         {
             return behaviors.Values.GetEnumerator();

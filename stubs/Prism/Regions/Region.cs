@@ -14,8 +14,6 @@ namespace Prism.Regions
             Behaviors = new RegionBehaviorCollection(this);
         }
 
-        public string Name { get; set; }
-
         public IViewsCollection Views => views;
 
         public IViewsCollection ActiveViews => activeViews;
@@ -27,23 +25,12 @@ namespace Prism.Regions
             views.Add(view);
         }
 
-        public void Remove(object view)
-        {
-            activeViews.Remove(view);
-            views.Remove(view);
-        }
-
         public void Activate(object view)
         {
             if (!activeViews.Contains(view))
             {
                 activeViews.Add(view);
             }
-        }
-
-        public void Deactivate(object view)
-        {
-            activeViews.Remove(view);
         }
 
         private class ViewsCollection : ObservableCollection<object>, IViewsCollection

@@ -23,11 +23,6 @@ namespace Prism.Regions
             this.serviceLocator = serviceLocator;
         }
 
-        public static string GetRegionName(DependencyObject regionTarget)
-        {
-            return (string)regionTarget.GetValue(RegionNameProperty);
-        }
-
         public static void SetRegionName(DependencyObject regionTarget, string regionName)
         {
             regionTarget.SetValue(RegionNameProperty, regionName);

@@ -32,13 +32,11 @@ namespace Prism.Unity
             if (runWithDefaultConfiguration)
             {
                 var serviceLocator = new UnityServiceLocatorAdapter(Container);
-                var regionBehaviorFactory = new RegionBehaviorFactory(serviceLocator);
-                regionBehaviorFactory.AddIfMissing("RegionMemberLifetimeBehavior", typeof(RegionMemberLifetimeBehavior));
 
                 Container.RegisterInstance<IServiceLocator>(serviceLocator);
                 Container.RegisterInstance<IEventAggregator>(new EventAggregator());
                 Container.RegisterType<IRegionManager, RegionManager>(new ContainerControlledLifetimeManager());
-                Container.RegisterInstance<IRegionBehaviorFactory>(regionBehaviorFactory);
+                Container.RegisterInstance<IRegionBehaviorFactory>(new RegionBehaviorFactory());
                 Container.RegisterInstance(new RegionAdapterMappings());
             }
 

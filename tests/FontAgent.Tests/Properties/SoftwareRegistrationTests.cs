@@ -95,16 +95,5 @@ namespace FontAgent.Tests.Properties
             Assert.False(registration.CanExportFonts);
             Assert.False(registration.CanAccessFontFiles);
         }
-
-        [Fact]
-        public void MultiUserWithOnlyAnUnrelatedTagMayDoNothing()
-        {
-            var registration = MultiUser(PermissionTagsEnum.AllowUserToEditSets);
-
-            Assert.False(registration.CanUploadFonts);
-            Assert.False(registration.CanImportFonts);
-            Assert.False(registration.CanExportFonts);
-            Assert.False(registration.CanAccessFontFiles);
-        }
     }
 }

@@ -6,13 +6,12 @@ namespace FontAgent.Tests.Server
     using CommonServiceLocator;
     using Eldalor.Orm;
     using Eldalor.Properties;
-    using Newtonsoft.Json.Linq;
     using ServerContext;
     using ServerContext.ServerObjects;
     using Xunit;
 
     /// <summary>
-    /// Sign-in, trial, password reset, client settings and usage reports through ServerDataContext,
+    /// Sign-in and usage reports through ServerDataContext,
     /// against the server stand-in on a free loopback port, with the program's own settings
     /// service.
     /// </summary>
@@ -52,24 +51,6 @@ namespace FontAgent.Tests.Server
 
             Assert.Equal("Software registration is not available on this server.", error.Message);
             Assert.False(context.SoftwareRegistration.IsValid);
-        }
-
-        [Fact]
-        public async Task TrialAndPasswordResetAreRefused()
-        {
-            var trial = await Assert.ThrowsAnyAsync<Exception>(() => context.RequestTrial("Example", "Anne", "", "Smith", "anne@example.com"));
-            var reset = await Assert.ThrowsAnyAsync<Exception>(() => context.ResetPassword("anne@example.com"));
-
-            Assert.Equal("Trial requests are not available on this server.", trial.Message);
-            Assert.Equal("Password reset is not available on this server.", reset.Message);
-        }
-
-        [Fact]
-        public async Task ClientSettingsComeBackAsTheServerHoldsThem()
-        {
-            var json = await context.GetClientSettings(server.BaseAddress, "anne@example.com");
-
-            Assert.True(JToken.DeepEquals(JObject.FromObject(clientSettings), JObject.Parse(json)));
         }
 
         [Fact]

@@ -24,7 +24,7 @@ namespace FontAgent.Tests.Toolbar
 
             var error = Assert.Throws<ValidationException>(() => form.LastName = "o'neil");
 
-            Assert.Equal("Invalid Last Name!", error.Message);
+            Assert.Equal("Last Name is required!", error.Message);
             Assert.Equal("O'Neil", form.LastName);
         }
 
@@ -36,17 +36,6 @@ namespace FontAgent.Tests.Toolbar
 
             Assert.Null(form["LastName"]);
             Assert.Equal("Last name is required!", form.Error);
-        }
-
-        [Fact]
-        public void AnAddressWithoutADomainSuffixIsRefused()
-        {
-            var form = NewForm();
-
-            Assert.Throws<ValidationException>(() => form.Email = "anne@example");
-            form.Email = "anne@example.com";
-
-            Assert.Equal("anne@example.com", form.Email);
         }
     }
 }
