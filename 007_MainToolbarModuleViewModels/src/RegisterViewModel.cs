@@ -151,6 +151,11 @@ namespace MainToolbarModule.ViewModels
                 if (settingsService.IsAzureLogin)
                 {
                     success = await oidcService.SignIn();
+                    // As after an e-mail sign-in, the usage service takes the new registration.
+                    if (success)
+                    {
+                        eventAggregator.GetEvent<ServerChangedEvent>().Publish(settingsService.Server);
+                    }
                 }
                 else if (string.IsNullOrEmpty(User))
                 {

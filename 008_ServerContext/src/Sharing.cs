@@ -180,10 +180,10 @@ namespace ServerContext
 
                 var files = fonts.SelectMany(f => f.FaFontFiles).ToList();
                 var uploaded = Parse<FAFontFile>(await context.Upload(files.Select(f => new FAFontFile(f)).ToList(),
-                    files.ToDictionary(f => f.FileName, f => File.ReadAllBytes(Path.Combine(settingsService.FontsFolder, f.FileName)))));
+                    files.Select(f => f.FileName).Distinct().ToDictionary(n => n, n => File.ReadAllBytes(Path.Combine(settingsService.FontsFolder, n)))));
                 foreach (var file in files)
                 {
-                    file.ServerId = long.Parse(uploaded.Single(u => u.fileName == new FAFontFile(file).fileName).id);
+                    file.ServerId = long.Parse(uploaded.Single(u => u.fileName == new FAFontFile(file).fileName && u.assetID == file.ServerFontId.ToString()).id);
                 }
                 await context.PushAssetsCompleted(new IDDUrl(serverFonts, "id"));
 

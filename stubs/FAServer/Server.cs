@@ -30,7 +30,6 @@ namespace FAServer
         private readonly Dictionary<string, string> joins = new Dictionary<string, string>();
         private readonly Dictionary<string, byte[]> files = new Dictionary<string, byte[]>();
         private readonly HashSet<string> completedAssets = new HashSet<string>();
-        private readonly Dictionary<string, JObject> userAssigns = new Dictionary<string, JObject>();
         private readonly List<JToken> fontUsages = new List<JToken>();
 
         /// <summary>
@@ -160,12 +159,8 @@ namespace FAServer
                         return new JArray(Find((string)request["iddURL"]));
                     case "pushJoins":
                         return PushJoins(new[] { request });
-                    case "pushJoinsV9":
-                        return PushJoins(request["joinEntries"]);
                     case "pullJoins":
                         return PullJoins(new[] { request });
-                    case "pullJoinsV9":
-                        return PullJoins(request["joinEntries"]);
                     case "pushAssetCompleted":
                         foreach (var font in Find((string)request["iddURL"]))
                         {
@@ -177,8 +172,6 @@ namespace FAServer
                         return Encoding.UTF8.GetBytes(new JArray(assets).ToString(Formatting.None));
                     case "pullFontFiles":
                         return PullFontFiles((string)request["iddURL"]);
-                    case "fetchUserAssign":
-                        return UserAssign((string)request["customerID"], (string)request["userID"]);
                     case "updateFontUsages":
                         fontUsages.AddRange(Unzipped((string)request["objects"]));
                         return new JObject { ["status"] = Success };
@@ -215,8 +208,9 @@ namespace FAServer
         }
 
         /// <summary>
-        /// Stores the object under its class, matched by gid (font files by fileName). A new object
-        /// gets the next server id; each write raises rowVersion; an empty lastModified becomes now.
+        /// Stores the object under its class, matched by gid (font files by assetID and fileName). A
+        /// new object gets the next server id; each write raises rowVersion; an empty lastModified
+        /// becomes now.
         /// </summary>
         private JObject Upsert(JObject obj)
         {
@@ -234,7 +228,7 @@ namespace FAServer
             obj["objectGID"] = obj["gid"];
 
             var list = Class(className);
-            var existing = list.FirstOrDefault(o => (string)o[key] == (string)obj[key]);
+            var existing = list.FirstOrDefault(o => (string)o[key] == (string)obj[key] && (string)o["assetID"] == (string)obj["assetID"]);
             obj["id"] = existing != null ? existing["id"] : (nextId++).ToString();
             obj["rowVersion"] = ((existing != null ? long.Parse((string)existing["rowVersion"]) : 0) + 1).ToString();
             if (obj["lastModified"] != null && string.IsNullOrEmpty((string)obj["lastModified"]))
@@ -356,7 +350,7 @@ namespace FAServer
             {
                 using (var archive = new ZipArchive(output, ZipArchiveMode.Create))
                 {
-                    foreach (var fileName in records.Select(r => (string)r["fileName"]).Where(files.ContainsKey))
+                    foreach (var fileName in records.Select(r => (string)r["fileName"]).Distinct().Where(files.ContainsKey))
                     {
                         using (var entry = archive.CreateEntry(fileName).Open())
                         {
@@ -366,28 +360,6 @@ namespace FAServer
                 }
                 return output.ToArray();
             }
-        }
-
-        /// <summary>The user's assignment record, made on first request.</summary>
-        private JObject UserAssign(string customerId, string userId)
-        {
-            JObject assign;
-            if (!userAssigns.TryGetValue(customerId + ":" + userId, out assign))
-            {
-                assign = new JObject
-                {
-                    ["objectClassName"] = "FAUserAssign",
-                    ["gid"] = Guid.NewGuid().ToString().ToUpper(),
-                    ["id"] = (nextId++).ToString(),
-                    ["customerID"] = customerId,
-                    ["userID"] = userId,
-                    ["rowVersion"] = "1",
-                    ["lastModified"] = Now(),
-                    ["status"] = Success
-                };
-                userAssigns[customerId + ":" + userId] = assign;
-            }
-            return assign;
         }
 
         /// <summary>Splits a multipart body into (name, filename, content) parts.</summary>

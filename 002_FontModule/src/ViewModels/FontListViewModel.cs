@@ -69,7 +69,7 @@ namespace FontModule.ViewModels
 
 		public bool CanExportFonts => settingService.SoftwareRegistration.CanExportFonts;
 
-		public bool CanShareFonts => settingService.AllowSharing && settingService.SoftwareRegistration.CanUploadFonts && settingService.SoftwareRegistration.IsValid;
+		public bool CanShareFonts => settingService.SoftwareRegistration.CanUploadFonts && settingService.SoftwareRegistration.IsValid;
 
 		public DelegateCommand RemoveFromSetCommand { get; private set; }
 		public DelegateCommand NewSetFromSelectionCommand { get; private set; }

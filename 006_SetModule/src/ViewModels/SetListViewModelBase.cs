@@ -238,14 +238,19 @@ namespace SetModule.ViewModels
             return f;
         }
 
-        private async Task PerformSetActivation(FaFontSet set, List<FaFont> fonts)
+        private async Task PerformSetActivation(FaFontSet set, List<FaFont> fonts, bool? target)
         {
             if (fonts.Any())
             {
                 bool active = false;
-                // A null IsActive means the set is mixed. Mixed and inactive sets both get
+                // The ribbon's Activate Set and Deactivate Set give the target state. Otherwise a
+                // null IsActive means the set is mixed: mixed and inactive sets both get
                 // activated, and only a fully active set gets deactivated.
-                if (!set.IsActive.HasValue)
+                if (target.HasValue)
+                {
+                    active = target.Value;
+                }
+                else if (!set.IsActive.HasValue)
                 {
                     active = true;
                 }
@@ -288,24 +293,24 @@ namespace SetModule.ViewModels
         }
 
         /// <summary>
-        /// The bool payload is ignored. The selected set is toggled according to its own current
-        /// state.
+        /// The selected set is activated (true) or deactivated (false), whatever its current state.
         /// </summary>
         private void OnActivateSet(bool active)
         {
             if (SelectedSet != null)
             {
-                OnActivateSet(SelectedSet);
+                OnActivateSet(SelectedSet, active);
             }
         }
-        private async void OnActivateSet(FaFontSet set)
+        private void OnActivateSet(FaFontSet set) => OnActivateSet(set, null);
+        private async void OnActivateSet(FaFontSet set, bool? target)
         {
             List<FaFont> fonts = fontService.GetFontsForSet(set.SetId);
             // Toggling more than 100 fonts needs the user's confirmation first. Between 1 and 100
             // fonts the toggle runs right away, and a set with no fonts does nothing.
             if (fonts.Count > 100)
             {
-                string msg = set.IsActive == true ? "deactivate" : "activate";
+                string msg = (target ?? set.IsActive != true) ? "activate" : "deactivate";
                 DialogParameters parameters = new DialogParameters();
                 parameters.Header = Properties.Resources.FontAgentHeader;
                 parameters.Content = "Are you sure you want to " + msg + " " + fonts.Count + " fonts?";
@@ -315,7 +320,7 @@ namespace SetModule.ViewModels
                 {
                     if (eo.DialogResult == true)
                     {
-                        await PerformSetActivation(set, fonts);
+                        await PerformSetActivation(set, fonts, target);
                     }
                     else
                     {
@@ -331,7 +336,7 @@ namespace SetModule.ViewModels
             }
             else if (fonts.Count > 0)
             {
-                await PerformSetActivation(set, fonts);
+                await PerformSetActivation(set, fonts, target);
             }
         }
 
