@@ -157,6 +157,8 @@ namespace Telerik.Windows.Controls
                 var definition = property.SelectedItem as ItemPropertyDefinition;
                 if (definition == null)
                     return;
+                // A saved criterion's row already has its member; choosing one makes a new criterion.
+                var isNew = descriptor.Member != definition.PropertyName;
                 descriptor.Member = definition.PropertyName;
 
                 var loading = new FilterOperatorsLoadingEventArgs
@@ -171,6 +173,11 @@ namespace Telerik.Windows.Controls
                 var editor = new RadComboBox { IsEditable = definition.PropertyType != typeof(bool) };
                 if (definition.PropertyType == typeof(bool))
                     editor.ItemsSource = new[] { true, false };
+                // The handlers set up the editor before it shows the value: a new criterion takes
+                // the item they select as its default, a saved one keeps its value.
+                EditorCreated?.Invoke(this, new EditorCreatedEventArgs { ItemPropertyDefinition = definition, Editor = editor });
+                if (isNew)
+                    descriptor.Value = editor.SelectedItem;
                 editor.Text = Convert.ToString(descriptor.Value, CultureInfo.CurrentCulture);
                 editor.SetBinding(ComboBox.TextProperty, new Binding("Value")
                 {
@@ -180,7 +187,6 @@ namespace Telerik.Windows.Controls
                     Converter = new ValueConverter(definition.PropertyType)
                 });
                 editorHost.Content = editor;
-                EditorCreated?.Invoke(this, new EditorCreatedEventArgs { ItemPropertyDefinition = definition, Editor = editor });
             };
             op.SelectionChanged += (s, e) =>
             {

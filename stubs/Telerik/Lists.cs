@@ -108,7 +108,8 @@ namespace Telerik.Windows.Controls
     public class RadTreeView : TreeView
     {
         /// <summary>
-        /// The selected data item; setting it selects that item's container when it exists.
+        /// The selected data item; setting it selects that item's container when it exists, and
+        /// setting null deselects the selected one.
         /// </summary>
         public static new readonly DependencyProperty SelectedItemProperty =
             DependencyProperty.Register("SelectedItem", typeof(object), typeof(RadTreeView),
@@ -129,11 +130,11 @@ namespace Telerik.Windows.Controls
 
         void Select(object item)
         {
-            if (item == null || ReferenceEquals(item, base.SelectedItem))
+            if (ReferenceEquals(item, base.SelectedItem))
                 return;
-            var container = FindContainer(this, item);
+            var container = FindContainer(this, item ?? base.SelectedItem);
             if (container != null)
-                container.IsSelected = true;
+                container.IsSelected = item != null;
         }
 
         static TreeViewItem FindContainer(ItemsControl parent, object item)

@@ -208,6 +208,17 @@ namespace SetModule.ViewModels
                                             font.IsAutoActivated = true;
                                         }
 
+                                        // The links are saved too, so the set keeps its fonts after a restart.
+                                        using (var context = new EldalorEntityFactory().GetEntities())
+                                        {
+                                            var set = context.FaFontSets.Single(s => s.SetId == this.Sets.First().SetId);
+                                            foreach (var font in fonts.Where(f => !set.FaFonts.Any(s => s.FontId == f.FontId)))
+                                            {
+                                                set.FaFonts.Add(context.FaFonts.Single(f => f.FontId == font.FontId));
+                                            }
+                                            context.SaveChanges();
+                                        }
+
                                         fontService.UpdateFonts(fonts);
                                         this.Sets.First().RefreshCount();
                                         this.Sets.First().RefreshIsActive();

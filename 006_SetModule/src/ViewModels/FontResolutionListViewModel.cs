@@ -44,6 +44,7 @@ namespace SetModule.ViewModels
             set
             {
                 this.duplicatedFonts = value;
+                this.OnPropertyChanged(() => this.DuplicateFonts);
             }
         }
 

@@ -41,19 +41,25 @@ namespace SetModule.ViewModels
 
         private void OnFilesDropped(DragDropModel model)
         {
-            ImportFonts(((IEnumerable<string>)model.Source).ToList());
+            var imported = ImportFonts(((IEnumerable<string>)model.Source).ToList());
+            // Files dropped on a My Set join that set too, as fonts dropped on it do.
+            if ((model.Destination as FaFontSet)?.SetType == (long)EntityEnums.SetType.User && imported != null && imported.FaFonts.Any())
+            {
+                eventAggregator.GetEvent<DragDropEvent>().Publish(new DragDropModel { Source = imported.FaFonts.ToList(), Destination = model.Destination, DropPosition = Telerik.Windows.Controls.DropPosition.Inside });
+            }
         }
 
         /// <summary>
         /// The dialog scans, parses and saves the fonts; when it closes after a successful import
-        /// its model shows the results report.
+        /// its model shows the results report. Returns its ImportedSet, null when nothing ran.
         /// </summary>
-        private void ImportFonts(List<string> paths)
+        private FaFontSet ImportFonts(List<string> paths)
         {
             var dialog = container.Resolve<ImportProgressDialog>();
             (dialog.DataContext as ImportProgressDialogModel).Paths = paths;
             dialog.Owner = container.Resolve<IShell>() as ContentControl;
             dialog.ShowDialog();
+            return (dialog.DataContext as ImportProgressDialogModel).ImportedSet;
         }
 
         private void OnImportSetAdded(FaFontSet set)

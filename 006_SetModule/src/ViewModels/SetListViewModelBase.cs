@@ -350,7 +350,7 @@ namespace SetModule.ViewModels
 
         protected void OnFontCollectionChanged()
         {
-            foreach (FaFontSet set in Sets)
+            foreach (FaFontSet set in Sets.Flatten(s => s.Sets))
             {
                 set.RefreshCount();
                 set.RefreshIsActive();
@@ -498,7 +498,7 @@ namespace SetModule.ViewModels
 
         protected virtual void OnFontActivation(IList<FaFont> fonts)
         {
-            foreach (FaFontSet set in Sets)
+            foreach (FaFontSet set in Sets.Flatten(s => s.Sets))
             {
                 set.RefreshIsActive();
                 if(set.SetType == (long)EntityEnums.SetType.Active)

@@ -64,15 +64,16 @@ namespace SetModule.ViewModels
             {
                 try
                 {
-                    // Only files from the SkyFonts folders, as on removal: the same event also
-                    // carries the Adobe Fonts (Typekit) folder's files.
-                    if (File.Exists(path) && paths.Any(p => p == path) && Path.GetDirectoryName(path).ToLower().Contains("skyfonts"))
+                    // The same event carries the SkyFonts folders' files and the Adobe Fonts (Typekit)
+                    // folder's files; each goes to its own folder and set.
+                    bool skyFont = Path.GetDirectoryName(path).ToLower().Contains("skyfonts");
+                    if (File.Exists(path) && paths.Any(p => p == path))
                     {
                         string gid = Guid.NewGuid().ToString().ToUpper();
                         string newPath = settingsService.FontsFolder;
                         // The ".otf" suffix is appended to the full file name, not swapped in for
                         // its extension. The GUID folder keeps two files with the same name apart.
-                        newPath = Path.Combine(newPath, "SkyFonts", gid, $"{Path.GetFileName(path)}.otf");
+                        newPath = Path.Combine(newPath, skyFont ? "SkyFonts" : "TypekitFonts", gid, $"{Path.GetFileName(path)}.otf");
                         if (!Directory.Exists(Path.GetDirectoryName(newPath)))
                         {
                             Directory.CreateDirectory(Path.GetDirectoryName(newPath));
@@ -113,8 +114,8 @@ namespace SetModule.ViewModels
                                 Trademark = typeface.Trademarks[currentCulture],
                                 ManufacturerName = typeface.ManufacturerNames[currentCulture],
                                 SystemFont = false,
-                                IsTypekitFont = false,
-                                IsSkyFont = true,
+                                IsTypekitFont = !skyFont,
+                                IsSkyFont = skyFont,
                                 Gid = gid
                             };
                             // FaFontFiles holds the original service path, while TypekitFontFiles
@@ -164,10 +165,8 @@ namespace SetModule.ViewModels
                 // handled.
                 if (Path.GetDirectoryName(path).ToLower().Contains("skyfonts"))
                 {
-                    // The name is compared without its extension. Because an added font's FontFile
-                    // keeps its full file name, it only matches here if that name had no
-                    // extension.
-                    string file = Path.GetFileNameWithoutExtension(path.ToLower());
+                    // The full file name is compared, as an added font's FontFile keeps it.
+                    string file = Path.GetFileName(path.ToLower());
 
                     var fonts = Sets.First().FaFonts.Where(f => f.FontFile.ToLower() == file).ToList();                    
                     foreach (FaFont font in fonts)

@@ -64,6 +64,22 @@ namespace SetModule.ViewModels
             }
         }
 
+        /// <summary>
+        /// A smart set owns no fonts, so deleting it removes only its row.
+        /// </summary>
+        protected override void OnDelete()
+        {
+            if (SelectedSet != null)
+            {
+                using (var context = new EldalorEntityFactory().GetEntities())
+                {
+                    context.FaFontSets.Remove(context.FaFontSets.Single(s => s.SetId == SelectedSet.SetId));
+                    context.SaveChanges();
+                }
+                Sets.Remove(SelectedSet);
+            }
+        }
+
         private void ShowSearch(FaFontSet set)
         {
             // The criteria are loaded before the view is built, so the view shows them.

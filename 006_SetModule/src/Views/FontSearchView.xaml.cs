@@ -144,8 +144,8 @@ namespace SetModule.Views
         }
 
         /// <summary>
-        /// These two properties get combo-box editors. SelectedIndex 0 sets a non-empty default
-        /// value at once. All other properties keep the data filter's default editor.
+        /// These two properties get combo-box editors. SelectedIndex 0 gives a new criterion a
+        /// non-empty default value. All other properties keep the data filter's default editor.
         /// </summary>
         private void OnEditorCreated(object sender, EditorCreatedEventArgs e)
         {
