@@ -60,17 +60,21 @@ namespace Eldalor.Orm
         }
 
         /// <summary>
-        /// Each font takes the place of the cached font with the same Gid. Fonts that are not
-        /// cached are left out.
+        /// A font read again by the caller passes its sets, tags and activation to the cached font
+        /// with the same Gid, the one the panes hold. Fonts that are not cached are left out.
         /// </summary>
         public void UpdateFonts(List<FaFont> inFonts)
         {
             foreach (var font in inFonts)
             {
-                var index = Fonts.IndexOf(font);
-                if (index >= 0)
+                var cached = Fonts.FirstOrDefault(f => f.Equals(font));
+                if (cached != null && cached != font)
                 {
-                    Fonts[index] = Loaded(font);
+                    Loaded(font);
+                    cached.FaFontSets = font.FaFontSets;
+                    cached.FaTags = font.FaTags;
+                    cached.Active = font.Active;
+                    cached.IsAutoActivated |= font.IsAutoActivated;
                 }
             }
         }
