@@ -360,6 +360,13 @@ namespace Telerik.Windows.Controls.GridView
 namespace Telerik.Windows.Controls
 {
     /// <summary>
+    /// A column showing each row through its CellTemplate.
+    /// </summary>
+    public class GridViewColumn : DataGridTemplateColumn
+    {
+    }
+
+    /// <summary>
     /// A text column showing the member that DataMemberBinding names.
     /// </summary>
     public class GridViewDataColumn : DataGridTextColumn
