@@ -83,7 +83,7 @@ namespace ServerContext
             {
                 var localSets = db.FaFontSets.Where(s => s.ServerId != 0).ToList();
                 var remoteSets = serverSets.Select(ToSet).ToList();
-                var fonts = db.FaFonts.Where(f => f.ServerId != 0).ToList();
+                var fonts = db.FaFonts.Include("FaFontSets").Include("FaTags").Where(f => f.ServerId != 0).ToList();
                 var unlinked = new List<FaFont>();
 
                 foreach (var set in remoteSets.Except(localSets, comparer))
