@@ -113,7 +113,7 @@ namespace Eldalor.Orm
             {"Hebrew", new Tuple<int, int>(0x0590, 0x05ff)},
             {"Arabic", new Tuple<int, int>(0x0600, 0x06FF)},
             {"Syriac", new Tuple<int, int>(0x0700, 0x074F)},
-            {"Thaana", new Tuple<int, int>(0x0750, 0x07bf)},
+            {"Thaana", new Tuple<int, int>(0x0780, 0x07bf)},
             {"Devanagari", new Tuple<int, int>(0x0900, 0x097F)},
             {"Bengali", new Tuple<int, int>(0x0980, 0x09FF)},
             {"Gurmukhi", new Tuple<int, int>(0x0A00, 0x0A7F)},
@@ -384,9 +384,9 @@ namespace Eldalor.Orm
             {
                 if (Typeface != null)
                 {
-                    // The designer URL for the current culture. Indexing the culture dictionary
-                    // throws if the font has no entry for that culture.
-                    return Typeface.DesignerUrls[CultureInfo.CurrentCulture];
+                    // The designer URL for the current culture, empty if the font has no entry for it.
+                    string url;
+                    return Typeface.DesignerUrls.TryGetValue(CultureInfo.CurrentCulture, out url) ? url : string.Empty;
                 }
                 return string.Empty;
             }
@@ -398,7 +398,8 @@ namespace Eldalor.Orm
             {
                 if (Typeface != null)
                 {
-                    return Typeface.DesignerNames[CultureInfo.CurrentCulture];
+                    string designer;
+                    return Typeface.DesignerNames.TryGetValue(CultureInfo.CurrentCulture, out designer) ? designer : string.Empty;
                 }
                 return string.Empty;
             }
@@ -410,7 +411,8 @@ namespace Eldalor.Orm
             {
                 if (Typeface != null)
                 {
-                    return Typeface.Descriptions[CultureInfo.CurrentCulture];
+                    string description;
+                    return Typeface.Descriptions.TryGetValue(CultureInfo.CurrentCulture, out description) ? description : string.Empty;
                 }
                 return string.Empty;
             }
@@ -696,7 +698,8 @@ namespace Eldalor.Orm
                         {
                             var currentCulture = CultureInfo.CurrentCulture;
                             var language = XmlLanguage.GetLanguage(currentCulture.Name);
-                            var family = Typeface.FamilyNames[currentCulture];
+                            string family;
+                            if (!Typeface.FamilyNames.TryGetValue(currentCulture, out family)) family = "Arial";
                             displayFontFamily = new System.Windows.Media.FontFamily(family);
                         }
                         else if (IsTypekitFont)
@@ -897,15 +900,15 @@ namespace Eldalor.Orm
         }
 
         /// <summary>
-        /// The tag is removed by object reference from a freshly loaded font. If this is not an
-        /// instance from the same context, the removal may find nothing to remove.
+        /// The tag is matched by TagId among the freshly loaded font's tags, so an instance from
+        /// another context is removed too.
         /// </summary>
         public void RemoveTag(FaTag tag)
         {
             using (var entities = new EldalorEntityFactory().GetEntities())
             {
-                var font = entities.FaFonts.Single(f => f.FontId == FontId);
-                font.FaTags.Remove(tag);
+                var font = entities.FaFonts.Include("FaTags").Single(f => f.FontId == FontId);
+                font.FaTags.Remove(font.FaTags.SingleOrDefault(t => t.TagId == tag.TagId));
                 FaTags.Remove(tag);
                 entities.SaveChanges();
                 this.OnPropertyChanged(() => this.FaTags);
