@@ -160,8 +160,9 @@ namespace Eldalor.Core.Plugins
                                     if (!string.Equals(product.GetValue("DisplayName") as string, displayName, StringComparison.OrdinalIgnoreCase)) continue;
                                     // The first entry whose display name matches decides, even
                                     // when it has no InstallLocation; a null result then falls
-                                    // back to the conventional folder.
-                                    return product.GetValue("InstallLocation") as string;
+                                    // back to the conventional folder. Some installers record the
+                                    // location in quotes.
+                                    return (product.GetValue("InstallLocation") as string)?.Trim('"');
                                 }
                             }
                         }
