@@ -47,7 +47,7 @@ namespace ServerContext
 
         private ServerDataContext()
         {
-            LastPingDate = new DateTime(DateTime.Now.Year - 1, DateTime.Now.Month, DateTime.Now.Day);
+            LastPingDate = DateTime.Today.AddYears(-1);
             processorId = GetProcessorId();
             processorId = string.IsNullOrEmpty(processorId) ? GetMacAddress().ToString() : processorId;
         }
@@ -73,7 +73,7 @@ namespace ServerContext
                 var hostAddresses = Dns.GetHostAddresses(Dns.GetHostName());
                 return new Dictionary<string, string>
                 {
-                    {"hostIP",          hostAddresses[0].MapToIPv4().ToString()},
+                    {"hostIP",          (hostAddresses.FirstOrDefault(a => a.AddressFamily == System.Net.Sockets.AddressFamily.InterNetwork) ?? hostAddresses[0]).MapToIPv4().ToString()},
                     {"hostName",        Dns.GetHostName()},
                     {"macAddress",      processorId},
                     {"apiVersion",      "9010"},
@@ -423,7 +423,7 @@ namespace ServerContext
             context["machineID"] = SoftwareRegistration.Activation["MachineId"];
             context["userID"] = SoftwareRegistration.Activation["UserId"];
             context["fontFiles"] = fontFiles;
-            var httpClient = new HttpClient();
+            using var httpClient = new HttpClient();
             var url = $"{webService.ServerHost}/FAServer/json/pushFontFiles";
             using (var content = new MultipartFormDataContent("IDDBoundry-" + Guid.NewGuid().ToString("D").ToUpper()))
             {
@@ -444,7 +444,7 @@ namespace ServerContext
                     mss.Add(ms);
                 }
 
-                var response = await httpClient.PostAsync(url, content);
+                using var response = await httpClient.PostAsync(url, content);
                 mss.ForEach(m => m.Dispose());
                 var responseString = await response.Content.ReadAsStringAsync();
                 logger.Info(JToken.Parse(responseString).ToString());
@@ -497,7 +497,10 @@ namespace ServerContext
                 Console.WriteLine("  Interface type .......................... : {0}", adapter.NetworkInterfaceType);
                 var pa = adapter.GetPhysicalAddress();
                 Console.Write("  Physical address ........................ : ");
-                return pa.ToString();
+                if (pa.GetAddressBytes().Length > 0 && adapter.NetworkInterfaceType != NetworkInterfaceType.Loopback)
+                {
+                    return pa.ToString();
+                }
             }
 
             return string.Empty;

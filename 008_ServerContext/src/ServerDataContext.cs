@@ -77,7 +77,7 @@ namespace ServerContext
 				var hostAddresses = Dns.GetHostAddresses (Dns.GetHostName ());
 
 				return new Dictionary<string, string>() {
-					{ "hostIP", hostAddresses[0].MapToIPv4().ToString() },
+					{ "hostIP", (hostAddresses.FirstOrDefault(a => a.AddressFamily == System.Net.Sockets.AddressFamily.InterNetwork) ?? hostAddresses[0]).MapToIPv4().ToString() },
 					{ "hostName", Dns.GetHostName() },
 					{ "macAddress", processorId },
 					{ "apiVersion", "10000" },
@@ -526,7 +526,7 @@ namespace ServerContext
 
 			context ["fontFiles"] = fontFiles;
 
-			var httpClient = new HttpClient();
+			using var httpClient = new HttpClient();
 			var url = webService.ServerHost + "/FAServer/json/pushFontFiles";
 
 			using (var content = new MultipartFormDataContent("IDDBoundry-" + Guid.NewGuid().ToString("D").ToUpper()))
@@ -554,7 +554,7 @@ namespace ServerContext
 					mss.Add (ss);
 				}
 
-				var resultMessage = await httpClient.PostAsync(url, content);
+				using var resultMessage = await httpClient.PostAsync(url, content);
 
 				mss.ForEach (m => m.Dispose ());
 
@@ -608,7 +608,9 @@ namespace ServerContext
 			{
 				var mac = adapter?.GetPhysicalAddress();
 
-				return mac == null ? null : mac.ToString();
+				if (mac != null && mac.GetAddressBytes().Length > 0 && adapter.NetworkInterfaceType != System.Net.NetworkInformation.NetworkInterfaceType.Loopback) {
+					return mac.ToString();
+				}
 			}
 			return string.Empty;
 		}

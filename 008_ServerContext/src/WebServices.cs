@@ -89,7 +89,7 @@ namespace ServerContext
             logger.Info(url);
             var jPayload = JToken.Parse(payload).ToString();
             logger.Info(jPayload);
-            var client = new WebClient();
+            using var client = new WebClient();
             // Clearing the proxy makes this request go direct instead of through the system proxy.
             client.Proxy = null;
             var requestBytes = Encoding.UTF8.GetBytes(jPayload);

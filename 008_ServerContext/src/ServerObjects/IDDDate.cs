@@ -32,7 +32,7 @@ namespace ServerContext.ServerObjects
         /// </summary>
         public static DateTime DateFromString(string aValue)
         {
-            dynamic date = null;
+            dynamic date = default(DateTime);
             if (aValue == null)
             {
                 date = default(DateTime);

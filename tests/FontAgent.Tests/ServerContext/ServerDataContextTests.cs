@@ -2,6 +2,8 @@ namespace FontAgent.Tests.Server
 {
     using System;
     using System.Collections.Generic;
+    using System.Linq;
+    using System.Net.NetworkInformation;
     using System.Threading.Tasks;
     using CommonServiceLocator;
     using Eldalor.Orm;
@@ -63,6 +65,22 @@ namespace FontAgent.Tests.Server
             var usage = new FaFontUsage { ServerFontId = 11, CreatedOn = DateTime.Now, UsageType = 1 };
 
             Assert.True(await context.UpdateFontUsage("anne@example.com", new List<FAFontUsage> { new FAFontUsage(usage) }));
+        }
+
+        [Fact]
+        public void WithoutAProcessorIdTheMachineIsNamedByANetworkCardNotTheLoopback()
+        {
+            // Mono has no WMI, so the processor id is empty and the MAC address stands in for it.
+            var cards = NetworkInterface.GetAllNetworkInterfaces().Where(n => n.NetworkInterfaceType != NetworkInterfaceType.Loopback)
+                .Select(n => n.GetPhysicalAddress().ToString()).Where(mac => mac.Length > 0);
+
+            Assert.Contains(context.DefaultLoginContext["macAddress"], cards.DefaultIfEmpty(string.Empty));
+        }
+
+        [Fact]
+        public void AServerDateThatCannotBeReadIsTheDefaultDate()
+        {
+            Assert.Equal(default(DateTime), IDDDate.DateFromString("not a date"));
         }
     }
 }
