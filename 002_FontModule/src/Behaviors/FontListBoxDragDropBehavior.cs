@@ -11,6 +11,7 @@ using System;
 using System.Collections;
 using System.Collections.Generic;
 using System.Linq;
+using System.Runtime.CompilerServices;
 using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Input;
@@ -46,10 +47,11 @@ namespace FontModule.Behaviors
         #endregion
 
         /// <summary>
-        /// Keyed by list box. Entries are only ever added, so toggling IsEnabled on the same list
-        /// box always reuses one instance.
+        /// Keyed by list box, so toggling IsEnabled on the same list box always reuses one
+        /// instance. The table holds its list boxes weakly, so an entry goes when its closed list
+        /// box is collected.
         /// </summary>
-        static Dictionary<RadListBox, FontListBoxDragDropBehavior> instances = new Dictionary<RadListBox, FontListBoxDragDropBehavior>();
+        static ConditionalWeakTable<RadListBox, FontListBoxDragDropBehavior> instances = new ConditionalWeakTable<RadListBox, FontListBoxDragDropBehavior>();
 
         /// <summary>
         /// IsEnabled DependencyProperty definition.
@@ -108,12 +110,7 @@ namespace FontModule.Behaviors
         /// <returns></returns>
         static FontListBoxDragDropBehavior GetAttachedBehavior(RadListBox gridview)
         {
-            if (!instances.ContainsKey(gridview))
-            {
-                instances[gridview] = new FontListBoxDragDropBehavior();
-                instances[gridview].AssociatedObject = gridview;
-            }
-            return instances[gridview];
+            return instances.GetValue(gridview, g => new FontListBoxDragDropBehavior() { AssociatedObject = g });
         }
 
         /// <summary>

@@ -11,6 +11,7 @@ using System;
 using System.Collections;
 using System.Collections.Generic;
 using System.Linq;
+using System.Runtime.CompilerServices;
 using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Input;
@@ -46,10 +47,10 @@ namespace FontModule.Behaviors
         #endregion
 
         /// <summary>
-        /// Keyed by grid. Entries are only ever added, so toggling IsEnabled on the same grid
-        /// always reuses one instance.
+        /// Keyed by grid, so toggling IsEnabled on the same grid always reuses one instance. The
+        /// table holds its grids weakly, so an entry goes when its closed grid is collected.
         /// </summary>
-        static Dictionary<RadGridView, FontListDragDropBehavior> instances = new Dictionary<RadGridView, FontListDragDropBehavior>();
+        static ConditionalWeakTable<RadGridView, FontListDragDropBehavior> instances = new ConditionalWeakTable<RadGridView, FontListDragDropBehavior>();
 
         /// <summary>
         /// IsEnabled DependencyProperty definition.
@@ -107,12 +108,7 @@ namespace FontModule.Behaviors
         /// <returns></returns>
         static FontListDragDropBehavior GetAttachedBehavior(RadGridView gridview)
         {
-            if (!instances.ContainsKey(gridview))
-            {
-                instances[gridview] = new FontListDragDropBehavior();
-                instances[gridview].AssociatedObject = gridview;
-            }
-            return instances[gridview];
+            return instances.GetValue(gridview, g => new FontListDragDropBehavior() { AssociatedObject = g });
         }
 
         /// <summary>

@@ -135,7 +135,7 @@ namespace FontModule.ViewModels
 			IsPaneSelected = true;
 		}
 
-		private async Task<string> ActivateFonts(bool active)
+		private async Task<string> ActivateFonts(bool active, List<FaFont> selectedFonts)
 		{
 			return await Task.Run(() =>
 			{
@@ -145,8 +145,9 @@ namespace FontModule.ViewModels
 					List<FaFont> fontList = new List<FaFont>();
 					List<FaFont> systemFonts = new List<FaFont>();
 					// This runs on a pool thread via Task.Run and changes IsActive on view-bound
-					// fonts from there.
-					foreach (var font in SelectedFonts)
+					// fonts from there. It works on the fonts confirmed when it started, not on
+					// the live selection.
+					foreach (var font in selectedFonts)
 					{
 						if (active && !font.IsActive)
 						{
@@ -158,14 +159,13 @@ namespace FontModule.ViewModels
 							{
 								fontList.Add(font);
 							}
-							sb.Append(font.FontName);
-							// The separator is skipped only for the last selected font, so when
-							// that font was already in the requested state the text ends with ",
-							// ".
-							if (font != SelectedFonts.Last())
+							// The separator goes before every named font but the first, so the
+							// text never ends with ", ".
+							if (sb.Length > 0)
 							{
 								sb.Append(", ");
 							}
+							sb.Append(font.FontName);
 						}
 						else if (!active && font.IsActive)
 						{
@@ -177,11 +177,11 @@ namespace FontModule.ViewModels
 							{
 								fontList.Add(font);
 							}
-							sb.Append(font.FontName);
-							if (font != SelectedFonts.Last())
+							if (sb.Length > 0)
 							{
 								sb.Append(", ");
 							}
+							sb.Append(font.FontName);
 						}
 						// The state is set on every selected font, including those already in the
 						// requested state; only the fonts that changed are collected and named in
@@ -221,6 +221,7 @@ namespace FontModule.ViewModels
 								registryKey.SetValue("Inactive Fonts", newValue);
 							}
 						}
+						registryKey?.Close();
 						// All faces sharing the family are set to the same state because the
 						// registry entry covers the whole family, not a single face.
 						var familyFonts = Fonts.Where(f => f.FamilyName == font.FamilyName);
@@ -257,7 +258,7 @@ namespace FontModule.ViewModels
 			EldalorProgressBar.Instance.BusyContent = active ? "Activating Fonts..." : "Deactivating Fonts...";
 			EldalorProgressBar.Instance.IsBusy = true;
 			EldalorProgressBar.Instance.IsIndeterminate = true;
-			var result = await ActivateFonts(active);
+			var result = await ActivateFonts(active, fonts);
 			var header = active ? "The following fonts were activated." : "The following fonts were deactivated.";
 			EldalorProgressBar.Instance.IsBusy = false;
 			// An empty result means no font changed state, so no alert is shown; the progress
@@ -273,9 +274,9 @@ namespace FontModule.ViewModels
 					IconMargin = new Thickness(10, 0, 20, 0)
 				}, true);
 			}
-			// SelectedFonts is published after the per-family events so listeners can refresh the
-			// whole selection.
-			eventAggregator.GetEvent<FontActivatedEvent>().Publish(SelectedFonts);
+			// The confirmed fonts are published after the per-family events so listeners can
+			// refresh the whole selection.
+			eventAggregator.GetEvent<FontActivatedEvent>().Publish(fonts);
 		}
 
 		protected async void OnActivateFonts(bool active)
@@ -348,6 +349,7 @@ namespace FontModule.ViewModels
 								registryKey.SetValue("Inactive Fonts", newValue);
 							}
 						}
+						registryKey.Close();
 						// Faces in the same family are matched on SystemFont as well, unlike the
 						// bulk path, which matches on family name alone.
 						var systemFonts = Fonts.Where(f => f.SystemFont && f.FamilyName == font.FamilyName);
@@ -360,7 +362,7 @@ namespace FontModule.ViewModels
 				}
 				else
 				{
-					var fontFile = System.IO.Path.Combine(settingService.FontsFolder, font.FaFontFiles.First().FileName);
+					var fontFile = System.IO.Path.Combine(settingService.FontsFolder, font.FaFontFiles.FirstOrDefault()?.FileName ?? string.Empty);
 					if (font.IsActive)
 					{
 						FontUtilities.ActivateFonts(new List<FaFont>() { font }, settingService.FontsFolder);

@@ -240,7 +240,7 @@ namespace FontModule.ViewModels
                         }
                         else if (previewIndex == 4)
                         {
-                            displayText = String.Format(specimenText, CurrentFont.FontName);
+                            displayText = String.Format(specimenText, CurrentFont?.FontName);
                         }
                     }
                 }
@@ -512,12 +512,15 @@ namespace FontModule.ViewModels
         private void OnSetSelection(FaFontSet item)
         {
             // A new set selection stops auto-play and clears the list, the current font and the
-            // panel until fonts are chosen again.
+            // panel, and disables stepping, play and the player set button, until fonts are
+            // chosen again.
             timer.Stop();
             IsPlaying = false;
             Fonts = null;
             CurrentFont = null;
             DisplayText = null;
+            IsEnabled = false;
+            IsAddToPlayerSetEnabled = false;
         }
 
         private void OnFontSelectionChanged(List<FaFont> fonts)
@@ -608,9 +611,9 @@ namespace FontModule.ViewModels
                     }
                 case 4:
                     {
-                        // Reading CurrentFont.FontName requires a current font. Callers reach this
-                        // only after the font list is known to be non-empty.
-                        DisplayText = string.Format(specimenText, CurrentFont.FontName);
+                        // Without a current font (none selected yet, or after a set change) the
+                        // sheet is shown with an empty font name.
+                        DisplayText = string.Format(specimenText, CurrentFont?.FontName);
                         break;
                     }
                 default: break;

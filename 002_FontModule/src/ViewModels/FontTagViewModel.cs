@@ -57,10 +57,10 @@ namespace FontModule.ViewModels {
         CanExecute = false;
         SelectedTags.Clear();
         foreach (var font in Fonts) {
-          // This collects the tags of any selected font, not only the ones they share, unlike
+          // Only the tags that every selected font has are collected, as in
           // OnFontSelectionChanged.
           foreach (var tag in font.FaTags.ToList()) {
-            if (!SelectedTags.Any(t => t.TagId == tag.TagId)) {
+            if (!SelectedTags.Any(t => t.TagId == tag.TagId) && Fonts.All(f => f.FaTags.Any(t => t.TagId == tag.TagId))) {
               // Single throws if a font still holds a tag that is missing from the reloaded list.
               var existing = Tags.Single(t => t.TagId == tag.TagId);
               SelectedTags.Add(existing);

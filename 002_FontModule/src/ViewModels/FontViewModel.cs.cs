@@ -165,8 +165,8 @@ namespace FontModule.ViewModels {
       }
 
       if (font != null) {
-        // First() throws when the font has no files.
-        var fontPath = Path.Combine(settingsService.FontsFolder, font.FaFontFiles.First().FileName);
+        // A font without files gives the fonts folder itself.
+        var fontPath = Path.Combine(settingsService.FontsFolder, font.FaFontFiles.FirstOrDefault()?.FileName ?? string.Empty);
 
         if (font.IsActive) {
           FontUtilities.ActivateFonts(new List<FaFont>() { font }, settingsService.FontsFolder);
