@@ -255,7 +255,7 @@ namespace FontAgent
                         repo.Add(fac);
                         fac = new FaClientModel { Created = DateTime.Now, ClassName = "FaFontSet", ClassId = 2003, ClassVersion = 7040, Gid = "988D687D-2023-4E97-8CDB-FFEC96CC5A0D", LastModified = DateTime.Now };
                         repo.Add(fac);
-                        fac = new FaClientModel { Created = DateTime.Now, ClassName = "FaFontUsage", ClassId = 2004, ClassVersion = 7040, Gid = "893F730C7040-6E6D-4B0A-8DB2-623FF303F076", LastModified = DateTime.Now };
+                        fac = new FaClientModel { Created = DateTime.Now, ClassName = "FaFontUsage", ClassId = 2004, ClassVersion = 7040, Gid = "893F730C-6E6D-4B0A-8DB2-623FF303F076", LastModified = DateTime.Now };
                         repo.Add(fac);
                         fac = new FaClientModel { Created = DateTime.Now, ClassName = "FaSmartSet", ClassId = 3001, ClassVersion = 7040, Gid = "B4B89623-91C4-456C-A927-65564294FFEB", LastModified = DateTime.Now };
                         repo.Add(fac);

@@ -100,8 +100,12 @@ namespace FontAgent.Helpers
 			{
 				// Get the EventAggregator
 				var eventAggregator = ServiceLocator.Current.GetInstance<IEventAggregator>();
-				// it is a tp font removal!
+				// it is a tp font removal, and the new name is announced as a created file is
 				eventAggregator.GetEvent<ThirdPartyFontsRemovedEvent>().Publish(new List<string> { e.OldFullPath });
+				if (FileIsBusy(e.FullPath))
+					HandleBusyFiles(e.FullPath);
+				else
+					HandleNewFiles(new List<string> { e.FullPath });
 			}
 		}
 
@@ -140,9 +144,8 @@ namespace FontAgent.Helpers
 						}
 						else if (e.FullPath.StartsWith(Folder))
 						{
-							// Only deleted paths without an extension are published as removals.
-							if (String.IsNullOrEmpty(Path.GetExtension(e.FullPath)))
-								eventAggregator.GetEvent<ThirdPartyFontsRemovedEvent>().Publish(new List<string> { e.FullPath });
+							// Every deleted path, with or without an extension, is published as a removal.
+							eventAggregator.GetEvent<ThirdPartyFontsRemovedEvent>().Publish(new List<string> { e.FullPath });
 						}
 						break;
 

@@ -157,14 +157,14 @@ namespace FontAgent.ViewModels
 
         }
 
-        private void OnSetViewLoaded(uint view)
+        private async void OnSetViewLoaded(uint view)
         {
             // Unsubscribes on the first call, so startup loading runs only once even if several
             // views report being loaded.
             eventAggregator.GetEvent<ViewLoadedEvent>().Unsubscribe(OnSetViewLoaded);
 
             EldalorProgressBar.Instance.ShowIndeterminateProgressBar("Loading Fonts...");
-            Task.Delay(1000);
+            await Task.Delay(1000);
             ObservableCollection<FaFont> fonts = null;
 
             Task.Run(() =>
@@ -177,23 +177,33 @@ namespace FontAgent.ViewModels
 
                 using (var facade = new EldalorEntityFactory().GetEntities())
                 {
-                    // Active non-system fonts, plus every font in a startup set, are activated at
-                    // launch. Startup-set fonts are also marked active.
+                    // Active non-system fonts, plus every other font in a startup set, are activated
+                    // at launch. Startup-set fonts are also marked active in the database.
                     List<FaFont> activeFonts = fonts.Where(f => f.Active && !f.SystemFont).Distinct().ToList();
                     IEnumerable<FaFont> autoActivatedFonts = fonts.Where(f => f.FaFontSets.Any(s => s.IsStartupSet)).Distinct().ToList();
                     foreach (FaFont font in autoActivatedFonts)
                     {
                         font.Active = true;
+                        facade.FaFonts.Single(f => f.FontId == font.FontId).Active = true;
                     }
 
                     facade.SaveChanges();
-                    activeFonts.AddRange(autoActivatedFonts.ToList());
+                    activeFonts.AddRange(autoActivatedFonts.Except(activeFonts).ToList());
                     FontUtilities.ActivateFonts(activeFonts, settingsService.FontsFolder);
                 }
             }).ContinueWith(t =>
             {
+                // A failure in the worker task is logged, and the fonts are announced only when
+                // they were read.
+                if (t.IsFaulted)
+                {
+                    Logger.Error(t.Exception);
+                }
                 EldalorProgressBar.Instance.IsBusy = false;
-                eventAggregator.GetEvent<AllFontsLoadedEvent>().Publish(fonts);
+                if (fonts != null)
+                {
+                    eventAggregator.GetEvent<AllFontsLoadedEvent>().Publish(fonts);
+                }
                 eventAggregator.GetEvent<CheckRegistrationEvent>().Publish();
                 List<string> thirdPartyFonts = new List<string>();
                 // Only folders that exist are read and watched. Each one gets its own watcher,

@@ -195,7 +195,7 @@ namespace FontAgent.ViewModels
                 }
 
                 await db.SaveChangesAsync();
-                activeFonts.AddRange(startupSetFonts.ToList());
+                activeFonts.AddRange(startupSetFonts.Except(activeFonts).ToList());
                 // Activation runs on the thread pool so the UI thread stays responsive.
                 await Task.Run(() => FontUtilities.ActivateFonts(activeFonts, settingsService.FontsFolder));
             }

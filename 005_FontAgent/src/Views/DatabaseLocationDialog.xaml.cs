@@ -82,8 +82,8 @@ namespace FontAgent.Views
         }
 
         /// <summary>
-        /// Creates the catalogue schema and seeds the class table; any exception is logged and not
-        /// rethrown, so the dialog still closes with a true result.
+        /// Creates the catalogue schema and seeds the class table; on any exception the file is
+        /// removed and the exception rethrown, so the dialog stays open and is not closed with true.
         /// </summary>
         private void CreateDatabase(string path)
         {
@@ -241,7 +241,7 @@ namespace FontAgent.Views
                             Gid = "988D687D-2023-4E97-8CDB-FFEC96CC5A0D", LastModified = DateTime.Now };
                         repo.Add(item);
                         item = new FaClientModel { Created = DateTime.Now, ClassName = "FaFontUsage", ClassId = 2004, ClassVersion = 7040, 
-                            Gid = "893F730C7040-6E6D-4B0A-8DB2-623FF303F076", LastModified = DateTime.Now };
+                            Gid = "893F730C-6E6D-4B0A-8DB2-623FF303F076", LastModified = DateTime.Now };
                         repo.Add(item);
                         item = new FaClientModel { Created = DateTime.Now, ClassName = "FaSmartSet", ClassId = 3001, ClassVersion = 7040, 
                             Gid = "B4B89623-91C4-456C-A927-65564294FFEB", LastModified = DateTime.Now };
@@ -265,8 +265,10 @@ namespace FontAgent.Views
                 }
                 catch (System.Exception ex)
                 {
-                    // Logged only; the caller is not told that creation failed.
+                    // The half-built file goes, so that the folder can be chosen again.
                     logger.Error(ex);
+                    File.Delete(path);
+                    throw;
                 }
             }
         }

@@ -5,6 +5,7 @@ namespace FontAgent.Tests.Shell
     using System.Collections.Generic;
     using System.IO;
     using System.Linq;
+    using System.Reflection;
     using System.Threading;
     using CommonServiceLocator;
     using Eldalor.Core.Events;
@@ -65,6 +66,31 @@ namespace FontAgent.Tests.Shell
             File.Delete(entry);
             Assert.True(Within(TimeSpan.FromSeconds(15), () => removed.Contains(entry)));
             Assert.Single(added, f => f == font);
+        }
+
+        [Fact]
+        public void AFontFileDeletedIsAnnouncedAsRemoved()
+        {
+            string font = Path.Combine(folder, "Bert.otf");
+            File.WriteAllText(font, "font");
+            File.Delete(font);
+            Assert.True(Within(TimeSpan.FromSeconds(15), () => removed.Contains(font)));
+        }
+
+        [Fact]
+        public void AFileRenamedToAFontNameIsAnnouncedAsAddedUnderItsNewName()
+        {
+            // Mono reports a rename as a creation and a deletion, so the font is written while the
+            // watcher is stopped and the rename event that Windows raises is raised by hand.
+            watcher.Stop();
+            string font = Path.Combine(folder, "Carl.otf");
+            File.WriteAllText(font, "font");
+            File.SetLastWriteTime(font, DateTime.Now.AddMinutes(-1));
+            watcher.Start(folder);
+            var files = typeof(FolderWatcher).GetField("fileSystemWatcher", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(watcher);
+            typeof(FileSystemWatcher).GetMethod("OnRenamed", BindingFlags.NonPublic | BindingFlags.Instance)
+                .Invoke(files, new object[] { new RenamedEventArgs(WatcherChangeTypes.Renamed, folder, "Carl.otf", "Carl.tmp") });
+            Assert.True(Within(TimeSpan.FromSeconds(5), () => added.Contains(font)));
         }
     }
 }
