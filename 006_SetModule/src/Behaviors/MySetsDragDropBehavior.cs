@@ -118,6 +118,9 @@ namespace SetModule.Behaviors
 
         protected virtual void Initialize()
         {
+            // Removing first keeps a second call, such as the one from the change callback, from
+            // attaching the handlers twice.
+            this.CleanUp();
             DragDropManager.AddDragInitializeHandler(
                 (DependencyObject)this.AssociatedObject,
                 new DragInitializeEventHandler(this.OnDragInitialize));
@@ -241,7 +244,8 @@ namespace SetModule.Behaviors
                 //Get the dropIndication details from the payload
                 var dropIndicationDetails = DragDropPayloadManager.GetDataFromObject(e.Data, "DropDetails") as DropIndicationDetails;
                 DropPosition dropPosition = itemBeingDragged == null ? DropPosition.Invalid : GetPosition(itemBeingDragged, e.GetPosition(itemBeingDragged));
-                if (dropIndicationDetails != null)
+                // A drop on empty tree space has no target set, so nothing is published.
+                if (dropIndicationDetails != null && itemBeingDragged != null)
                 {
                     var eventAggregator = ServiceLocator.Current.GetInstance<IEventAggregator>();
                     var draggedData = DragDropPayloadManager.GetDataFromObject(e.Data, "DraggedData");
@@ -268,8 +272,9 @@ namespace SetModule.Behaviors
         {
             DropIndicationDetails dropIndicationDetails = DragDropPayloadManager.GetDataFromObject(e.Data, "DropDetails") as DropIndicationDetails;
             RadTreeViewItem radTreeViewItem = (e.OriginalSource as FrameworkElement).ParentOfType<RadTreeViewItem>();
-            // Rules: dropping a set inside itself gives None; a set inside another set gives Copy;
-            // a set Before/After gives Move. Fonts inside give Copy only when the target has a
+            // Rules: dropping a set inside itself or its own subsets gives None; a set inside
+            // another set gives Copy; a set Before/After gives Move, unless the target's parent
+            // lies in the dragged set's subtree. Fonts inside give Copy only when the target has a
             // child list and no sky, system or typekit font is dragged.
             DropPosition dropPosition = this.GetPosition(radTreeViewItem, e.GetPosition((IInputElement)radTreeViewItem));
 
@@ -279,7 +284,7 @@ namespace SetModule.Behaviors
                 {
                     if (dropIndicationDetails.CurrentDraggedItem is FaFontSet)
                     {
-                        if (dropIndicationDetails.CurrentDraggedItem == radTreeViewItem.Item)
+                        if (dropIndicationDetails.CurrentDraggedItem == radTreeViewItem.Item || this.IsChildOfSource(radTreeViewItem))
                         {
                             e.Effects = DragDropEffects.None;
                         }
@@ -308,7 +313,7 @@ namespace SetModule.Behaviors
                         }
                     }
                 }
-                else if (dropIndicationDetails.CurrentDraggedItem is FaFontSet && dropPosition != DropPosition.Invalid)
+                else if (dropIndicationDetails.CurrentDraggedItem is FaFontSet && dropPosition != DropPosition.Invalid && !this.IsChildOfSource(radTreeViewItem.ParentItem))
                 {
                     //They are dragging a set
                     e.Effects = DragDropEffects.Move;

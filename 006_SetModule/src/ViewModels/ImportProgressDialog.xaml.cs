@@ -261,8 +261,8 @@ namespace SetModule.ViewModels
                 // turned off.
                 CanCancel = false;
                 var @continue = true;
-                // "T1" fonts trigger a confirmation first; the Invoke blocks until the Closed
-                // callback has set @continue.
+                // "T1" fonts trigger a confirmation first; Confirm does not wait for the answer, so
+                // the import goes on from its Closed callback.
                 if (fonts.Any(f => f.FontFormat == "T1"))
                 {
                     Application.Current.Dispatcher.Invoke(() =>
@@ -278,32 +278,36 @@ namespace SetModule.ViewModels
                                              "Microsoft Office, Adobe applications and FontAgent." +
                                              Environment.NewLine + Environment.NewLine + "Continue with the import?";
                         // Closing the confirm without an answer counts as no.
-                        parameters.Closed = (se, eo) => @continue = eo.DialogResult ?? false;
+                        parameters.Closed = (se, eo) =>
+                        {
+                            @continue = eo.DialogResult ?? false;
+
+                            if (@continue)
+                            {
+                                Task.Run(() => { AddImportedFonts(fonts); }).ContinueWith(t =>
+                                {
+                                    Importing = false;
+                                    // A failed save is not reported as an import.
+                                    DialogResult = !t.IsFaulted;
+                                }, syncContext);
+                            }
+                            else
+                            {
+                                Importing = false;
+                                DialogResult = false;
+                            }
+                        };
                         parameters.Owner = Application.Current.MainWindow;
                         parameters.DialogStartupLocation = WindowStartupLocation.CenterOwner;
                         RadWindow.Confirm(parameters);
                     });
-
-                    if (@continue)
-                    {
-                        Task.Run(() => { AddImportedFonts(fonts); }).ContinueWith(t =>
-                        {
-                            Importing = false;
-                            DialogResult = true;
-                        }, syncContext);
-                    }
-                    else
-                    {
-                        Importing = false;
-                        DialogResult = false;
-                    }
                 }
                 else
                 {
                     Task.Run(() => { AddImportedFonts(fonts); }).ContinueWith(t =>
                     {
                         Importing = false;
-                        DialogResult = true;
+                        DialogResult = !t.IsFaulted;
                     }, syncContext);
                 }
             }
@@ -631,7 +635,9 @@ namespace SetModule.ViewModels
             }
             catch (Exception ex)
             {
+                // Passed on, so the dialog does not close as a successful import.
                 Logger.Error(ex);
+                throw;
             }
 
 

@@ -309,8 +309,8 @@ namespace SetModule.ViewModels
                             {
                                 Importing = false;
                                 // Set only after the save task ends, so the result properties are filled
-                                // before the dialog reports success.
-                                DialogResult = true;
+                                // before the dialog reports success; a failed save is not reported as one.
+                                DialogResult = !t.IsFaulted;
                             }, syncContext);
                         }
                         else
@@ -332,7 +332,7 @@ namespace SetModule.ViewModels
                 }).ContinueWith(t =>
                 {
                     Importing = false;
-                    DialogResult = true;
+                    DialogResult = !t.IsFaulted;
                 }, syncContext);
             }
 
@@ -698,9 +698,10 @@ namespace SetModule.ViewModels
             }
             catch (Exception e)
             {
-                // Errors are logged, not rethrown. The results below still hold whatever was
-                // gathered before the failure.
+                // Errors are logged and passed on, so the dialog does not close as a successful
+                // import and no results are set.
                 Logger.Error(e);
+                throw;
             }
 
             // build the data for the results page.

@@ -519,9 +519,9 @@ namespace SetModule.ViewModels
             }
             foreach (FaFontSet s in Sets)
             {
-                // A set with no fonts becomes active here, because All returns true on an empty
-                // sequence.
-                s.IsActive = s.FaFonts.All(f => f.IsActive);
+                // All active gives true, some active gives null (mixed), none or no fonts gives
+                // false.
+                s.IsActive = (s.FaFonts.Any() && s.FaFonts.All(f => f.IsActive)) ? true : (s.FaFonts.Any(f => f.IsActive) ? null : (bool?)false);
             }
         }
 

@@ -71,12 +71,11 @@ namespace SetModule.ViewModels
         }
 
         /// <summary>
-        /// Any activation change refreshes the count of the shown set; Set must already be assigned
-        /// or this throws.
+        /// Any activation change refreshes the count of the shown set, once one has been assigned.
         /// </summary>
         protected virtual void OnFontActivation(IList<FaFont> fonts)
         {
-            Set.RefreshCount();
+            Set?.RefreshCount();
         }
 
         private void OnSetSelectionChanged(FaFontSet set)

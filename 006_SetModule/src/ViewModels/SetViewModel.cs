@@ -63,8 +63,9 @@ namespace SetModule.ViewModels
         #region Methods
         protected virtual void OnFontActivation(IList<FaFont> fonts)
         {
-            // The count is refreshed on every activation event, whichever fonts it carries.
-            Set.RefreshCount();
+            // The count is refreshed on every activation event, whichever fonts it carries, once a
+            // collection has been selected.
+            Set?.RefreshCount();
         }
 
         private void OnSetSelectionChanged(FaFontSet set)

@@ -76,19 +76,21 @@ namespace SetModule.ViewModels
 
             var next = DateTime.Parse(settingsService.LastSynchronization).Add(syncSpan);
             var syncNextSpan = next - DateTime.Now;
+            // This start's own token, so a later start does not hand its token to this loop.
+            var token = tokenSource.Token;
 
             Task.Run(async () => 
             {
                 // The first wait is at least two minutes even if a sync is overdue, and is capped
                 // at int.MaxValue milliseconds, the most Task.Delay accepts.
-                await Task.Delay(TimeSpan.FromMilliseconds(Math.Min(Math.Max(syncNextSpan.TotalMilliseconds, 120000), int.MaxValue)));
-                await Run(syncSpan, tokenSource.Token); 
+                await Task.Delay(TimeSpan.FromMilliseconds(Math.Min(Math.Max(syncNextSpan.TotalMilliseconds, 120000), int.MaxValue)), token);
+                await Run(syncSpan, token); 
             });
         }
 
         /// <summary>
-        /// Cancelling breaks the loop in Run only at its next delay; the initial wait before Run
-        /// starts does not observe the token.
+        /// Cancelling ends the initial wait before Run starts, or breaks the loop in Run at its
+        /// next delay.
         /// </summary>
         public void AutoSyncStop()
         {            

@@ -58,6 +58,8 @@ namespace SetModule.ViewModels
         {
             CultureInfo currentCulture = CultureInfo.CurrentCulture;
             XmlLanguage.GetLanguage(currentCulture.Name);
+            // A name missing in the current culture is taken in the font's first language.
+            string Name(IDictionary<CultureInfo, string> names) => names.TryGetValue(currentCulture, out var name) ? name : names.Values.FirstOrDefault();
 
             List<FaFont> fonts = new List<FaFont>();
             foreach (string path in paths)
@@ -91,15 +93,12 @@ namespace SetModule.ViewModels
                             PropertyInfo fiTechnology = typeof(GlyphTypeface).GetProperty("FontTechnology", BindingFlags.NonPublic | BindingFlags.Instance | BindingFlags.Public);
                             object postscriptOpenType = Enum.Parse(fiTechnology.PropertyType, "PostscriptOpenType");
                             object technology = fiTechnology.GetValue(typeface);
-                            // These name lookups use the current culture as the key and throw when
-                            // a font has no entry for it. The catch below then logs the error and
-                            // skips that file.
-                            string fontName = typeface.FamilyNames[currentCulture] + " " + typeface.FaceNames[currentCulture];
+                            string fontName = Name(typeface.FamilyNames) + " " + Name(typeface.FaceNames);
                             FaFont font = new FaFont
                             {
                                 FontId = -9999,
                                 Active = NativeUtilities.IsFontActive(fontName),
-                                FamilyName = typeface.FamilyNames[currentCulture],
+                                FamilyName = Name(typeface.FamilyNames),
                                 FontName = fontName,
                                 FontFiles = Path.GetFileName(path),
                                 FontFile = Path.GetFileName(path),
@@ -110,9 +109,9 @@ namespace SetModule.ViewModels
                                 Weight = typeface.Weight,
                                 FileSize = Convert.ToInt32(fi.Length),
                                 Version = typeface.Version.ToString(),
-                                Copyright = typeface.Copyrights[currentCulture],
-                                Trademark = typeface.Trademarks[currentCulture],
-                                ManufacturerName = typeface.ManufacturerNames[currentCulture],
+                                Copyright = Name(typeface.Copyrights),
+                                Trademark = Name(typeface.Trademarks),
+                                ManufacturerName = Name(typeface.ManufacturerNames),
                                 SystemFont = false,
                                 IsTypekitFont = !skyFont,
                                 IsSkyFont = skyFont,
