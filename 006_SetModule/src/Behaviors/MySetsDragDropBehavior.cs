@@ -147,6 +147,7 @@ namespace SetModule.Behaviors
             DragDropManager.RemoveGiveFeedbackHandler((DependencyObject)this.AssociatedObject, new GiveFeedbackEventHandler(this.OnGiveFeedback));
             DragDropManager.RemoveDragDropCompletedHandler((DependencyObject)this.AssociatedObject, new DragDropCompletedEventHandler(this.OnDragDropCompleted));
             DragDropManager.RemoveDropHandler((DependencyObject)this.AssociatedObject, new DragEventHandler(this.OnDrop));
+            this.AssociatedObject.ItemPrepared -= AssociatedObject_ItemPrepared;
         }
 
         private void AssociatedObject_ItemPrepared(object sender, RadTreeViewItemPreparedEventArgs e)

@@ -123,11 +123,13 @@ namespace SetModule.ViewModels
                             {
                                 using (var entities = new EldalorEntityFactory().GetEntities())
                                 {
+                                    // Each name takes the profile at its own position, also when a name repeats.
+                                    var profileIndex = -1;
                                     foreach (var fontName in fontNames)
                                     {
                                         FaFont font = null;
 
-                                        var profileIndex = fontNames.IndexOf(fontName);
+                                        profileIndex++;
                                         var profileString = profileIndex >= 0 && profileIndex < profiles.Count ? profiles[profileIndex] : null;
 
                                         // First compare MD5 Hash

@@ -582,14 +582,13 @@ namespace SetModule.ViewModels
                             {
                                 fontsImported = true;
                                 fontsToAdd.Add(f);
-                                
+                                // Only the fonts the set holds count towards its size.
+                                fileSize += f.FileSize;
                             }
                             else
                             {
                                 existingFonts.Add(f);
                             }
-
-                            fileSize += f.FileSize;
                         }
                         else
                         {

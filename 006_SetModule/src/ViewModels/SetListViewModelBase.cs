@@ -187,23 +187,22 @@ namespace SetModule.ViewModels
                     if (active && !p.IsActive)
                     {
                         fonts.Add(p);
-                        d.Append(p.FontName);
-                        // The separator is skipped only when this font is the last of the whole
-                        // input list, not the last one changed. If the last font is already in the
-                        // target state, the text ends with ", ".
-                        if (p != inFonts.Last())
+                        // The separator goes before every name but the first, so the text never
+                        // ends with ", ".
+                        if (d.Length > 0)
                         {
                             d.Append(", ");
                         }
+                        d.Append(p.FontName);
                     }
                     else if (!active && p.IsActive)
                     {
                         fonts.Add(p);
-                        d.Append(p.FontName);
-                        if (p != inFonts.Last())
+                        if (d.Length > 0)
                         {
                             d.Append(", ");
                         }
+                        d.Append(p.FontName);
                     }
                     // Every font gets the target state in memory, including those already in it.
                     // Only the ones whose state actually changed are passed to FontUtilities and
@@ -428,16 +427,15 @@ namespace SetModule.ViewModels
                         await Task.Delay(500);
 
                         // The selected set and all of its nested sets, at every depth, are shared
-                        // together. The selected set goes last, so cachedSets.First() is the first
-                        // flattened child whenever the set has children, and not the selected set
-                        // itself.
+                        // together. The selected set goes last, so cachedSets.Last() is the
+                        // selected set itself, which stays selected.
                         List<FaFontSet> cachedSets = SelectedSet.Sets.Flatten(s => s.Sets).ToList();
                         cachedSets.Add(SelectedSet);
 
                         Sharing sharing = new Sharing(settingsService.Server, settingsService, fontService);
                         await sharing.ShareObjects(settingsService.User, settingsService.Password, cachedSets);
                         eventAggregator.GetEvent<SharingCompletedEvent>().Publish(new Tuple<bool, object>(share, cachedSets));
-                        eventAggregator.GetEvent<SelectSetEvent>().Publish(cachedSets.First());
+                        eventAggregator.GetEvent<SelectSetEvent>().Publish(cachedSets.Last());
 
                         EldalorProgressBar.Instance.IsBusy = false;
                         RadWindow.Alert(new DialogParameters

@@ -106,6 +106,8 @@ namespace SetModule.ViewModels
         /// </summary>
         public async Task Run(TimeSpan interval, CancellationToken cancellationToken)
         {
+            // True while a question is open, so an unanswered one is not asked again.
+            var asking = false;
             while (true)
             {
                 try
@@ -114,14 +116,16 @@ namespace SetModule.ViewModels
                     // on a pool thread.
                     System.Windows.Application.Current.Dispatcher.Invoke(() =>
                     {
-                        if (settingsService.ShowWarning)
+                        if (settingsService.ShowWarning && !asking)
                         {
+                            asking = true;
                             DialogParameters parameter = new DialogParameters
                             {
                                 Header = Properties.Resources.FontAgentHeader,
                                 Content = "Do you want to continue with scheduled synchronization?",
                                 Closed = (se, eo) =>
                                 {
+                                    asking = false;
                                     // A closed or cancelled dialog gives a null result and counts
                                     // as declining.
                                     if (eo.DialogResult ?? false)
@@ -141,7 +145,7 @@ namespace SetModule.ViewModels
                             // Confirm does not block, so the delay starts before the user answers.
                             RadWindow.Confirm(parameter);
                         }
-                        else
+                        else if (!settingsService.ShowWarning)
                         {
                             eventAggregator.GetEvent<SyncWithServerEvent>().Publish();
                         }                        
