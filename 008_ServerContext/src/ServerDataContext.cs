@@ -332,6 +332,8 @@ namespace ServerContext
 			};
 
 			var result = JsonConvert.DeserializeAnonymousType (response, serverUserAssign);
+			if (!string.IsNullOrEmpty (result.status) && result.status != ServerSuccess)
+				throw new Exception ("The server refused the user assignment request: status " + result.status);
 
 			var userAsssign = new FaUserAssign () {  
 				RowVersion = long.Parse(result.rowVersion),
