@@ -13,6 +13,7 @@ using System;
 using System.Collections.Generic;
 using System.Collections.ObjectModel;
 using System.Data.Entity;
+using System.Globalization;
 using System.Linq;
 using System.Security.Policy;
 using System.Text;
@@ -152,6 +153,15 @@ namespace SetModule.ViewModels
                 case EntityEnums.SetType.Group: return EntityEnums.SetType.User;
                 default: return EntityEnums.SetType.Collection;
             }
+        }
+
+        /// <summary>
+        /// A font's name in the current culture, or in the font's first language when it has none
+        /// there.
+        /// </summary>
+        protected static string LocalName(IDictionary<CultureInfo, string> names)
+        {
+            return names.TryGetValue(CultureInfo.CurrentCulture, out var name) ? name : names.Values.FirstOrDefault();
         }
 
         protected virtual void OnEdit()

@@ -58,8 +58,6 @@ namespace SetModule.ViewModels
         {
             CultureInfo currentCulture = CultureInfo.CurrentCulture;
             XmlLanguage.GetLanguage(currentCulture.Name);
-            // A name missing in the current culture is taken in the font's first language.
-            string Name(IDictionary<CultureInfo, string> names) => names.TryGetValue(currentCulture, out var name) ? name : names.Values.FirstOrDefault();
 
             List<FaFont> fonts = new List<FaFont>();
             foreach (string path in paths)
@@ -93,12 +91,12 @@ namespace SetModule.ViewModels
                             PropertyInfo fiTechnology = typeof(GlyphTypeface).GetProperty("FontTechnology", BindingFlags.NonPublic | BindingFlags.Instance | BindingFlags.Public);
                             object postscriptOpenType = Enum.Parse(fiTechnology.PropertyType, "PostscriptOpenType");
                             object technology = fiTechnology.GetValue(typeface);
-                            string fontName = Name(typeface.FamilyNames) + " " + Name(typeface.FaceNames);
+                            string fontName = LocalName(typeface.FamilyNames) + " " + LocalName(typeface.FaceNames);
                             FaFont font = new FaFont
                             {
                                 FontId = -9999,
                                 Active = NativeUtilities.IsFontActive(fontName),
-                                FamilyName = Name(typeface.FamilyNames),
+                                FamilyName = LocalName(typeface.FamilyNames),
                                 FontName = fontName,
                                 FontFiles = Path.GetFileName(path),
                                 FontFile = Path.GetFileName(path),
@@ -109,9 +107,9 @@ namespace SetModule.ViewModels
                                 Weight = typeface.Weight,
                                 FileSize = Convert.ToInt32(fi.Length),
                                 Version = typeface.Version.ToString(),
-                                Copyright = Name(typeface.Copyrights),
-                                Trademark = Name(typeface.Trademarks),
-                                ManufacturerName = Name(typeface.ManufacturerNames),
+                                Copyright = LocalName(typeface.Copyrights),
+                                Trademark = LocalName(typeface.Trademarks),
+                                ManufacturerName = LocalName(typeface.ManufacturerNames),
                                 SystemFont = false,
                                 IsTypekitFont = !skyFont,
                                 IsSkyFont = skyFont,

@@ -8,7 +8,6 @@ using Prism.Regions;
 using System;
 using System.Collections.Generic;
 using System.Collections.ObjectModel;
-using System.Globalization;
 using System.IO;
 using System.Linq;
 using System.Reflection;
@@ -45,9 +44,6 @@ namespace SetModule.ViewModels
         {
             var fonts = await Task.Run(() =>
             {
-                var currentCulture = CultureInfo.CurrentCulture;
-                // A name missing in the current culture is taken in the font's first language.
-                string Name(IDictionary<CultureInfo, string> names) => names.TryGetValue(currentCulture, out var name) ? name : names.Values.FirstOrDefault();
                 var added = new List<FaFont>();
                 using (var context = new EldalorEntityFactory().GetEntities())
                 {
@@ -69,12 +65,12 @@ namespace SetModule.ViewModels
                             var fi = new FileInfo(path);
                             var fiTechnology = typeof(GlyphTypeface).GetProperty("FontTechnology", BindingFlags.NonPublic | BindingFlags.Instance | BindingFlags.Public);
                             var postscriptOpenType = Enum.Parse(fiTechnology.PropertyType, "PostscriptOpenType");
-                            var fontName = Name(typeface.FamilyNames) + " " + Name(typeface.FaceNames);
+                            var fontName = LocalName(typeface.FamilyNames) + " " + LocalName(typeface.FaceNames);
                             var font = new FaFont
                             {
                                 Active = NativeUtilities.IsFontActive(fontName),
                                 Created = DateTime.Now,
-                                FamilyName = Name(typeface.FamilyNames),
+                                FamilyName = LocalName(typeface.FamilyNames),
                                 FontName = fontName,
                                 FontFiles = Path.GetFileName(path),
                                 FontFile = Path.GetFileName(path),
@@ -84,9 +80,9 @@ namespace SetModule.ViewModels
                                 StyleName = typeface.Style.ToString(),
                                 FileSize = fi.Length,
                                 Version = typeface.Version.ToString(),
-                                Copyright = Name(typeface.Copyrights),
-                                Trademark = Name(typeface.Trademarks),
-                                ManufacturerName = Name(typeface.ManufacturerNames),
+                                Copyright = LocalName(typeface.Copyrights),
+                                Trademark = LocalName(typeface.Trademarks),
+                                ManufacturerName = LocalName(typeface.ManufacturerNames),
                                 SystemFont = true,
                                 Gid = gid
                             };
