@@ -8,11 +8,9 @@ using Telerik.Windows.Controls;
 using Eldalor.Properties;
 using CommonServiceLocator;
 using System.Reflection;
-using MethodBase = System.Reflection.MethodBase;
 using log4net;
 using System.Linq.Expressions;
 using System.Windows.Markup;
-using Eldalor.Orm;
 using System.Windows;
 using System.Windows.Media;
 
