@@ -10,7 +10,6 @@ using CommonServiceLocator;
 using System.Reflection;
 using log4net;
 using System.Linq.Expressions;
-using System.Windows.Markup;
 using System.Windows;
 using System.Windows.Media;
 
@@ -695,7 +694,6 @@ namespace Eldalor.Orm
                         else if (IsArial)
                         {
                             var currentCulture = CultureInfo.CurrentCulture;
-                            var language = XmlLanguage.GetLanguage(currentCulture.Name);
                             string family;
                             if (!Typeface.FamilyNames.TryGetValue(currentCulture, out family)) family = "Arial";
                             displayFontFamily = new System.Windows.Media.FontFamily(family);
