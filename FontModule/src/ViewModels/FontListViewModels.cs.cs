@@ -18,8 +18,8 @@ using Telerik.Windows.Controls;
 using Expression = System.Linq.Expressions.Expression;
 
 namespace FontModule.ViewModels {
-  public class ImportFontsViewMdoel : FontListViewModelBase {
-    public ImportFontsViewMdoel(IRegionManager regionManager, IEventAggregator eventAggregator, ISettingsService service, IFontService fontService) : base(regionManager, eventAggregator, service, fontService) {
+  public class ImportFontsViewModel : FontListViewModelBase {
+    public ImportFontsViewModel(IRegionManager regionManager, IEventAggregator eventAggregator, ISettingsService service, IFontService fontService) : base(regionManager, eventAggregator, service, fontService) {
 
     }
   }

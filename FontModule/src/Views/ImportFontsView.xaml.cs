@@ -13,7 +13,7 @@ namespace FontModule.Views
         /// <summary>
         /// The import pane takes its view model from the container and docks on the right.
         /// </summary>
-        public ImportFontsView(ImportFontsViewMdoel viewModel)
+        public ImportFontsView(ImportFontsViewModel viewModel)
         {
             InitializeComponent();
             DataContext = viewModel;
