@@ -20,7 +20,7 @@ namespace FontModule.ViewModels {
   /// comments of the first selected font.
   /// </summary>
   public class FontTagViewModel : FontListViewModelBase {
-    public FontTagViewModel(IUnityContainer container, IRegionManager regionManager, IEventAggregator eventAggregator, Eldalor.Properties.ISettingsService setttingsService, IFontService fontService) : base(regionManager, eventAggregator, setttingsService, fontService) {
+    public FontTagViewModel(IUnityContainer container, IRegionManager regionManager, IEventAggregator eventAggregator, Eldalor.Properties.ISettingsService settingsService, IFontService fontService) : base(regionManager, eventAggregator, settingsService, fontService) {
       this.container = container;
       // Every later tag or comment change works on the font list this subscription delivers.
       eventAggregator.GetEvent<FontSelectionChangedEvent>().Subscribe(OnFontSelectionChanged);
@@ -291,24 +291,24 @@ namespace FontModule.ViewModels {
       }
     }
 
-    private string selelectedFontNames;
+    private string selectedFontNames;
     public string SelectedFontNames {
       get {
-        return selelectedFontNames;
+        return selectedFontNames;
       }
       set {
-        selelectedFontNames = value;
+        selectedFontNames = value;
         OnPropertyChanged(() => SelectedFontNames);
       }
     }
 
-    private string selelectedFontsLabel;
+    private string selectedFontsLabel;
     public string SelectedFontsLabel {
       get {
-        return selelectedFontsLabel;
+        return selectedFontsLabel;
       }
       set {
-        selelectedFontsLabel = value;
+        selectedFontsLabel = value;
         OnPropertyChanged(() => SelectedFontsLabel);
       }
     }
