@@ -25,7 +25,7 @@ namespace FontModule.ViewModels {
       // Every later tag or comment change works on the font list this subscription delivers.
       eventAggregator.GetEvent<FontSelectionChangedEvent>().Subscribe(OnFontSelectionChanged);
       AddTagCommand = new DelegateCommand<string>(OnAddTag);
-      AddTagCommand2 = new DelegateCommand(OnAddTag2);
+      AddSuggestedTagCommand = new DelegateCommand(OnAddSuggestedTag);
       ManageTagsCommand = new DelegateCommand(OnManageTags);
       SaveCommentsCommand = new DelegateCommand(OnSaveComments);
       RevertCommentsCommand = new DelegateCommand(OnRevertComments);
@@ -166,7 +166,7 @@ namespace FontModule.ViewModels {
     /// <summary>
     /// Same as OnAddTag, but for one untrimmed name typed into the suggest box.
     /// </summary>
-    private void OnAddTag2() {
+    private void OnAddSuggestedTag() {
       if (!string.IsNullOrEmpty(SuggestProvider.SearchText)) {
         var existing = Tags.SingleOrDefault(t => t.Name == SuggestProvider.SearchText);
         if (existing == null) {
@@ -347,7 +347,7 @@ namespace FontModule.ViewModels {
 
     #region Commands
     public DelegateCommand<string> AddTagCommand { get; private set; }
-    public DelegateCommand AddTagCommand2 { get; private set; }
+    public DelegateCommand AddSuggestedTagCommand { get; private set; }
     public DelegateCommand ManageTagsCommand { get; private set; }
     public DelegateCommand<ObservableCollection<FaTag>> TagSelectionChangedCommand { get; private set; }
     public DelegateCommand SaveCommentsCommand { get; private set; }

@@ -1,6 +1,6 @@
 namespace FontModule.ViewModels {
   /// <summary>
-  /// The text typed into the tag suggestion box, which AddTagCommand2 adds as a tag.
+  /// The text typed into the tag suggestion box, which AddSuggestedTagCommand adds as a tag.
   /// </summary>
   public class SuggestProvider {
     public string SearchText { get; set; }
