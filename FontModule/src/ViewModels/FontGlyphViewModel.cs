@@ -14,18 +14,18 @@ namespace FontModule.ViewModels
 {
     public class FontGlyphViewModel : FontViewModel
     {
-        private string selectiedGlyphCategory;
+        private string selectedGlyphCategory;
         public DelegateCommand<string> SelectionGlyphCategoryChangedCommand { get; private set; }
-        public string SelectiedGlyphCategory
+        public string SelectedGlyphCategory
         {
             get
             {
-                return selectiedGlyphCategory;
+                return selectedGlyphCategory;
             }
             set
             {
-                selectiedGlyphCategory = value;
-                OnPropertyChanged(() => SelectiedGlyphCategory);
+                selectedGlyphCategory = value;
+                OnPropertyChanged(() => SelectedGlyphCategory);
             }
         }
         public FontGlyphViewModel(IRegionManager regionManager, IEventAggregator eventAggregator, ISettingsService settingsService, IFontService fontService) : base(regionManager, eventAggregator, settingsService, fontService)
@@ -42,12 +42,12 @@ namespace FontModule.ViewModels
         {
             if (fonts != null && fonts.Any() && !fonts.Contains(Font))
             {
-                if (SelectiedGlyphCategory != null)
+                if (SelectedGlyphCategory != null)
                 {
                     // Category keys are read as "Name - count". The name ends at the last " - ",
                     // so "Latin Extended-B - 52" gives the name "Latin Extended-B".
-                    var index = SelectiedGlyphCategory.LastIndexOf(" - ");
-                    var category = SelectiedGlyphCategory.Substring(0, index);
+                    var index = SelectedGlyphCategory.LastIndexOf(" - ");
+                    var category = SelectedGlyphCategory.Substring(0, index);
 
                     Font = fonts.First();
                     // The key with the same category name is kept, so the same category stays
@@ -55,7 +55,7 @@ namespace FontModule.ViewModels
                     var kv = Font.GlyphDictionary.FirstOrDefault(d => d.Key.StartsWith(category + " - "));
                     if (!string.IsNullOrEmpty(kv.Key))
                     {
-                        SelectiedGlyphCategory = kv.Key;
+                        SelectedGlyphCategory = kv.Key;
                         // Glyphs are projected to anonymous objects, so whatever binds to them
                         // must use the property names FontPath and Glyph.
                         Font.Glyphs = kv.Value.Select(g => new { FontPath = g.FontUri, Glyph = g.Index }).ToList<object>();
@@ -68,7 +68,7 @@ namespace FontModule.ViewModels
                         kv = Font.GlyphDictionary.FirstOrDefault();
                         if (!string.IsNullOrEmpty(kv.Key))
                         {
-                            SelectiedGlyphCategory = kv.Key;
+                            SelectedGlyphCategory = kv.Key;
                             Font.Glyphs = kv.Value.Select(g => new { FontPath = g.FontUri, Glyph = g.Index }).ToList<object>();
                         }
 
@@ -81,7 +81,7 @@ namespace FontModule.ViewModels
                     var kv = Font.GlyphDictionary.FirstOrDefault();
                     if (!string.IsNullOrEmpty(kv.Key))
                     {
-                        SelectiedGlyphCategory = kv.Key;
+                        SelectedGlyphCategory = kv.Key;
                         Font.Glyphs = kv.Value.Select(g => new { FontPath = g.FontUri, Glyph = g.Index }).ToList<object>();
                     }
 
