@@ -16,24 +16,24 @@ namespace FontModule.Behaviors
 
         public static void SetContextMenu(DependencyObject dependencyObject, FrameworkElement contextmenu)
         {
-            dependencyObject.SetValue(ContextMenuPropery, contextmenu);
+            dependencyObject.SetValue(ContextMenuProperty, contextmenu);
 
         }
 
         public static FrameworkElement GetContextMenu(DependencyObject dependencyObject)
         {
-            return (FrameworkElement)dependencyObject.GetValue(ContextMenuPropery);
+            return (FrameworkElement)dependencyObject.GetValue(ContextMenuProperty);
         }
 
         /// <summary>
         /// Registered as "ContextMenu". Each non-null menu assigned to a RadGridView creates a new
         /// behaviour instance; other targets or a null menu are ignored.
         /// </summary>
-        public static readonly DependencyProperty ContextMenuPropery = DependencyProperty.RegisterAttached("ContextMenu",
+        public static readonly DependencyProperty ContextMenuProperty = DependencyProperty.RegisterAttached("ContextMenu",
     typeof(FrameworkElement), typeof(FontsContextMenuBehavior),
-    new PropertyMetadata(OnIsEnabledPropertyChanged));
+    new PropertyMetadata(OnContextMenuPropertyChanged));
 
-        public static void OnIsEnabledPropertyChanged(DependencyObject dependencyObject, DependencyPropertyChangedEventArgs e)
+        public static void OnContextMenuPropertyChanged(DependencyObject dependencyObject, DependencyPropertyChangedEventArgs e)
         {
             var grid = dependencyObject as RadGridView;
             var contextMenu = e.NewValue as FrameworkElement;
