@@ -246,7 +246,6 @@ namespace FontModule.Behaviors
 
                 if (payload.GetType() != type)
                 {
-                    var type2 = payload.GetType();
                     e.Effects = DragDropEffects.None;
                 }
 

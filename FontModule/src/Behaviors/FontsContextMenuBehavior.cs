@@ -72,7 +72,7 @@ namespace FontModule.Behaviors
 
             // The menu's DataContext is expected to be the grid's FontListViewModel. Every command
             // and flag below comes from it.
-            var viewmodel = (menu as FrameworkElement).DataContext as FontListViewModel;
+            var viewmodel = menu.DataContext as FontListViewModel;
 
             var data = clickedElement.Item;
 
