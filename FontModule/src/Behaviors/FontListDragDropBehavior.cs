@@ -206,8 +206,8 @@ namespace FontModule.Behaviors
 
                             // A My Set (SetType 1) is kept. A drop on any other set goes to a new import
                             // set (SetType 2); the set shown keeps its own type.
-                            if (target.SetType != 1)
-                                target = new FaFontSet { SetType = 2 };
+                            if (target.SetType != (long)EntityEnums.SetType.MyFontSet)
+                                target = new FaFontSet { SetType = (long)EntityEnums.SetType.ImportFontsSet };
 
                             var notificationEvent = ServiceLocator.Current.GetInstance<IEventAggregator>().GetEvent<DragDropEvent>();
 

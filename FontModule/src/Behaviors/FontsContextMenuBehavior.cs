@@ -1,3 +1,4 @@
+using Eldalor.Orm;
 using FontModule.ViewModels;
 using System.Windows;
 using Telerik.Windows.Controls;
@@ -80,7 +81,7 @@ namespace FontModule.Behaviors
 
             // Set types 1, 2, 9 and 10 get the full menu: remove, new set, delete, export, share
             // and unshare, then clear rating. Export here depends on CanExportFonts.
-            if (viewmodel.Set.SetType == 1 || viewmodel.Set.SetType == 2 || viewmodel.Set.SetType == 9 || viewmodel.Set.SetType == 10)
+            if (viewmodel.Set.SetType == (long)EntityEnums.SetType.MyFontSet || viewmodel.Set.SetType == (long)EntityEnums.SetType.ImportFontsSet || viewmodel.Set.SetType == (long)EntityEnums.SetType.AllFontsSet || viewmodel.Set.SetType == (long)EntityEnums.SetType.AllImportedFontsSet)
             {
                 var removeMenuItem = new RadMenuItem()
                 {
@@ -154,7 +155,7 @@ namespace FontModule.Behaviors
 
 
             }
-            else if (viewmodel.Set.SetType == 3)
+            else if (viewmodel.Set.SetType == (long)EntityEnums.SetType.SmartSet)
             {
                 // Types 3 and 4 build identical menus: new set and export, which is always shown,
                 // plus share and unshare when allowed. They get no remove, delete or clear rating.
@@ -205,7 +206,7 @@ namespace FontModule.Behaviors
 
 
             }
-            else if (viewmodel.Set.SetType == 4)
+            else if (viewmodel.Set.SetType == (long)EntityEnums.SetType.SharedFontsSet)
             {
                 // Same items as type 3.
                 var searchFontMenuItem = new RadMenuItem()

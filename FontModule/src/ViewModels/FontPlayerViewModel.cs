@@ -295,7 +295,7 @@ namespace FontModule.ViewModels
                     // The player set is the single set whose SetType is 8, read fresh from the
                     // database on each get. SingleOrDefault throws if more than one such set
                     // exists. If there is no such set, the font counts as not in the set.
-                    var set = context.FaFontSets.AsNoTracking().Include(s => s.FaFonts).SingleOrDefault(s => s.SetType == 8);
+                    var set = context.FaFontSets.AsNoTracking().Include(s => s.FaFonts).SingleOrDefault(s => s.SetType == (long)EntityEnums.SetType.PlayerFontsSet);
                     return set != null ? set.FaFonts.Contains(CurrentFont) : false;
                 }
             }
@@ -344,7 +344,7 @@ namespace FontModule.ViewModels
                     // TimeSpan ticks are 100 ns, so 10,000,000 ticks is one second and Speed
                     // counts fonts per second. Speed 1 gives 1 s and Speed 4 gives 250 ms. Speed
                     // must be positive, because zero throws DivideByZeroException.
-                    this.timer.Interval = new TimeSpan(10000000 / speed);
+                    this.timer.Interval = new TimeSpan(TimeSpan.TicksPerSecond / speed);
                     OnPropertyChanged(() => Speed);
                 }
             }
