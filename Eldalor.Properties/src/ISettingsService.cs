@@ -1,44 +1,35 @@
-using System;
-
 namespace Eldalor.Properties
 {
-    /// <summary>Provides a settings service interface for the application settings.</summary>
     public interface ISettingsService
     {
         string DatabasePath { get; set; }
-        string FontsFolder { get; set; }   
-        
-        /// <summary>Gets or sets the last folder addressed in a client file dialog.</summary>
+
+        string FontsFolder { get; set; }
+
         string ClientSettingsPath { get; set; }
 
-        /// <summary>Gets or sets a user name to sign in with the server.</summary>
         string User { get; set; }
 
-        /// <summary>Gets or sets the default server location and port.</summary>
         string DefaultServer { get; set; }
 
-        /// <summary>Gets or sets the user defined custom server location and port.</summary>
         string Server { get; set; }
 
-        /// <summary>Gets or sets a password to sign in with the server.  WARNING: Readable format.</summary>
         string Password { get; set; }
 
-        /// <summary>Gets or sets a value indicating whether the cloud server is used.</summary>
+        string AuthorizationServer { get; set; }
+
+        string AuthorizationEmail { get; set; }
+
         bool UseCloudServer { get; set; }
 
-        /// <summary>Gets or sets a value indicating whether fonts will be set off when closing the application.</summary>
         bool DeactivateFontsOnExit { get; set; }
 
-        /// <summary>Gets or sets a value indicating whether the properties editor is shown within host applications.</summary>
         bool PropertiesVisible { get; set; }
 
-        /// <summary>Gets or sets a value indicating whether the font sets editor is shown within host applications.</summary>
         bool SetsVisible { get; set; }
 
-        /// <summary>Gets or sets a value indicating whether the font sample player is shown within host applications.</summary>
         bool PlayerVisible { get; set; }
 
-        /// <summary>Gets or sets a value indicating whether fonts are automatically activated.</summary>
         bool EnableAutoActivation { get; set; }
 
         bool ShowConflictResolver { get; set; }
@@ -46,14 +37,10 @@ namespace Eldalor.Properties
         bool HideSystemFonts { get; set; }
 
         /// <summary>
-        /// The registration record whose IsMultiUser and PermissionTags decide which font
-        /// operations are allowed.
+        /// SoftwareRegistration.ToString and Create convert this value to and from JSON.
         /// </summary>
         SoftwareRegistration SoftwareRegistration { get; set; }
 
-        /// <summary>
-        /// Read-only; callers can display it but not assign it.
-        /// </summary>
         string Version { get; }
 
         string CustomText { get; set; }
@@ -64,7 +51,6 @@ namespace Eldalor.Properties
 
         bool AllowSharing { get; set; }
 
-
         string LastSynchronization { get; set; }
 
         bool Synchronize { get; set; }
@@ -74,28 +60,31 @@ namespace Eldalor.Properties
         string Interval { get; set; }
 
         bool ShowWarning { get; set; }
+
+        bool IsManagedClient { get; set; }
+
+        bool IsAzureLogin { get; set; }
+
+        string LastLogin { get; set; }
     }
 
     /// <summary>
-    /// The numeric values are compared as decimal strings against
-    /// SoftwareRegistration.PermissionTags, so renumbering a member changes which stored tags grant
-    /// it.
+    /// Permission checks compare tags by member name, so renaming a member changes which stored
+    /// tags grant access; the numbers are not compared in those checks.
     /// </summary>
     public enum PermissionTagsEnum
     {
         /// <summary>
-        /// Grants upload, import, export and font-file access on its own in every multi-user check.
+        /// Holding this tag grants upload, import, export and font file access in multi-user mode.
         /// </summary>
         AllowUserToAdministerServer = 10,
         AllowUserToAdministerGroup = 11,
         AllowUserToUploadFonts = 12,
-        /// <summary>
-        /// There is no member with value 13, and stored tag "13" matches nothing here.
-        /// </summary>
         AllowUserToEditSets = 14,
         AllowUserToEditLicenseInfo = 15,
+
         AllowUserToImportFonts = 16,
         AllowUserToExportFonts = 17,
-        AllowUserToAccessFontFiles = 18
+        AllowUserToAccessFontFiles = 18,
     }
 }
