@@ -235,13 +235,13 @@ namespace FontAgent.ViewModels
             {
                 // Each built-in set type must occur at most once, since SingleOrDefault throws on
                 // duplicates. Missing sets are created and committed one at a time.
-                var set = db.FaFontSets.SingleOrDefault(s => s.SetType == 7);
+                var set = db.FaFontSets.SingleOrDefault(s => s.SetType == (long)EntityEnums.SetType.AutoActivatedFontsSet);
                 if (set == null)
                 {
                     set = new FaFontSet
                     {
                         SetName = "Auto-Activated",
-                        SetType = 7,
+                        SetType = (long)EntityEnums.SetType.AutoActivatedFontsSet,
                         Gid = Guid.NewGuid().ToString().ToUpper(),
                         Created = DateTime.Now,
                         LastModified = DateTime.Now
@@ -251,13 +251,13 @@ namespace FontAgent.ViewModels
                     db.SaveChanges();
                 }
 
-                set = db.FaFontSets.SingleOrDefault(s => s.SetType == 9);
+                set = db.FaFontSets.SingleOrDefault(s => s.SetType == (long)EntityEnums.SetType.AllFontsSet);
                 if (set == null)
                 {
                     set = new FaFontSet
                     {
                         SetName = "All Fonts",
-                        SetType = 9,
+                        SetType = (long)EntityEnums.SetType.AllFontsSet,
                         Gid = Guid.NewGuid().ToString().ToUpper(),
                         Created = DateTime.Now,
                         LastModified = DateTime.Now
@@ -267,13 +267,13 @@ namespace FontAgent.ViewModels
                     db.SaveChanges();
                 }
 
-                set = db.FaFontSets.SingleOrDefault(s => s.SetType == 5);
+                set = db.FaFontSets.SingleOrDefault(s => s.SetType == (long)EntityEnums.SetType.SystemFontsSet);
                 if (set == null)
                 {
                     set = new FaFontSet
                     {
                         SetName = "System Fonts",
-                        SetType = 5,
+                        SetType = (long)EntityEnums.SetType.SystemFontsSet,
                         Gid = Guid.NewGuid().ToString().ToUpper(),
                         Created = DateTime.Now,
                         LastModified = DateTime.Now
@@ -283,13 +283,13 @@ namespace FontAgent.ViewModels
                     db.SaveChanges();
                 }
 
-                set = db.FaFontSets.SingleOrDefault(s => s.SetType == 6);
+                set = db.FaFontSets.SingleOrDefault(s => s.SetType == (long)EntityEnums.SetType.ActiveFontSet);
                 if (set == null)
                 {
                     set = new FaFontSet
                     {
                         SetName = "Activated",
-                        SetType = 6,
+                        SetType = (long)EntityEnums.SetType.ActiveFontSet,
                         Gid = Guid.NewGuid().ToString().ToUpper(),
                         Created = DateTime.Now,
                         LastModified = DateTime.Now
@@ -299,13 +299,13 @@ namespace FontAgent.ViewModels
                     db.SaveChanges();
                 }
 
-                set = db.FaFontSets.SingleOrDefault(s => s.SetType == 11);
+                set = db.FaFontSets.SingleOrDefault(s => s.SetType == (long)EntityEnums.SetType.AdobeTypekitFontsSet);
                 if (set == null)
                 {
                     set = new FaFontSet
                     {
                         SetName = "Adobe Fonts",
-                        SetType = 11,
+                        SetType = (long)EntityEnums.SetType.AdobeTypekitFontsSet,
                         Gid = Guid.NewGuid().ToString().ToUpper(),
                         Created = DateTime.Now,
                         LastModified = DateTime.Now
@@ -322,13 +322,13 @@ namespace FontAgent.ViewModels
                     db.SaveChanges();
                 }
 
-                set = db.FaFontSets.SingleOrDefault(s => s.SetType == 12);
+                set = db.FaFontSets.SingleOrDefault(s => s.SetType == (long)EntityEnums.SetType.SkyFontsSet);
                 if (set == null)
                 {
                     set = new FaFontSet
                     {
                         SetName = "SkyFonts",
-                        SetType = 12,
+                        SetType = (long)EntityEnums.SetType.SkyFontsSet,
                         Gid = Guid.NewGuid().ToString().ToUpper(),
                         Created = DateTime.Now,
                         LastModified = DateTime.Now
@@ -343,13 +343,13 @@ namespace FontAgent.ViewModels
                     db.SaveChanges();
                 }
 
-                set = db.FaFontSets.SingleOrDefault(s => s.SetType == 10);
+                set = db.FaFontSets.SingleOrDefault(s => s.SetType == (long)EntityEnums.SetType.AllImportedFontsSet);
                 if (set == null)
                 {
                     set = new FaFontSet
                     {
                         SetName = "Imported Fonts",
-                        SetType = 10,
+                        SetType = (long)EntityEnums.SetType.AllImportedFontsSet,
                         Gid = Guid.NewGuid().ToString().ToUpper(),
                         Created = DateTime.Now,
                         LastModified = DateTime.Now
@@ -359,13 +359,13 @@ namespace FontAgent.ViewModels
                     db.SaveChanges();
                 }
 
-                set = db.FaFontSets.SingleOrDefault(s => s.SetType == 4);
+                set = db.FaFontSets.SingleOrDefault(s => s.SetType == (long)EntityEnums.SetType.SharedFontsSet);
                 if (set == null)
                 {
                     set = new FaFontSet
                     {
                         SetName = "Shared",
-                        SetType = 4,
+                        SetType = (long)EntityEnums.SetType.SharedFontsSet,
                         Gid = Guid.NewGuid().ToString().ToUpper(),
                         Created = DateTime.Now,
                         LastModified = DateTime.Now
@@ -377,20 +377,20 @@ namespace FontAgent.ViewModels
 
                 // Every type-8 set except "Player Set" becomes type 2. This has to run before the
                 // SingleOrDefault below, which throws when more than one type-8 set exists.
-                var userSets = db.FaFontSets.Where(s => s.SetType == 8);
+                var userSets = db.FaFontSets.Where(s => s.SetType == (long)EntityEnums.SetType.PlayerFontsSet);
                 foreach (var userSet in userSets)
                 {
-                    if (userSet.SetName != "Player Set") userSet.SetType = 2;
+                    if (userSet.SetName != "Player Set") userSet.SetType = (long)EntityEnums.SetType.ImportFontsSet;
                     db.SaveChanges();
                 }
 
-                set = db.FaFontSets.SingleOrDefault(s => s.SetType == 8);
+                set = db.FaFontSets.SingleOrDefault(s => s.SetType == (long)EntityEnums.SetType.PlayerFontsSet);
                 if (set == null)
                 {
                     set = new FaFontSet
                     {
                         SetName = "Player Set",
-                        SetType = 8,
+                        SetType = (long)EntityEnums.SetType.PlayerFontsSet,
                         Gid = Guid.NewGuid().ToString().ToUpper(),
                         Created = DateTime.Now,
                         LastModified = DateTime.Now
