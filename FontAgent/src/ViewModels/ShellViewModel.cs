@@ -203,10 +203,10 @@ namespace FontAgent.ViewModels
 
         private void HandleThirdPartyFonts()
         {
-            var filesToActivateTypeKit = new List<string>();
+            var thirdPartyFonts = new List<string>();
             foreach (string skyFontPath in skyFontPaths.Where(Directory.Exists))
             {
-                filesToActivateTypeKit.AddRange(Directory.GetFiles(skyFontPath));
+                thirdPartyFonts.AddRange(Directory.GetFiles(skyFontPath));
                 ThirdPartyFolderWatcher.Add(new FolderWatcher());
                 ThirdPartyFolderWatcher.Last().Start(skyFontPath);
             }
@@ -214,8 +214,7 @@ namespace FontAgent.ViewModels
             if (Directory.Exists(typekitFontPath))
             {
                 // Only top-level files are picked up; subfolders are not searched.
-                filesToActivateTypeKit.AddRange(
-                     new List<string>(Directory.GetFiles(typekitFontPath)));
+                thirdPartyFonts.AddRange(Directory.GetFiles(typekitFontPath));
 
                 // The watcher is kept in a field so it stays referenced for the lifetime of the
                 // view model.
@@ -223,9 +222,9 @@ namespace FontAgent.ViewModels
                 ThirdPartyFolderWatcher.Last().Start(typekitFontPath);
             }
 
-            if (filesToActivateTypeKit.Any())
+            if (thirdPartyFonts.Any())
             {
-                eventAggregator.GetEvent<ThirdPartyFontsAddedEvent>().Publish(new List<string>(filesToActivateTypeKit));
+                eventAggregator.GetEvent<ThirdPartyFontsAddedEvent>().Publish(new List<string>(thirdPartyFonts));
             }
         }
 
