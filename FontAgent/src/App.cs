@@ -87,7 +87,6 @@ namespace FontAgent
                 Logger.Info(ex);
             }
 
-            int version = 1;
             var previousVersionApplicationFolder = System.IO.Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.ApplicationData), "Example Vendor", "FontAgent 8");
 
             // Migration and creation only happen when the current database file is missing. An
@@ -148,10 +147,7 @@ namespace FontAgent
             // path.
             EldalorEntityFactory.DatabasePath = Settings.Default.DatabasePath;
 
-            if (version != 0)
-            {
-                new EldalorBootstrapper().Run(true);
-            }
+            new EldalorBootstrapper().Run(true);
         }
 
         /// <summary>
@@ -390,7 +386,6 @@ namespace FontAgent
                     command.Parameters.AddWithValue("@name", tableName);
                     using (SQLiteDataReader reader = command.ExecuteReader())
                     {
-                        int nameOrdinal = reader.GetOrdinal("Name");
                         while (reader.Read())
                         {
                             return tableName == reader[0].ToString();
