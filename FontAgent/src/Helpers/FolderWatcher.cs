@@ -25,7 +25,7 @@ namespace FontAgent.Helpers
 		protected static readonly log4net.ILog Logger = log4net.LogManager.GetLogger(System.Reflection.MethodBase.GetCurrentMethod().DeclaringType);
 
 		private readonly FileSystemWatcher fileSystemWatcher = new FileSystemWatcher();
-		private readonly ConcurrentDictionary<string, string> busyFiles = new System.Collections.Concurrent.ConcurrentDictionary<string, string>();
+		private readonly ConcurrentDictionary<string, string> busyFiles = new ConcurrentDictionary<string, string>();
 
 		public delegate void PathChangedEventHandler(object sender, string path);
 
@@ -192,7 +192,7 @@ namespace FontAgent.Helpers
 		{
 			if (!busyFiles.ContainsKey(file))
 			{
-				var result = busyFiles.GetOrAdd(file, file);
+				busyFiles.GetOrAdd(file, file);
 				// A polling thread starts for each newly seen file. TryRemove lets only one thread
 				// publish a given file.
 				var t = new Thread(ProcessBusyFiles);
@@ -254,7 +254,7 @@ namespace FontAgent.Helpers
 			try
 			{
 				DateTime time = file.LastWriteTime;
-				return time.AddSeconds(5.0) < DateTime.Now ? false : true;
+				return time.AddSeconds(5.0) >= DateTime.Now;
 			}
 			catch
 			{
