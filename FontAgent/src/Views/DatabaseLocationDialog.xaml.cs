@@ -94,8 +94,8 @@ namespace FontAgent.Views
                     var connectionString = "Data Source=" + path;
                     // CreateFile makes a zero-length file, which SQLite opens as an empty
                     // database.
-                    System.Data.SQLite.SQLiteConnection.CreateFile(path);
-                    using (var connection = new System.Data.SQLite.SQLiteConnection(connectionString))
+                    SQLiteConnection.CreateFile(path);
+                    using (var connection = new SQLiteConnection(connectionString))
                     {
                         connection.Open();
                         using (SQLiteCommand cmd = new SQLiteCommand(connection))
@@ -263,7 +263,7 @@ namespace FontAgent.Views
                         repo.Add(item);
                     }
                 }
-                catch (System.Exception ex)
+                catch (Exception ex)
                 {
                     // The half-built file goes, so that the folder can be chosen again.
                     logger.Error(ex);
