@@ -122,18 +122,18 @@ namespace SetModule.Behaviors
             // attaching the handlers twice.
             this.CleanUp();
             DragDropManager.AddDragInitializeHandler(
-                (DependencyObject)this.AssociatedObject,
+                this.AssociatedObject,
                 new DragInitializeEventHandler(this.OnDragInitialize));
 
             DragDropManager.AddGiveFeedbackHandler(
-                (DependencyObject)this.AssociatedObject,
+                this.AssociatedObject,
                 new GiveFeedbackEventHandler(this.OnGiveFeedback));
 
             DragDropManager.AddDragDropCompletedHandler(
-                (DependencyObject)this.AssociatedObject,
+                this.AssociatedObject,
                 new DragDropCompletedEventHandler(this.OnDragDropCompleted));
             DragDropManager.AddDropHandler(
-                (DependencyObject)this.AssociatedObject,
+                this.AssociatedObject,
                 new DragEventHandler(this.OnDrop));
 
             this.AssociatedObject.ItemPrepared += AssociatedObject_ItemPrepared;
@@ -143,10 +143,10 @@ namespace SetModule.Behaviors
         {
             // Removal works with new delegates because delegates on the same target and method
             // compare equal.
-            DragDropManager.RemoveDragInitializeHandler((DependencyObject)this.AssociatedObject, new DragInitializeEventHandler(this.OnDragInitialize));
-            DragDropManager.RemoveGiveFeedbackHandler((DependencyObject)this.AssociatedObject, new GiveFeedbackEventHandler(this.OnGiveFeedback));
-            DragDropManager.RemoveDragDropCompletedHandler((DependencyObject)this.AssociatedObject, new DragDropCompletedEventHandler(this.OnDragDropCompleted));
-            DragDropManager.RemoveDropHandler((DependencyObject)this.AssociatedObject, new DragEventHandler(this.OnDrop));
+            DragDropManager.RemoveDragInitializeHandler(this.AssociatedObject, new DragInitializeEventHandler(this.OnDragInitialize));
+            DragDropManager.RemoveGiveFeedbackHandler(this.AssociatedObject, new GiveFeedbackEventHandler(this.OnGiveFeedback));
+            DragDropManager.RemoveDragDropCompletedHandler(this.AssociatedObject, new DragDropCompletedEventHandler(this.OnDragDropCompleted));
+            DragDropManager.RemoveDropHandler(this.AssociatedObject, new DragEventHandler(this.OnDrop));
             this.AssociatedObject.ItemPrepared -= AssociatedObject_ItemPrepared;
         }
 
@@ -277,7 +277,7 @@ namespace SetModule.Behaviors
             // another set gives Copy; a set Before/After gives Move, unless the target's parent
             // lies in the dragged set's subtree. Fonts inside give Copy only when the target has a
             // child list and no sky, system or typekit font is dragged.
-            DropPosition dropPosition = this.GetPosition(radTreeViewItem, e.GetPosition((IInputElement)radTreeViewItem));
+            DropPosition dropPosition = this.GetPosition(radTreeViewItem, e.GetPosition(radTreeViewItem));
 
             if (dropIndicationDetails != null)
             {

@@ -319,7 +319,7 @@ namespace SetModule.ViewModels
                             DialogResult = false;
                         }
                     };
-                    p.Owner = (System.Windows.Controls.ContentControl)Application.Current.MainWindow;
+                    p.Owner = Application.Current.MainWindow;
                     p.DialogStartupLocation = WindowStartupLocation.CenterOwner;
                     RadWindow.Confirm(p);
                 });

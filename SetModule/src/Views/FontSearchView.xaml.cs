@@ -60,9 +60,9 @@ namespace SetModule.Views
             {
                 ((FontSearchViewModel)this.DataContext).LogicalOperator = this.FontDataFilter.FilterDescriptors.LogicalOperator;
             }
-            if (e.PropertyName == "LogicalOperator" && ((GridViewDataControl)this.FontGridView).FilterDescriptors.Any())
+            if (e.PropertyName == "LogicalOperator" && this.FontGridView.FilterDescriptors.Any())
             {
-                var rootOperator = ((GridViewDataControl)this.FontGridView).FilterDescriptors.First() as CompositeFilterDescriptor;
+                var rootOperator = this.FontGridView.FilterDescriptors.First() as CompositeFilterDescriptor;
                 rootOperator.LogicalOperator = this.FontDataFilter.FilterDescriptors.LogicalOperator;
             }
         }
