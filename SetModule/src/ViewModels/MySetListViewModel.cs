@@ -32,8 +32,8 @@ namespace SetModule.ViewModels
             // Subset events are only handled when their payload is 1.
             eventAggregator.GetEvent<DragDropEvent>().Subscribe(async fonts => await OnFontDropped(fonts), ThreadOption.UIThread, false, e => e.Source is IEnumerable<FaFont> && e.Destination is FaFontSet);
             eventAggregator.GetEvent<DragDropEvent>().Subscribe(OnSetDropped, ThreadOption.UIThread, false, e => e.Source is FaFontSet && e.Destination is FaFontSet);
-            eventAggregator.GetEvent<NewSetEvent>().Subscribe(OnAddSet, ThreadOption.UIThread, false, e => e == 1);
-            eventAggregator.GetEvent<NewSubsetEvent>().Subscribe(OnAddSubset, ThreadOption.UIThread, false, e => e == 1);
+            eventAggregator.GetEvent<NewSetEvent>().Subscribe(OnAddSet, ThreadOption.UIThread, false, e => e == (uint)SetType.User);
+            eventAggregator.GetEvent<NewSubsetEvent>().Subscribe(OnAddSubset, ThreadOption.UIThread, false, e => e == (uint)SetType.User);
             eventAggregator.GetEvent<CreateNewSetWithFontsEvent>().Subscribe(OnCreateNewSetWithFonts);
             eventAggregator.GetEvent<SharedSetsChangedEvent>().Subscribe(OnSharedSetsChanged); 
             AddSubsetCommand = new DelegateCommand(AddSubset);
@@ -41,7 +41,7 @@ namespace SetModule.ViewModels
             using (var context = new EldalorEntityFactory().GetEntities())
             {
                 // Only SetType 1 sets are loaded. Top-level sets have a null or empty ParentGuid.
-                IQueryable<FaFontSet> setQuery = context.FaFontSets.AsNoTracking().Where(s => s.SetType == 1);
+                IQueryable<FaFontSet> setQuery = context.FaFontSets.AsNoTracking().Where(s => s.SetType == (long)SetType.User);
 
                 List<FaFontSet> sharedSets = setQuery.Where(s => s.ParentGuid == null || s.ParentGuid == string.Empty).ToList();
 
@@ -187,7 +187,7 @@ namespace SetModule.ViewModels
                         FaFont serviceFont = fontService.Fonts.Single(f => f.FontId == font.FontId);
                         // A font is deleted only when this set is its single SetType 1 set. A font
                         // that is still in another such set keeps its files and its row.
-                        if (serviceFont.FaFontSets.Count(s => s.SetType == 1) == 1)
+                        if (serviceFont.FaFontSets.Count(s => s.SetType == (long)SetType.User) == 1)
                             fontsToDelete.Add(font);
                     }
 
