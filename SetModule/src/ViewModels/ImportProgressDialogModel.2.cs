@@ -218,7 +218,7 @@ namespace SetModule.ViewModels
                             allFiles.Add(path);
                         }
                     }
-                }, tokenSource.Token).ContinueWith(manifest =>
+                }, tokenSource.Token).ContinueWith(t =>
                 {
                     // When there are no files or the run was cancelled, an empty completion is
                     // sent so the dialog still reaches the duplicate step and closes.

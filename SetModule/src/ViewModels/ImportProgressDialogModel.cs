@@ -238,7 +238,7 @@ namespace SetModule.ViewModels
 						}
 					}
 
-				}, tokenSource.Token).ContinueWith(manifest =>
+				}, tokenSource.Token).ContinueWith(t =>
 				{
 					// The continuation runs on the UI thread whether the scan finished, faulted or
 					// was cancelled. With nothing to import, completion runs directly with an
