@@ -335,7 +335,7 @@ namespace ServerContext
 			if (!string.IsNullOrEmpty (result.status) && result.status != ServerSuccess)
 				throw new Exception ("The server refused the user assignment request: status " + result.status);
 
-			var userAsssign = new FaUserAssign () {  
+			var userAssign = new FaUserAssign () {  
 				RowVersion = long.Parse(result.rowVersion),
 				CustomerId = long.Parse(result.customerID),
 				ServerId = long.Parse(result.id),
@@ -343,7 +343,7 @@ namespace ServerContext
 				LastModified = DateTime.Parse(result.lastModified, CultureInfo.InvariantCulture)
 			};
 
-			return userAsssign;
+			return userAssign;
 
 		}
 
