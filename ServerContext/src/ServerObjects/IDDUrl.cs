@@ -43,9 +43,8 @@ namespace ServerContext.ServerObjects
             // The class name comes from the last object only, and an empty list throws
             // InvalidOperationException.
             ClassName = objects.Last().objectClassName;
-            System.Collections.Generic.List<string> saveObjectIds = objects.Select(o => o.id).ToList();
             ColumnName = columnName;
-            ObjectIds = saveObjectIds;
+            ObjectIds = objects.Select(o => o.id).ToList();
         }
 
         /// <summary>
