@@ -32,10 +32,9 @@ namespace ServerContext.ServerObjects
         /// </summary>
         public static DateTime DateFromString(string aValue)
         {
-            dynamic date = default(DateTime);
+            var date = default(DateTime);
             if (aValue == null)
             {
-                date = default(DateTime);
                 date = DateTime.Now;
             }
             else
