@@ -13,7 +13,7 @@ namespace Eldalor.Core
         /// </summary>
         [MarshalAs(UnmanagedType.ByValTStr, SizeConst = 256)]
         public string description;
-    };
+    }
 
     public struct Attribute
     {
@@ -21,10 +21,10 @@ namespace Eldalor.Core
         /// Both key and value are fixed 256-character inline buffers, keeping the struct a fixed
         /// native size.
         /// </summary>
-        [MarshalAs(System.Runtime.InteropServices.UnmanagedType.ByValTStr, SizeConst = 256)]
+        [MarshalAs(UnmanagedType.ByValTStr, SizeConst = 256)]
         public string key;
 
-        [MarshalAs(System.Runtime.InteropServices.UnmanagedType.ByValTStr, SizeConst = 256)]
+        [MarshalAs(UnmanagedType.ByValTStr, SizeConst = 256)]
         public string value;
-    };
+    }
 }
