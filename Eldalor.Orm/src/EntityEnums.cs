@@ -20,18 +20,7 @@ namespace Eldalor.Orm
             AllFontsSet = 9,
             AllImportedFontsSet = 10,
             AdobeTypekitFontsSet = 11,
-            SkyFontsSet = 12,
-            // The names the program's callers use for the same values.
-            My = MyFontSet, User = MyFontSet, Personal = MyFontSet, CUSTOM_SET = MyFontSet,
-            General = ImportFontsSet,
-            Smart = SmartSet, SMART_SET = SmartSet, Group = SmartSet,
-            SharedFontCollection = SharedFontsSet,
-            Active = ActiveFontSet, ActivatedSet = ActiveFontSet,
-            AutoActivate = AutoActivatedFontsSet,
-            Player = PlayerFontsSet,
-            AllSet = AllFontsSet, Library = AllFontsSet, LIBRARY_SET = AllFontsSet, Collection = AllFontsSet,
-            Imported = AllImportedFontsSet,
-            SkyFonts = SkyFontsSet
+            SkyFontsSet = 12
         }
     }
 }

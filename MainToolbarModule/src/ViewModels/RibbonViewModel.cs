@@ -326,17 +326,17 @@ namespace MainToolbarModule.ViewModels
         {
             // The set type travels as a uint. A smart set uses this same event with SMART_SET,
             // while a subset has its own event.
-            eventAggregator.GetEvent<NewSetEvent>().Publish((uint)SetType.CUSTOM_SET);
+            eventAggregator.GetEvent<NewSetEvent>().Publish((uint)SetType.MyFontSet);
         }
 
         private void OnNewSubset()
         {
-            eventAggregator.GetEvent<NewSubsetEvent>().Publish((uint)SetType.CUSTOM_SET);
+            eventAggregator.GetEvent<NewSubsetEvent>().Publish((uint)SetType.MyFontSet);
         }
 
         private void OnNewSmartSet()
         {
-            eventAggregator.GetEvent<NewSetEvent>().Publish((uint)SetType.SMART_SET);
+            eventAggregator.GetEvent<NewSetEvent>().Publish((uint)SetType.SmartSet);
         }
 
         private void OnNewSetFromSelection()
@@ -565,7 +565,7 @@ namespace MainToolbarModule.ViewModels
                 // Stored as local time in the current culture's text format, not as a round-trip
                 // value.
                 settingsService.LastSynchronization = DateTime.Now.ToString();
-                eventAggregator.GetEvent<SelectSetTypeEvent>().Publish(SetType.LIBRARY_SET);
+                eventAggregator.GetEvent<SelectSetTypeEvent>().Publish(SetType.AllFontsSet);
                 // The busy overlay is cleared before either alert on both paths, so it does not
                 // stay over the message.
                 EldalorProgressBar.Instance.IsBusy = false;

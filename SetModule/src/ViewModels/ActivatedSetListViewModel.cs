@@ -35,7 +35,7 @@ namespace SetModule.ViewModels
                 var activatedFonts =
                     dbContext.FaFontSets
                     .AsNoTracking()
-                    .Single(s => s.SetType == (long)SetType.ActivatedSet);
+                    .Single(s => s.SetType == (long)SetType.ActiveFontSet);
                 Sets= new ObservableCollection<FaFontSet>(new List<FaFontSet>{activatedFonts});
             }
         }
@@ -49,7 +49,7 @@ namespace SetModule.ViewModels
         /// </summary>
         protected override SetType SetType
         {
-            get { return SetType.ActivatedSet; }
+            get { return SetType.ActiveFontSet; }
         }
 
         #endregion

@@ -31,7 +31,7 @@ namespace SetModule.ViewModels
             using (var dbContext = new EldalorEntityFactory().GetEntities())
             {
                 //AllFont现在应该在初始化时就定义好。
-                var fontSet = dbContext.FaFontSets.AsNoTracking().Single(s => s.SetType == (long) SetType.AllSet);
+                var fontSet = dbContext.FaFontSets.AsNoTracking().Single(s => s.SetType == (long) SetType.AllFontsSet);
                 Sets = new ObservableCollection<FaFontSet> { fontSet };
             }
                 
@@ -50,7 +50,7 @@ namespace SetModule.ViewModels
         /// </summary>
         protected override SetType SetType
         {
-            get { return SetType.AllSet; }
+            get { return SetType.AllFontsSet; }
         }
 
         #endregion

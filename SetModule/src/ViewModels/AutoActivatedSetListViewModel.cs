@@ -24,7 +24,7 @@ namespace SetModule.ViewModels
 
     public class AutoActivatedSetListViewModel : SetListViewModelBase
     {
-        protected override Eldalor.Orm.EntityEnums.SetType SetType => Eldalor.Orm.EntityEnums.SetType.AutoActivate;
+        protected override Eldalor.Orm.EntityEnums.SetType SetType => Eldalor.Orm.EntityEnums.SetType.AutoActivatedFontsSet;
 
         public AutoActivatedSetListViewModel(IUnityContainer container, IRegionManager regionManager, IEventAggregator eventAggregator, ISettingsService settingsService, IFontImporterService importService, IFontService fontService)
             : base(container, regionManager, eventAggregator, settingsService, importService, fontService)
@@ -34,7 +34,7 @@ namespace SetModule.ViewModels
                 using (var entities = new EldalorEntityFactory().GetEntities())
                 {
                     var set = entities.FaFontSets.AsNoTracking()
-                        .Single(s => s.SetType == (long)Eldalor.Orm.EntityEnums.SetType.AutoActivate);
+                        .Single(s => s.SetType == (long)Eldalor.Orm.EntityEnums.SetType.AutoActivatedFontsSet);
 
                     this.Sets = new ObservableCollection<FaFontSet>(new List<FaFontSet> { set });
                 }
@@ -201,7 +201,7 @@ namespace SetModule.ViewModels
                                     {
                                         foreach (var font in fonts)
                                         {
-                                            if (!font.FaFontSets.Any(s => s.SetType == (long)Eldalor.Orm.EntityEnums.SetType.AutoActivate))
+                                            if (!font.FaFontSets.Any(s => s.SetType == (long)Eldalor.Orm.EntityEnums.SetType.AutoActivatedFontsSet))
                                             {
                                                 font.FaFontSets.Add(this.Sets.First());
                                             }

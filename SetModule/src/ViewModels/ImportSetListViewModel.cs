@@ -43,7 +43,7 @@ namespace SetModule.ViewModels
         {
             var imported = ImportFonts(((IEnumerable<string>)model.Source).ToList());
             // Files dropped on a My Set join that set too, as fonts dropped on it do.
-            if ((model.Destination as FaFontSet)?.SetType == (long)EntityEnums.SetType.User && imported != null && imported.FaFonts.Any())
+            if ((model.Destination as FaFontSet)?.SetType == (long)EntityEnums.SetType.MyFontSet && imported != null && imported.FaFonts.Any())
             {
                 eventAggregator.GetEvent<DragDropEvent>().Publish(new DragDropModel { Source = imported.FaFonts.ToList(), Destination = model.Destination, DropPosition = Telerik.Windows.Controls.DropPosition.Inside });
             }

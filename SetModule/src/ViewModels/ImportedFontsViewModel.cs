@@ -15,7 +15,7 @@ namespace SetModule.ViewModels
 
     public class ImportedFontsViewModel : SetListViewModelBase
     {
-        protected override Eldalor.Orm.EntityEnums.SetType SetType => Eldalor.Orm.EntityEnums.SetType.Imported;
+        protected override Eldalor.Orm.EntityEnums.SetType SetType => Eldalor.Orm.EntityEnums.SetType.AllImportedFontsSet;
 
         public ImportedFontsViewModel(IUnityContainer container, IRegionManager regionManager, IEventAggregator eventAggregator, ISettingsService settingsService, IFontImporterService importService, IFontService fontService)
             : base(container, regionManager, eventAggregator, settingsService, importService, fontService)
@@ -23,7 +23,7 @@ namespace SetModule.ViewModels
             using (var entities = new EldalorEntityFactory().GetEntities())
             {
                 var set = entities.FaFontSets.AsNoTracking()
-                    .Single(s => s.SetType == (long)Eldalor.Orm.EntityEnums.SetType.Imported);
+                    .Single(s => s.SetType == (long)Eldalor.Orm.EntityEnums.SetType.AllImportedFontsSet);
 
                 this.Sets = new ObservableCollection<FaFontSet>(new List<FaFontSet> { set });
             }

@@ -21,7 +21,7 @@ namespace SetModule.ViewModels
 { 
     public class MySetListViewModel : SetListViewModelBase
     {
-        protected override SetType SetType => SetType.User;
+        protected override SetType SetType => SetType.MyFontSet;
 
         public string Name { get; set; }
         public DelegateCommand AddSubsetCommand { get; private set; }
@@ -32,8 +32,8 @@ namespace SetModule.ViewModels
             // Subset events are only handled when their payload is 1.
             eventAggregator.GetEvent<DragDropEvent>().Subscribe(async fonts => await OnFontDropped(fonts), ThreadOption.UIThread, false, e => e.Source is IEnumerable<FaFont> && e.Destination is FaFontSet);
             eventAggregator.GetEvent<DragDropEvent>().Subscribe(OnSetDropped, ThreadOption.UIThread, false, e => e.Source is FaFontSet && e.Destination is FaFontSet);
-            eventAggregator.GetEvent<NewSetEvent>().Subscribe(OnAddSet, ThreadOption.UIThread, false, e => e == (uint)SetType.User);
-            eventAggregator.GetEvent<NewSubsetEvent>().Subscribe(OnAddSubset, ThreadOption.UIThread, false, e => e == (uint)SetType.User);
+            eventAggregator.GetEvent<NewSetEvent>().Subscribe(OnAddSet, ThreadOption.UIThread, false, e => e == (uint)SetType.MyFontSet);
+            eventAggregator.GetEvent<NewSubsetEvent>().Subscribe(OnAddSubset, ThreadOption.UIThread, false, e => e == (uint)SetType.MyFontSet);
             eventAggregator.GetEvent<CreateNewSetWithFontsEvent>().Subscribe(OnCreateNewSetWithFonts);
             eventAggregator.GetEvent<SharedSetsChangedEvent>().Subscribe(OnSharedSetsChanged); 
             AddSubsetCommand = new DelegateCommand(AddSubset);
@@ -41,7 +41,7 @@ namespace SetModule.ViewModels
             using (var context = new EldalorEntityFactory().GetEntities())
             {
                 // Only SetType 1 sets are loaded. Top-level sets have a null or empty ParentGuid.
-                IQueryable<FaFontSet> setQuery = context.FaFontSets.AsNoTracking().Where(s => s.SetType == (long)SetType.User);
+                IQueryable<FaFontSet> setQuery = context.FaFontSets.AsNoTracking().Where(s => s.SetType == (long)SetType.MyFontSet);
 
                 List<FaFontSet> sharedSets = setQuery.Where(s => s.ParentGuid == null || s.ParentGuid == string.Empty).ToList();
 
@@ -187,7 +187,7 @@ namespace SetModule.ViewModels
                         FaFont serviceFont = fontService.Fonts.Single(f => f.FontId == font.FontId);
                         // A font is deleted only when this set is its single SetType 1 set. A font
                         // that is still in another such set keeps its files and its row.
-                        if (serviceFont.FaFontSets.Count(s => s.SetType == (long)SetType.User) == 1)
+                        if (serviceFont.FaFontSets.Count(s => s.SetType == (long)SetType.MyFontSet) == 1)
                             fontsToDelete.Add(font);
                     }
 
@@ -230,7 +230,7 @@ namespace SetModule.ViewModels
                 }
                 else
                 {
-                    eventAggregator.GetEvent<SelectSetTypeEvent>().Publish(SetType.Library);
+                    eventAggregator.GetEvent<SelectSetTypeEvent>().Publish(SetType.AllFontsSet);
                 }
             }
         }
@@ -258,7 +258,7 @@ namespace SetModule.ViewModels
                             var set = new FaFontSet
                             {
                                 SetName = (String.IsNullOrEmpty(eo.PromptResult) ? DateTime.Now.ToString() : eo.PromptResult),
-                                SetType = (long)SetType.User,
+                                SetType = (long)SetType.MyFontSet,
                                 Gid = Guid.NewGuid().ToString().ToUpper(),
                                 ParentGuid = string.Empty,
                                 Created = DateTime.Now,
@@ -302,7 +302,7 @@ namespace SetModule.ViewModels
                             var set = new FaFontSet
                             {
                                 SetName = (String.IsNullOrEmpty(eo.PromptResult) ? DateTime.Now.ToString() : eo.PromptResult),
-                                SetType = (long)SetType.User,
+                                SetType = (long)SetType.MyFontSet,
                                 Gid = Guid.NewGuid().ToString().ToUpper(),
                                 ParentGuid = parentGuid,
                                 Created = DateTime.Now,
@@ -383,7 +383,7 @@ namespace SetModule.ViewModels
                 {
                     var set = new FaFontSet
                     {
-                        SetType = (long)SetType.User,
+                        SetType = (long)SetType.MyFontSet,
                         SetName = DateTime.Now.ToString(),
                         Gid = Guid.NewGuid().ToString().ToUpper(),
                         Created = DateTime.Now,
@@ -459,7 +459,7 @@ namespace SetModule.ViewModels
                     destinationSet = new FaFontSet
                     {
                         SetName = model.SetName,
-                        SetType = (long)SetType.User,
+                        SetType = (long)SetType.MyFontSet,
                         Gid = Guid.NewGuid().ToString().ToUpper(),
                         Created = DateTime.Now,
                         LastModified = DateTime.Now

@@ -19,7 +19,7 @@ namespace SetModule.ViewModels
     /// </summary>
     public class PlayerSetViewModel : SetListViewModelBase
     {
-        protected override SetType SetType => SetType.Player;
+        protected override SetType SetType => SetType.PlayerFontsSet;
 
         public PlayerSetViewModel(IUnityContainer container, IRegionManager regionManager, IEventAggregator eventAggregator,
             ISettingsService settingsService, IFontImporterService importService, IFontService fontService)
@@ -29,7 +29,7 @@ namespace SetModule.ViewModels
             {
                 // Single throws unless exactly one player collection exists.
                 // OnPlayerSetFontsChanged relies on Sets holding that one entry.
-                var set = context.FaFontSets.AsNoTracking().Single(s => s.SetType == (long)SetType.Player);
+                var set = context.FaFontSets.AsNoTracking().Single(s => s.SetType == (long)SetType.PlayerFontsSet);
                 Sets = new ObservableCollection<FaFontSet>(new List<FaFontSet> { set });
             }
 
@@ -43,7 +43,7 @@ namespace SetModule.ViewModels
                 var playerSet = Sets.First();
                 // The cached set in Sets was read without tracking. It is loaded again here in a
                 // tracked context so that the Add or Remove below is saved.
-                var set = context.FaFontSets.Single(s => s.SetType == (long)SetType.Player);
+                var set = context.FaFontSets.Single(s => s.SetType == (long)SetType.PlayerFontsSet);
                 var f = context.FaFonts.Include("FaFontSets").Include("FaFontFiles").SingleOrDefault(item => item.FontId == font.FontId);
                 // This is a toggle: a font already in the player collection is removed, otherwise
                 // it is added.

@@ -161,12 +161,12 @@ namespace SetModule.ViewModels
         {
             // The collection type is sent as its uint value, so NewSetEvent subscribers receive a
             // number rather than the enum.
-            eventAggregator.GetEvent<NewSetEvent>().Publish((uint)Eldalor.Orm.EntityEnums.SetType.My);
+            eventAggregator.GetEvent<NewSetEvent>().Publish((uint)Eldalor.Orm.EntityEnums.SetType.MyFontSet);
         }
 
         protected void OnAddSmartSet()
         {
-            eventAggregator.GetEvent<NewSetEvent>().Publish((uint)Eldalor.Orm.EntityEnums.SetType.Smart);
+            eventAggregator.GetEvent<NewSetEvent>().Publish((uint)Eldalor.Orm.EntityEnums.SetType.SmartSet);
         }
 
         private void OnExpandAllSets(bool expand)

@@ -149,9 +149,9 @@ namespace SetModule.ViewModels
         {
             switch (type)
             {
-                case EntityEnums.SetType.General: return EntityEnums.SetType.Group;
-                case EntityEnums.SetType.Group: return EntityEnums.SetType.User;
-                default: return EntityEnums.SetType.Collection;
+                case EntityEnums.SetType.ImportFontsSet: return EntityEnums.SetType.SmartSet;
+                case EntityEnums.SetType.SmartSet: return EntityEnums.SetType.MyFontSet;
+                default: return EntityEnums.SetType.AllFontsSet;
             }
         }
 
@@ -404,9 +404,9 @@ namespace SetModule.ViewModels
             {
                 // Only Personal, Group and General sets can be shared. All other types get an
                 // alert and nothing else happens.
-                if (SelectedSet.SetType != (long)EntityEnums.SetType.Personal &&
-                    SelectedSet.SetType != (long)EntityEnums.SetType.Group &&
-                    SelectedSet.SetType != (long)EntityEnums.SetType.General)
+                if (SelectedSet.SetType != (long)EntityEnums.SetType.MyFontSet &&
+                    SelectedSet.SetType != (long)EntityEnums.SetType.SmartSet &&
+                    SelectedSet.SetType != (long)EntityEnums.SetType.ImportFontsSet)
                 {
                     RadWindow.Alert(new DialogParameters
                     {
@@ -509,7 +509,7 @@ namespace SetModule.ViewModels
             foreach (FaFontSet set in Sets.Flatten(s => s.Sets))
             {
                 set.RefreshIsActive();
-                if(set.SetType == (long)EntityEnums.SetType.Active)
+                if(set.SetType == (long)EntityEnums.SetType.ActiveFontSet)
                 {
                     set.RefreshCount();
                 }

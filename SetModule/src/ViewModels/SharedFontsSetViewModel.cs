@@ -22,7 +22,7 @@ namespace SetModule.ViewModels
     {
         #region Constructor
         private CancellationTokenSource tokenSource;
-        protected override SetType SetType => SetType.SharedFontCollection;
+        protected override SetType SetType => SetType.SharedFontsSet;
         public SharedFontsSetViewModel(IUnityContainer container, IRegionManager regionManager, IEventAggregator eventAggregator, Eldalor.Properties.ISettingsService settingsService, IFontImporterService importService, IFontService fontService)
             : base(container, regionManager, eventAggregator, settingsService, importService, fontService)
         {
@@ -30,7 +30,7 @@ namespace SetModule.ViewModels
             {
                 // Single throws unless exactly one shared collection set exists in the database,
                 // so construction fails without it.
-                var sharedFontSet = context.FaFontSets.AsNoTracking().Single(s => s.SetType == (int)SetType.SharedFontCollection);
+                var sharedFontSet = context.FaFontSets.AsNoTracking().Single(s => s.SetType == (int)SetType.SharedFontsSet);
                 Sets = new System.Collections.ObjectModel.ObservableCollection<FaFontSet>(new List<FaFontSet> { sharedFontSet });
             }
             if (settingsService.Synchronize)

@@ -23,7 +23,7 @@ namespace SetModule.ViewModels
     public class SkyFontsSetViewModel : SetListViewModelBase
     {
         #region Fields
-        protected override SetType SetType => SetType.SkyFonts;
+        protected override SetType SetType => SetType.SkyFontsSet;
 
         private readonly List<string> skyFontPaths = new List<string>
         {
@@ -40,7 +40,7 @@ namespace SetModule.ViewModels
             using (var context = new EldalorEntityFactory().GetEntities())
             {
                 // Single throws unless exactly one SkyFonts set exists.
-                var skyFontSet = context.FaFontSets.AsNoTracking().Single(s => s.SetType == (int)SetType.SkyFonts);
+                var skyFontSet = context.FaFontSets.AsNoTracking().Single(s => s.SetType == (int)SetType.SkyFontsSet);
                 Sets = new System.Collections.ObjectModel.ObservableCollection<FaFontSet>(new List<FaFontSet> { skyFontSet });
             }
 
