@@ -18,18 +18,8 @@ namespace Eldalor.Core
             SetProperties = 0x00000008,
             FontTags = 0x00000009,
 
-            // The names the panes and the ribbon use for the same values. Manage is the pane type
-            // a list left unset has (the tag manager, the import list).
-            Manage = 0x00000000,
-            List = FontList, FontTileList = FontList,
-            Table = FontTable, Tables = FontTable,
-            Tile = FontTile,
-            Player = FontPlayer, Center = FontPlayer,
-            Compare = FontCompare, Comparison = FontCompare,
-            Glyphs = FontGlyph, Glyph = FontGlyph,
-            Properties = FontProperties, Font = FontProperties,
-            Set = SetProperties, Personal = SetProperties,
-            FontTag = FontTags
+            // The pane type a list left unset has (the tag manager, the import list).
+            Manage = 0x00000000
         }
     }
 }

@@ -46,7 +46,7 @@ namespace FontModule.ViewModels
             eventAggregator.GetEvent<BackgroundColorEvent>().Subscribe(this.OnBackgroundColor);
             eventAggregator.GetEvent<ForegroundColorEvent>().Subscribe(this.OnForegroundColor);
 
-            this.PaneType = PaneType.Comparison;
+            this.PaneType = PaneType.FontCompare;
 
             this.PointSize = 48;
         }

@@ -31,7 +31,7 @@ namespace FontModule.ViewModels
         public FontGlyphViewModel(IRegionManager regionManager, IEventAggregator eventAggregator, ISettingsService settingsService, IFontService fontService) : base(regionManager, eventAggregator, settingsService, fontService)
         {
             SelectionGlyphCategoryChangedCommand = new DelegateCommand<string>(OnSelectionGlyphCategoryChanged, x => { return true; });
-            PaneType = PaneType.Glyph;
+            PaneType = PaneType.FontGlyph;
         }
 
         /// <summary>

@@ -446,7 +446,7 @@ namespace FontModule.ViewModels
             // DispatcherTimer raises Tick on the UI thread, so ShowNextFont can change bound
             // properties directly.
             this.timer.Tick += new EventHandler(ShowNextFont);
-            this.PaneType = PaneType.Center;
+            this.PaneType = PaneType.FontPlayer;
             this.PointSize = 36;
             // speed starts at 0, so setting 1 passes the change check and gives the timer its 1 s
             // interval before any play.

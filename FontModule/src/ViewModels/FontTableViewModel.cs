@@ -13,7 +13,7 @@ namespace FontModule.ViewModels
         public FontTableViewModel(IRegionManager regionManager, IEventAggregator eventAggregator, ISettingsService service, IFontService fontService) : base(regionManager, eventAggregator, service, fontService)
         {
             // The pane type tells this pane apart from the other list panes.
-            PaneType = PaneType.Tables;
+            PaneType = PaneType.FontTable;
             // This pane starts out selected as soon as it is created.
             IsPaneSelected = true;
         }

@@ -30,7 +30,7 @@ namespace FontModule.ViewModels {
       SaveCommentsCommand = new DelegateCommand(OnSaveComments);
       RevertCommentsCommand = new DelegateCommand(OnRevertComments);
 
-      PaneType = PaneType.FontTag;
+      PaneType = PaneType.FontTags;
 
       // CanExecute gates TagSelectionChangedCommand; it is dropped while SelectedTags is rebuilt
       // in code so those edits are not written back as user changes.

@@ -12,7 +12,7 @@ namespace FontModule.ViewModels {
   public class FontTileListViewModel : FontListViewModel {
     public FontTileListViewModel(IRegionManager regionManager, IEventAggregator eventAggregator,
       Eldalor.Properties.ISettingsService service, IFontService fontService) : base(regionManager, eventAggregator, service, fontService) {
-      PaneType = PaneType.FontTileList;
+      PaneType = PaneType.FontList;
       Name = "List";
       // A 32-point preview size is set for this view.
       PointSize = 32;

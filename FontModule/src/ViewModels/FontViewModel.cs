@@ -50,10 +50,10 @@ namespace FontModule.ViewModels {
       set {
         if (isPaneSelected != value) {
           isPaneSelected = value;
-          // Deselecting the font pane publishes PaneType.Set, so the two panes switch between each
+          // Deselecting the font pane publishes PaneType.SetProperties, so the two panes switch between each
           // other through this event. Only the properties pane publishes it.
-          if (PaneType == PaneType.Properties)
-            eventAggregator.GetEvent<PropertiesPaneSelectedEvent>().Publish(isPaneSelected ? PaneType.Font : PaneType.Set);
+          if (PaneType == PaneType.FontProperties)
+            eventAggregator.GetEvent<PropertiesPaneSelectedEvent>().Publish(isPaneSelected ? PaneType.FontProperties : PaneType.SetProperties);
           OnPropertyChanged(() => IsPaneSelected);
         }
       }

@@ -26,7 +26,7 @@ namespace FontModule.Views
             InitializeComponent();
             // PaneType is set before DataContext, so the first binding pass already sees
             // Properties.
-            viewModel.PaneType = PaneType.Properties;
+            viewModel.PaneType = PaneType.FontProperties;
             DataContext = viewModel;
         }
 

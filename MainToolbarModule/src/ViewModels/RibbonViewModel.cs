@@ -671,22 +671,22 @@ namespace MainToolbarModule.ViewModels
             switch (pane)
             {
                 case "list":
-                    eventAggregator.GetEvent<SelectPaneEvent>().Publish(PaneType.List);
+                    eventAggregator.GetEvent<SelectPaneEvent>().Publish(PaneType.FontList);
                     break;
                 case "table":
-                    eventAggregator.GetEvent<SelectPaneEvent>().Publish(PaneType.Table);
+                    eventAggregator.GetEvent<SelectPaneEvent>().Publish(PaneType.FontTable);
                     break;
                 case "tile":
-                    eventAggregator.GetEvent<SelectPaneEvent>().Publish(PaneType.Tile);
+                    eventAggregator.GetEvent<SelectPaneEvent>().Publish(PaneType.FontTile);
                     break;
                 case "player":
-                    eventAggregator.GetEvent<SelectPaneEvent>().Publish(PaneType.Player);
+                    eventAggregator.GetEvent<SelectPaneEvent>().Publish(PaneType.FontPlayer);
                     break;
                 case "compare":
-                    eventAggregator.GetEvent<SelectPaneEvent>().Publish(PaneType.Compare);
+                    eventAggregator.GetEvent<SelectPaneEvent>().Publish(PaneType.FontCompare);
                     break;
                 case "glyphs":
-                    eventAggregator.GetEvent<SelectPaneEvent>().Publish(PaneType.Glyphs);
+                    eventAggregator.GetEvent<SelectPaneEvent>().Publish(PaneType.FontGlyph);
                     break;
                 case "font properties":
                     PropertiesVisibility = true;

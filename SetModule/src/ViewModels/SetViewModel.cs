@@ -56,7 +56,7 @@ namespace SetModule.ViewModels
                 ThreadOption.UIThread, false, (PaneType e) => { return e == PaneType; });
             // The filter reads PaneType when an event is published, so assigning it after
             // subscribing still takes effect.
-            PaneType = PaneType.Personal;
+            PaneType = PaneType.SetProperties;
         }
         #endregion
 
