@@ -25,7 +25,7 @@ namespace SetModule.ViewModels
         protected readonly ISettingsService service;
 
         public DelegateCommand LeaveActiveCommand { get; private set; }
-        public DelegateCommand DeactiveCommand { get; private set; }
+        public DelegateCommand DeactivateCommand { get; private set; }
         public DelegateCommand CancelCommand { get; private set; }
         public DelegateCommand DonotShowCommand { get; private set; }
 
@@ -60,7 +60,7 @@ namespace SetModule.ViewModels
             this.service = service;
 
             LeaveActiveCommand = new DelegateCommand(OnLeaveActive);
-            DeactiveCommand = new DelegateCommand(OnDeactivate);
+            DeactivateCommand = new DelegateCommand(OnDeactivate);
         }
 
         private void OnLeaveActive()
