@@ -106,11 +106,11 @@ namespace FontModule.Behaviors
         /// <summary>
         /// Gets an instance of the behavior attached to a list box.
         /// </summary>
-        /// <param name="gridview"></param>
+        /// <param name="listBox"></param>
         /// <returns></returns>
-        static FontListBoxDragDropBehavior GetAttachedBehavior(RadListBox gridview)
+        static FontListBoxDragDropBehavior GetAttachedBehavior(RadListBox listBox)
         {
-            return instances.GetValue(gridview, g => new FontListBoxDragDropBehavior() { AssociatedObject = g });
+            return instances.GetValue(listBox, g => new FontListBoxDragDropBehavior() { AssociatedObject = g });
         }
 
         /// <summary>
@@ -155,9 +155,9 @@ namespace FontModule.Behaviors
         {
             var dropDetails = new DropIndicationDetails();
 
-            RadListBox sourceGrid = sender as RadListBox;
+            RadListBox sourceListBox = sender as RadListBox;
 
-            var fonts = sourceGrid.SelectedItems;
+            var fonts = sourceListBox.SelectedItems;
             // Every selected item must be a FaFont, or Cast throws while the drag is being set up.
             var fontCollection = fonts.Cast<FaFont>().ToList();
 
