@@ -105,15 +105,15 @@ namespace SetModule.Behaviors
             MySetsDragDropBehavior.SetIsEnabled(dependencyObject, (bool)e.NewValue);
         }
 
-        private static MySetsDragDropBehavior GetAttachedBehavior(RadTreeView gridview)
+        private static MySetsDragDropBehavior GetAttachedBehavior(RadTreeView treeView)
         {
 
-            if (!instances.ContainsKey(gridview))
+            if (!instances.ContainsKey(treeView))
             {
-                instances[gridview] = new MySetsDragDropBehavior();
-                instances[gridview].AssociatedObject = gridview;
+                instances[treeView] = new MySetsDragDropBehavior();
+                instances[treeView].AssociatedObject = treeView;
             }
-           return instances[gridview];
+           return instances[treeView];
         }
 
         protected virtual void Initialize()
@@ -241,12 +241,12 @@ namespace SetModule.Behaviors
             if (e.Effects != DragDropEffects.None)
             {
                 // This is the item under the pointer at drop time, which is the drop target.
-                RadTreeViewItem itemBeingDragged = ((FrameworkElement)e.OriginalSource).ParentOfType<RadTreeViewItem>();
+                RadTreeViewItem targetItem = ((FrameworkElement)e.OriginalSource).ParentOfType<RadTreeViewItem>();
                 //Get the dropIndication details from the payload
                 var dropIndicationDetails = DragDropPayloadManager.GetDataFromObject(e.Data, "DropDetails") as DropIndicationDetails;
-                DropPosition dropPosition = itemBeingDragged == null ? DropPosition.Invalid : GetPosition(itemBeingDragged, e.GetPosition(itemBeingDragged));
+                DropPosition dropPosition = targetItem == null ? DropPosition.Invalid : GetPosition(targetItem, e.GetPosition(targetItem));
                 // A drop on empty tree space has no target set, so nothing is published.
-                if (dropIndicationDetails != null && itemBeingDragged != null)
+                if (dropIndicationDetails != null && targetItem != null)
                 {
                     var eventAggregator = ServiceLocator.Current.GetInstance<IEventAggregator>();
                     var draggedData = DragDropPayloadManager.GetDataFromObject(e.Data, "DraggedData");
@@ -256,14 +256,14 @@ namespace SetModule.Behaviors
                     // types make Cast throw.
                     if (draggedData is FaFontSet)
                     {
-                        eventAggregator.GetEvent<DragDropEvent>().Publish(new DragDropModel() { Source = draggedData, SourceItems = this.sourceItems, Destination = itemBeingDragged.Item, DropPosition = dropPosition });
+                        eventAggregator.GetEvent<DragDropEvent>().Publish(new DragDropModel() { Source = draggedData, SourceItems = this.sourceItems, Destination = targetItem.Item, DropPosition = dropPosition });
                     }
                     else
                     {
                         // If more than 1 item is selected
                         var fonts = (draggedData as ObservableCollection<object>).ToList().Cast<FaFont>().ToList();
 
-                        eventAggregator.GetEvent<DragDropEvent>().Publish(new DragDropModel() { Source = fonts, Destination = itemBeingDragged.Item, DropPosition = dropPosition });
+                        eventAggregator.GetEvent<DragDropEvent>().Publish(new DragDropModel() { Source = fonts, Destination = targetItem.Item, DropPosition = dropPosition });
                     }
                 }
             }

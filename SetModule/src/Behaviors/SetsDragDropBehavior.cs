@@ -61,15 +61,15 @@ namespace SetModule.Behaviors
             SetIsEnabled(dependencyObject, (bool)e.NewValue);
         }
 
-        static SetsDragDropBehavior GetAttachedBehavior(RadListBox gridview)
+        static SetsDragDropBehavior GetAttachedBehavior(RadListBox listBox)
         {
-            if (!instances.ContainsKey(gridview))
+            if (!instances.ContainsKey(listBox))
             {
-                instances[gridview] = new SetsDragDropBehavior();
-                instances[gridview].AssociatedObject = gridview;
+                instances[listBox] = new SetsDragDropBehavior();
+                instances[listBox].AssociatedObject = listBox;
             }
 
-            return instances[gridview];
+            return instances[listBox];
         }
         #endregion
         #region logger property
