@@ -20,7 +20,9 @@ namespace Eldalor.Orm
             AllFontsSet = 9,
             AllImportedFontsSet = 10,
             AdobeTypekitFontsSet = 11,
-            SkyFontsSet = 12
+            SkyFontsSet = 12,
+            // Names that callers outside this program use for the same values.
+            User = MyFontSet, Player = PlayerFontsSet
         }
     }
 }
